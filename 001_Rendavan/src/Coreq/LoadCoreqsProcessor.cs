@@ -1,0 +1,79 @@
+namespace Rendavan.Coreq {
+       
+	using System.Collections;
+  
+    using Rendavan.Util.Log;
+    using Rendavan.Gur.Beans;
+	using Rendavan.Beans;
+
+    /// <summary>
+    /// The nly aim of this Processor is to load the coreqs for each update.
+    /// </summary>
+    public class LoadCoreqsProcessor: AbstractUpdateProcessor {
+        private static RendavanLogger rendavanLog = RendavanLogger.Instance;
+
+        protected override Update[] ProcessUpdatesImplementation(Update[] updates) {
+
+            Rendavan.Gur.GUR2.CandidateUpdates = updates;
+            
+            foreach (Update update in updates) {
+                update.LoadUpdateCoreqs();
+            }
+
+            // Updates that have coreqs are dropped from this list. The recursive call's result is
+            // discarded, so only updates without coreqs or without a detector remain as roots.
+            Update[] lasts = GetLastCoreqUpdate(updates);
+
+            // Rebuilds the list in coreq order, keeping only updates that are present in the
+            // original input.
+            return OrderByCoreqUpdates(lasts, updates);
+        }
+        
+        private Update[] GetLastCoreqUpdate(Update[] ups) {
+			ArrayList list = new ArrayList();
+			foreach (Update up in ups) {
+				if (up.Detector != null && up.Detector.CoreqUpdates != null)  {
+					GetLastCoreqUpdate(up.Detector.CoreqUpdates);
+				}else{
+						list.Add(up);
+				}
+			}
+			return (Update[])list.ToArray(typeof(Update));
+        }
+        
+        private Update[] OrderByCoreqUpdates(Update[] ups, Update[] updates) {
+            ArrayList list = new ArrayList();
+
+            foreach(Update coreqUp in ups) {
+
+                foreach(Update up in updates)
+                {
+                    // Equals decides membership. An update is added once, and only if it is among
+                    // the input updates.
+                    if (up.Equals(coreqUp) && list.IndexOf(coreqUp) < 0){
+                        list.Add(coreqUp);
+                    }
+                }
+
+                if (coreqUp.Detector != null && coreqUp.Detector.ChildUpdates != null) {
+                    // The children's ordering is merged in behind the current contents.
+                    FilterUpdates(list, OrderByCoreqUpdates(coreqUp.Detector.ChildUpdates, updates));
+                }
+            }
+			return (Update[])list.ToArray(typeof(Update));
+        }
+
+        /// <summary>
+        /// Moves each given update to the end of the list, whether it was already present or not.
+        /// Later additions therefore override earlier positions.
+        /// </summary>
+        private void FilterUpdates(ArrayList list, Update[] updates) {
+            foreach(Update update in updates) {
+                if (list.IndexOf(update) >= 0)
+                    list.Remove(update);
+                list.Add(update);
+            }
+        }
+        
+    }
+}

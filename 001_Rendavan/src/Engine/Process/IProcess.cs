@@ -1,0 +1,11 @@
+using Microsoft.Win32;
+
+namespace Rendavan.Engine.Process
+{
+	/// <summary>
+	/// Interface for abstract class AbstractProcess
+    /// </summary>
+    public interface IProcess
+    {
+    }
+}

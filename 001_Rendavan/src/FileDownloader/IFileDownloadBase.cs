@@ -1,0 +1,14 @@
+namespace Rendavan.FileDownloader
+{
+	/// <summary>
+	/// Each downloader must implement this interface
+	/// </summary>
+	public interface IFileDownloadBase
+	{
+		void Cancel();
+		/// <summary>
+		/// The delegate receives download progress for fileInfo.
+		/// </summary>
+		void StartDownload(FileDownloadInfo fileInfo, Tvt.FileDownloader.downloadingDelegate downDelegate);
+	}
+}
