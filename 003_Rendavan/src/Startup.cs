@@ -6,9 +6,8 @@ using System.Threading;
 
 using Microsoft.Win32;
 
-using Tvt;
-using Tvt.Log;
-using Tvt.Util;
+using Telrevex;
+using Telrevex.Util;
 using Rendavan.Sdk;
 using Rendavan.Engine;
 using Rendavan.CommandLine;
@@ -18,7 +17,6 @@ using Rendavan.Gui.FlowScreens;
 using Rendavan.Environment;
 using Rendavan.Liveupdate;
 using Rendavan.GenericPackageInstaller;
-using Rendavan.Timer;
 
 namespace Rendavan
 {

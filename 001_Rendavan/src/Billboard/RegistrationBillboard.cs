@@ -50,7 +50,7 @@ namespace Rendavan.Billboard
 					// wait process is up,then get main window handle to set it front.
 					clickProc.WaitForInputIdle();
 					if (clickProc != null && clickProc.MainWindowHandle != System.IntPtr.Zero)
-						Tvt.Util.Win32Api.SetFrontWindow(clickProc.MainWindowHandle);
+						Telrevex.Util.Win32Api.SetFrontWindow(clickProc.MainWindowHandle);
 
 					// Polling also stops on Exited, so the billboard can stop waiting without the
 					// tool closing.

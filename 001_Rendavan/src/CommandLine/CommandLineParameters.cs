@@ -8,19 +8,16 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 
 using Rendavan.Sdk;
-using Rendavan.Sdk.ComponentModel;
 using Rendavan.Nls;
 using Rendavan.Beans;
 using Rendavan.Util.Log;
 using Tvt.Notification;
-using Tvt.FileDownloader;
-using Tvt.Util;
-using Rendavan.Gui.FilterGUI;
+using Telrevex.FileDownloader;
+using Telrevex.Util;
 using Rendavan.Gui.FlowScreens;
 using Rendavan.Gui;
 using Rendavan.Gui.Util;
 using Rendavan.Environment;
-using Rendavan.Reboot;
 using Rendavan.Coreq;
 
 namespace Rendavan.CommandLine
@@ -713,7 +710,7 @@ namespace Rendavan.CommandLine
 				if( !ValidateArguments( arguments ) ) 
 					return;
 				//Show a new connection settings dialog box depending on whether user/password were entered
-				Tvt.ConnectionSettings.ConnectionSettings.ShowDialog =  false;
+				Telrevex.ConnectionSettings.ConnectionSettings.ShowDialog =  false;
 				SearchForUpdates();
 				// With no applicable updates, the no-results balloon's message loop blocks here.
 				// Execution continues only if the balloon is suppressed.

@@ -2,8 +2,8 @@ using System;
 using System.Collections;
 using System.Drawing;
 
-using Tvt.ConnectionSettings;
-using Tvt.Util.Log;
+using Telrevex.ConnectionSettings;
+using Telrevex.Util.Log;
 using Rendavan.Environment;
 using Rendavan.Nls;
 using Rendavan.Gui.Util;
@@ -16,7 +16,7 @@ namespace Rendavan.ConnectionSettings
 	/// calls to create or use GetConnectionSettings classes should be made from
 	/// instances of this base class.
 	/// </summary>
-	public class ConnectionSettings : Tvt.ConnectionSettings.IConnectionSettings
+	public class ConnectionSettings : Telrevex.ConnectionSettings.IConnectionSettings
 	{
 	  private static Icon icon = ResourceManager.Icon;
 	  
@@ -49,7 +49,7 @@ namespace Rendavan.ConnectionSettings
 	/// <summary>
 	/// If the CSMaxAttempts property cannot be parsed, the limit falls back to 3 attempts.
 	/// </summary>
-	public Tvt.ConnectionSettings.ConnectionSettingsBean GetConnectionForURL(string url) 
+	public Telrevex.ConnectionSettings.ConnectionSettingsBean GetConnectionForURL(string url) 
 	{ 
 	  ConnectionSettingsBean settings=null;
 	  try
@@ -74,7 +74,7 @@ namespace Rendavan.ConnectionSettings
 		if (settings==null)
 		{
 			logger.Logger.Log(Level.FINER,string.Format("Creating a new Connection Settings Bean instance to Host: {0}",uri.Host));
-			Tvt.ConnectionSettings.ConnectionSettings cs=new Tvt.ConnectionSettings.ConnectionSettings();
+			Telrevex.ConnectionSettings.ConnectionSettings cs=new Telrevex.ConnectionSettings.ConnectionSettings();
 			//Set the class properties
 			cs.Logger=logger.Logger;
 			cs.Owner=ResourceManager.MainFrame;
@@ -114,7 +114,7 @@ namespace Rendavan.ConnectionSettings
 	  {    
 		logger.Logger.Log(Level.SEVERE,"An error ocurred getting a connection settings bean: ",e);
 		if (e is System.NullReferenceException)
-             throw new Tvt.FileDownloader.ConnectException("An error ocurred trying to get a Connection Settings bean.");
+             throw new Telrevex.FileDownloader.ConnectException("An error ocurred trying to get a Connection Settings bean.");
 		else
 		  throw e;
 	  }

@@ -5,7 +5,7 @@ using Rendavan.Util.Log;
 using System.Windows.Forms;
 using Rendavan.Environment;
 using Rendavan.Coreq;
-using Tvt.FileDownloader;
+using Telrevex.FileDownloader;
 
 namespace Rendavan.Coreq
 {

@@ -4,14 +4,11 @@ namespace Rendavan.Coreq {
     using System.IO;
 
     using Rendavan.Beans;
-    using Rendavan.Gur.Beans;
     using Rendavan.Sdk.Event;
     using Rendavan.Engine;
-    using Tvt.XmlPackageProcessor;
+    using Telrevex.XmlPackageProcessor;
 
-    using Rendavan.Util.Config;
 	using Rendavan.Util.Log;
-	using Rendavan.Util.Config.Exceptions;
     
     /// <summary>
     /// This Processor detects coreq updates an coorrect the severity order
@@ -37,7 +34,7 @@ namespace Rendavan.Coreq {
                         update.Status = Rendavan.Beans.UpdateStatus.PICK_LIST;
                         DataBase.Instance.ChangeStatus(update, UpdateStatus.PICK_LIST);
                     } catch (System.Exception e) {
-                        rendavanLog.Logger.Log(Tvt.Util.Log.Level.WARNING, "Error changing update status: "+update.Id, e);
+                        rendavanLog.Logger.Log(Telrevex.Util.Log.Level.WARNING, "Error changing update status: "+update.Id, e);
                     }
                 }
             }
@@ -53,7 +50,7 @@ namespace Rendavan.Coreq {
                     update.Status = Rendavan.Beans.UpdateStatus.PICK_LIST;
                     DataBase.Instance.ChangeStatus(update, UpdateStatus.PICK_LIST);
                 } catch (System.Exception e) {
-                    rendavanLog.Logger.Log(Tvt.Util.Log.Level.WARNING, "Error changing update status: "+update.Id, e);
+                    rendavanLog.Logger.Log(Telrevex.Util.Log.Level.WARNING, "Error changing update status: "+update.Id, e);
                 }
             }
         }
@@ -126,7 +123,7 @@ namespace Rendavan.Coreq {
             // The coreqs are loaded and reordered first. Every later step works on this reordered
             // array and not on the caller's array.
             updates = coreqProcessor.ProcessUpdates(updates);
-            rendavanLog.Logger.Log(Tvt.Util.Log.Level.FINE, "Beginning Coreq process: Recieved "+updates.Length+"Updates");
+            rendavanLog.Logger.Log(Telrevex.Util.Log.Level.FINE, "Beginning Coreq process: Recieved "+updates.Length+"Updates");
 
             Update[] updatesAdded = null;
 
@@ -186,16 +183,16 @@ namespace Rendavan.Coreq {
 
                 currentStep = 5;
             
-                rendavanLog.Logger.Log(Tvt.Util.Log.Level.FINE, "Ending Coreq process: Return"+returnValue.Length+"Updates");
+                rendavanLog.Logger.Log(Telrevex.Util.Log.Level.FINE, "Ending Coreq process: Return"+returnValue.Length+"Updates");
                 
                 updatesAdded = returnValue;
             } catch (Exception e){
-                rendavanLog.Logger.Log(Tvt.Util.Log.Level.WARNING, "Error processing updates",e);
+                rendavanLog.Logger.Log(Telrevex.Util.Log.Level.WARNING, "Error processing updates",e);
                 // Any failure yields an empty list instead of an exception, so callers cannot tell
                 // an error from "nothing to install".
                 updatesAdded = new Update[0];
             }
-            rendavanLog.Logger.Log(Tvt.Util.Log.Level.FINE, "Ending Coreq process: Return"+updatesAdded.Length+"Updates");
+            rendavanLog.Logger.Log(Telrevex.Util.Log.Level.FINE, "Ending Coreq process: Return"+updatesAdded.Length+"Updates");
 
             return updatesAdded;
         }

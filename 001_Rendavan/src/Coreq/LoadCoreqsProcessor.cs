@@ -3,7 +3,6 @@ namespace Rendavan.Coreq {
 	using System.Collections;
   
     using Rendavan.Util.Log;
-    using Rendavan.Gur.Beans;
 	using Rendavan.Beans;
 
     /// <summary>

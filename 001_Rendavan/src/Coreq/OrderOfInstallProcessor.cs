@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Collections;
 using Rendavan.Util.Log;
-using Tvt.XmlPackageProcessor;
+using Telrevex.XmlPackageProcessor;
 using Rendavan.Beans;
 
 namespace Rendavan.Coreq {
@@ -11,16 +11,16 @@ namespace Rendavan.Coreq {
         private static RendavanLogger rendavanLog = RendavanLogger.Instance;
 
         protected override Update[] ProcessUpdatesImplementation(Update[] updates){
-            rendavanLog.Logger.Log(Tvt.Util.Log.Level.FINE, "Processing order of install");
+            rendavanLog.Logger.Log(Telrevex.Util.Log.Level.FINE, "Processing order of install");
 
             // Dependency order comes from the base processor. OrderListByReboot is not applied
             // here.
             Update[] updatesAdded = base.ProcessUpdatesImplementation(updates);
 
-            rendavanLog.Logger.Log(Tvt.Util.Log.Level.FINE, "Order of install process ended"); 
+            rendavanLog.Logger.Log(Telrevex.Util.Log.Level.FINE, "Order of install process ended"); 
             // Logs the input and the result side by side so that order changes can be compared.
-            rendavanLog.Logger.Log(Tvt.Util.Log.Level.FINE, "Updates received: "+updates.Length+"  "+GetUpdateListAsString(updates));
-            rendavanLog.Logger.Log(Tvt.Util.Log.Level.FINE, "Resulted order of install list: "+updatesAdded.Length+" "+GetUpdateListAsString(updatesAdded));
+            rendavanLog.Logger.Log(Telrevex.Util.Log.Level.FINE, "Updates received: "+updates.Length+"  "+GetUpdateListAsString(updates));
+            rendavanLog.Logger.Log(Telrevex.Util.Log.Level.FINE, "Resulted order of install list: "+updatesAdded.Length+" "+GetUpdateListAsString(updatesAdded));
             return updatesAdded;
         }
 
@@ -83,7 +83,7 @@ namespace Rendavan.Coreq {
             }
             // Sized from the group counts, so every placed update gets exactly one slot.
             orderList = new Update[rebootN.Count+rebootI.Count+rebootF.Count+rebootU.Count];
-            rendavanLog.Logger.Log(Tvt.Util.Log.Level.FINE, "Ordered list by reboot type : ");
+            rendavanLog.Logger.Log(Telrevex.Util.Log.Level.FINE, "Ordered list by reboot type : ");
             InsertArrayList(orderList, rebootN , 0);
             InsertArrayList(orderList, rebootF , rebootN.Count );
             InsertArrayList(orderList, rebootI , rebootN.Count + rebootF.Count);
@@ -103,7 +103,7 @@ namespace Rendavan.Coreq {
 				tlog = tlog + "\n" + "List position " + pos + " Update( id: " + update.Package.Id + " reboot type: " + ((update.Package.Reboot!=null) ? update.Package.Reboot.Type : RebootType.NO)+ ")" ;
                 updates[pos++] = update;
             }
-            rendavanLog.Logger.Log(Tvt.Util.Log.Level.FINE, tlog);
+            rendavanLog.Logger.Log(Telrevex.Util.Log.Level.FINE, tlog);
         }
     }
 }

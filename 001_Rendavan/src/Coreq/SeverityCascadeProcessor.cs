@@ -2,7 +2,6 @@ using System;
 
 using Rendavan.Util.Log;
 using Rendavan.Beans;
-using Rendavan.Gur.Beans;
 
 namespace Rendavan.Coreq {
     /// <summary>

@@ -58,19 +58,19 @@ namespace Rendavan.Egather {
 								// is shared by every caller.
 								return eParserMinimal;
 							} else {
-								logger.Logger.Log(Tvt.Util.Log.Level.FINE, "Running egather minimal.....");
+								logger.Logger.Log(Telrevex.Util.Log.Level.FINE, "Running egather minimal.....");
 								parser = eParserMinimal = eExecutor.ExecuteEgatherMinimal();
 							} break;
 						case EGATHER_COMPLETE:
 							if (eParser != null) {
 								return eParser;
 							} else {
-								logger.Logger.Log(Tvt.Util.Log.Level.FINE, "Running egather complete.....");
+								logger.Logger.Log(Telrevex.Util.Log.Level.FINE, "Running egather complete.....");
 								parser = eParser = eExecutor.ExecuteEgatherComplete();
 							} break;
 					}
 				} catch (Exception e) {
-					logger.Logger.Log(Tvt.Util.Log.Level.WARNING, "Unable to execute egather");
+					logger.Logger.Log(Telrevex.Util.Log.Level.WARNING, "Unable to execute egather");
 					// On failure nothing is cached, so the next call runs the gather again. "throw
 					// e" resets the stack trace.
 					throw e;

@@ -1,5 +1,5 @@
 using System;
-using Tvt.Util.Log;
+using Telrevex.Util.Log;
  
 namespace Rendavan.FileDownloader
 {
@@ -7,11 +7,11 @@ namespace Rendavan.FileDownloader
 	/// Chooses a downloader per file from its server path and tracks the one in progress so Stop
 	/// can cancel it from another thread.
 	/// </summary>
-	public class GeneralDownloader:Tvt.FileDownloader.IGeneralDownloader
+	public class GeneralDownloader:Telrevex.FileDownloader.IGeneralDownloader
 	{
 		#region IGeneralDownloader Members
 
-		public Tvt.UNC_Authenticator.IUncAuthenticator UncHandler
+		public Telrevex.UNC_Authenticator.IUncAuthenticator UncHandler
 		{
 			get {return unc;}
 			set {unc = value;}
@@ -34,7 +34,7 @@ namespace Rendavan.FileDownloader
 		/// settings object.
 		/// </summary>
 		private static Rendavan.ConnectionSettings.ConnectionSettings consettings = new Rendavan.ConnectionSettings.ConnectionSettings();
-		private Tvt.UNC_Authenticator.IUncAuthenticator unc = new Rendavan.UNC_Authenticator.RendavanUNCAuthenticator();
+		private Telrevex.UNC_Authenticator.IUncAuthenticator unc = new Rendavan.UNC_Authenticator.RendavanUNCAuthenticator();
 		private Rendavan.Util.Log.RendavanLogger logger = null;
 
 		public GeneralDownloader()
@@ -46,11 +46,11 @@ namespace Rendavan.FileDownloader
 		/// Accepts its arguments but ignores all of them and always reports success; configuration
 		/// comes from the fields set up at construction.
 		/// </summary>
-		public bool Initialize(Tvt.ConnectionSettings.IConnectionSettings isetting,
-			Tvt.Util.Log.ILogger logger,string[] pkgDomains,string httpsBlockSize,
+		public bool Initialize(Telrevex.ConnectionSettings.IConnectionSettings isetting,
+			Telrevex.Util.Log.ILogger logger,string[] pkgDomains,string httpsBlockSize,
 			string httpsRetryLimit, string httpsRetryWaitTime, string httpsAgent,
 			string localBlockSize,
-			Tvt.UNC_Authenticator.IUncAuthenticator iunc)
+			Telrevex.UNC_Authenticator.IUncAuthenticator iunc)
 		{
 			return true;
 		}
@@ -71,8 +71,8 @@ namespace Rendavan.FileDownloader
 			{
 				Uri _u =new Uri(url);
 
-				if (!Tvt.Util.StringUtilities.Compare(_u.Scheme,Uri.UriSchemeHttps,true) && 
-					!Tvt.Util.StringUtilities.Compare(_u.Scheme,Uri.UriSchemeHttp,true)) 
+				if (!Telrevex.Util.StringUtilities.Compare(_u.Scheme,Uri.UriSchemeHttps,true) && 
+					!Telrevex.Util.StringUtilities.Compare(_u.Scheme,Uri.UriSchemeHttp,true)) 
 					return false;
 			}
 			catch
@@ -82,13 +82,13 @@ namespace Rendavan.FileDownloader
 			return true;
 		}
 
-		public bool Download(Tvt.FileDownloader.FileToDownloadBean bean)
+		public bool Download(Telrevex.FileDownloader.FileToDownloadBean bean)
 		{
 			return Download (bean, null);
 		}
 
-		public bool Download(Tvt.FileDownloader.FileToDownloadBean bean,
-			Tvt.FileDownloader.downloadingDelegate downDelegate)
+		public bool Download(Telrevex.FileDownloader.FileToDownloadBean bean,
+			Telrevex.FileDownloader.downloadingDelegate downDelegate)
 		{
 			// A null bean also enters this branch, and building the message then dereferences it,
 			// so a null bean surfaces as a NullReferenceException from that expression rather than
@@ -121,15 +121,15 @@ namespace Rendavan.FileDownloader
 				// Every connection, proxy, UNC or certificate failure is collapsed into one
 				// ConnectException for callers; any other error is only logged and reported as
 				// false.
-				if( e is Tvt.FileDownloader.ConnectException                 ||
-				    e is Tvt.ConnectionSettings.AutoScriptEvaluationException ||
-				    e is Tvt.UNC_Authenticator.ConnectionFailureException     ||
-				    e is Tvt.ConnectionSettings.ProxyAuthenticationException  ||
-				    e is Tvt.ConnectionSettings.ProxyAuthenticationCanceledException ||
-				    e is Tvt.ConnectionSettings.SocksConnectionException ||
-				    e is Tvt.ConnectionSettings.ProxyConnectionException ||
-				    e is Tvt.FileDownloader.CertificateValidationException )
-					throw new Tvt.FileDownloader.ConnectException("Failed to connect to SUPPORTCENTER Repository.");
+				if( e is Telrevex.FileDownloader.ConnectException                 ||
+				    e is Telrevex.ConnectionSettings.AutoScriptEvaluationException ||
+				    e is Telrevex.UNC_Authenticator.ConnectionFailureException     ||
+				    e is Telrevex.ConnectionSettings.ProxyAuthenticationException  ||
+				    e is Telrevex.ConnectionSettings.ProxyAuthenticationCanceledException ||
+				    e is Telrevex.ConnectionSettings.SocksConnectionException ||
+				    e is Telrevex.ConnectionSettings.ProxyConnectionException ||
+				    e is Telrevex.FileDownloader.CertificateValidationException )
+					throw new Telrevex.FileDownloader.ConnectException("Failed to connect to SUPPORTCENTER Repository.");
 				else
 				{
 					Logger.Info("Some error occurred in download module : ",e);
@@ -157,14 +157,14 @@ namespace Rendavan.FileDownloader
 		{
 			if(IsHttpsProtocol(info.Bean.ServerPath))
 			{
-				Tvt.ConnectionSettings.ConnectionSettingsBean conn = ConnectHandler.GetConnectionForURL(info.Bean.ServerPath);
+				Telrevex.ConnectionSettings.ConnectionSettingsBean conn = ConnectHandler.GetConnectionForURL(info.Bean.ServerPath);
 				switch (conn.ConnectionType)
 				{
-					case  Tvt.ConnectionSettings.CONNECTION_TYPE.PROXY_AUTOSCRIPT :
-					case  Tvt.ConnectionSettings.CONNECTION_TYPE.PROXY_CONFIGPROXY :
+					case  Telrevex.ConnectionSettings.CONNECTION_TYPE.PROXY_AUTOSCRIPT :
+					case  Telrevex.ConnectionSettings.CONNECTION_TYPE.PROXY_CONFIGPROXY :
 						return new HttpsDownload(conn);
 
-					case  Tvt.ConnectionSettings.CONNECTION_TYPE.SOCKS_CONFIGPROXY :
+					case  Telrevex.ConnectionSettings.CONNECTION_TYPE.SOCKS_CONFIGPROXY :
 						return new SocksDownload(conn);
 					// Any connection type other than the two proxy kinds and SOCKS is rejected
 					// here, before a download starts.
@@ -178,7 +178,7 @@ namespace Rendavan.FileDownloader
 
 		#endregion // IGeneralDownloader Members
 
-		public static Tvt.FileDownloader.FileToDownloadBean Download(string ServerPath,string LocalPath, out bool success)
+		public static Telrevex.FileDownloader.FileToDownloadBean Download(string ServerPath,string LocalPath, out bool success)
 		{
 			return Download (ServerPath,LocalPath,string.Empty,0,out success);
 		}
@@ -187,9 +187,9 @@ namespace Rendavan.FileDownloader
 		/// Success is read from the bean's Status rather than from the return value, so only a
 		/// status of FAILED counts as failure.
 		/// </summary>
-		public static Tvt.FileDownloader.FileToDownloadBean Download(string ServerPath,string LocalPath, string CRC, long size, out bool success)
+		public static Telrevex.FileDownloader.FileToDownloadBean Download(string ServerPath,string LocalPath, string CRC, long size, out bool success)
 		{
-			Tvt.FileDownloader.FileToDownloadBean spb = new Tvt.FileDownloader.FileToDownloadBean();
+			Telrevex.FileDownloader.FileToDownloadBean spb = new Telrevex.FileDownloader.FileToDownloadBean();
 			spb.RepositoryLocation=System.IO.Path.GetDirectoryName(ServerPath);
 			spb.ServerPath=ServerPath;
 			spb.LocalPath=LocalPath;
@@ -199,14 +199,14 @@ namespace Rendavan.FileDownloader
 			gd.Download(spb);
 			// A download that returned false without setting FAILED on the bean is still reported
 			// as a success.
-			success=(spb.Status==Tvt.FileDownloader.DownloadStatus.FAILED)?false:true;
+			success=(spb.Status==Telrevex.FileDownloader.DownloadStatus.FAILED)?false:true;
 			return spb;
 		}
 
 		[STAThread]
 		static void Main()
 		{
-			Tvt.FileDownloader.FileToDownloadBean _fd = new Tvt.FileDownloader.FileToDownloadBean();
+			Telrevex.FileDownloader.FileToDownloadBean _fd = new Telrevex.FileDownloader.FileToDownloadBean();
 
 			_fd.ServerPath = "https://downloads.example/pub/mobiles/7avu43ww.exe";
 			_fd.LocalPath = @"c:\local\7avu43ww.exe";

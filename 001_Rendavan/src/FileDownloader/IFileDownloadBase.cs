@@ -9,6 +9,6 @@ namespace Rendavan.FileDownloader
 		/// <summary>
 		/// The delegate receives download progress for fileInfo.
 		/// </summary>
-		void StartDownload(FileDownloadInfo fileInfo, Tvt.FileDownloader.downloadingDelegate downDelegate);
+		void StartDownload(FileDownloadInfo fileInfo, Telrevex.FileDownloader.downloadingDelegate downDelegate);
 	}
 }

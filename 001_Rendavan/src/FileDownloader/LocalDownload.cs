@@ -1,12 +1,9 @@
 using System;
 using System.IO;
-using Tvt.Authenticator;
-using Tvt.ConstStringValues;
 using Rendavan.Util.Log;
-using Tvt.FileDownloader;
-using Tvt.UNC_Authenticator;
+using Telrevex.FileDownloader;
+using Telrevex.UNC_Authenticator;
 using Rendavan.Environment;
-using Rendavan.Io;
 
 namespace Rendavan.FileDownloader
 {

@@ -2,14 +2,10 @@ using System;
 using System.Net;
 using System.Collections;
 using System.Security.Cryptography;
-using Tvt.Authenticator;
 using Rendavan.Util.Log;
-using Tvt.FileDownloader;
-using Tvt.ConstStringValues;
-using Tvt.SSLCertificateValidator;
+using Telrevex.FileDownloader;
 using Rendavan.Environment;
-using Tvt.ConnectionSettings;
-using Rendavan.Io;
+using Telrevex.ConnectionSettings;
 
 namespace Rendavan.FileDownloader
 {

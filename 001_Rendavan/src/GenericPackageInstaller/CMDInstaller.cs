@@ -45,7 +45,7 @@ namespace Rendavan.GenericPackageInstaller
 						retValue = FILE_NOT_FOUND;
 					}
 
-					logger.Logger.Log(Tvt.Util.Log.Level.INFO, String.Format("Update {0} is being install using Windows Service", update.Title));
+					logger.Logger.Log(Telrevex.Util.Log.Level.INFO, String.Format("Update {0} is being install using Windows Service", update.Title));
 					if (update.RepositoryType == Rendavan.Beans.RepositoryTypes.PRELOAD)
 						output = Rendavan.Engine.WindowsServiceInstaller.ExecuteCommand(update.ServerURL, this.cmd, this.args);
 					else
@@ -53,7 +53,7 @@ namespace Rendavan.GenericPackageInstaller
 				}
 				catch (Exception e)
 				{
-					logger.Logger.Log(Tvt.Util.Log.Level.WARN, String.Format("An error ocurred trying to install {0} update", update.Title));
+					logger.Logger.Log(Telrevex.Util.Log.Level.WARN, String.Format("An error ocurred trying to install {0} update", update.Title));
 				}
 				finally
 				{
@@ -63,7 +63,7 @@ namespace Rendavan.GenericPackageInstaller
 				//The global variable output is the returned code value from the command,
 				// tge expectedReturnCode is the RC value expected by the engine, that means if they are not equal, the installation is FAIL
 				retValue = (output == ic.RC) ? true : false;
-				logger.Logger.Log(Tvt.Util.Log.Level.INFO, String.Format("Expected return code: " + ic.RC + ", Installation return code: " + output + ""));
+				logger.Logger.Log(Telrevex.Util.Log.Level.INFO, String.Format("Expected return code: " + ic.RC + ", Installation return code: " + output + ""));
 
 				return retValue;
 			}

@@ -42,7 +42,7 @@ namespace Rendavan.GenericPackageInstaller
 
 				this.update = update;
 
-				logger.Logger.Log(Tvt.Util.Log.Level.INFO, string.Format("Update Local Directory: {0}", update.LocalPath));
+				logger.Logger.Log(Telrevex.Util.Log.Level.INFO, string.Format("Update Local Directory: {0}", update.LocalPath));
 
 				isAdiminstrator = this.IsAdministrator();
 			}
@@ -72,7 +72,7 @@ namespace Rendavan.GenericPackageInstaller
 			{
 				progress = 50;
 				if (extractCommand == null || extractCommand.Length == 0)
-					logger.Logger.Log(Tvt.Util.Log.Level.INFO, string.Format("Extract command {0} do not exist", extractCommand));
+					logger.Logger.Log(Telrevex.Util.Log.Level.INFO, string.Format("Extract command {0} do not exist", extractCommand));
 				else
 				{
 					string args = "";
@@ -84,15 +84,15 @@ namespace Rendavan.GenericPackageInstaller
 						GetCmdArgs(extractCommand, ref cmd, ref args);
 						if (!FileExist(cmd))
 						{
-							logger.Logger.Log(Tvt.Util.Log.Level.WARN, string.Format("File {0} not found",cmd));
+							logger.Logger.Log(Telrevex.Util.Log.Level.WARN, string.Format("File {0} not found",cmd));
 							throw new System.IO.FileNotFoundException("File not found");
 						}
 						Rendavan.Engine.WindowsServiceInstaller.ExecuteCommand(update.LocalPath, cmd, args);
-						logger.Logger.Log(Tvt.Util.Log.Level.INFO, string.Format("{0} Extract command was executed sucessfully in {1} update", extractCommand, update.Title));
+						logger.Logger.Log(Telrevex.Util.Log.Level.INFO, string.Format("{0} Extract command was executed sucessfully in {1} update", extractCommand, update.Title));
 					}
 					catch (Exception e1)
 					{
-						logger.Logger.Log(Tvt.Util.Log.Level.ERROR, string.Format("An error ocurred extracting {0} command", extractCommand));
+						logger.Logger.Log(Telrevex.Util.Log.Level.ERROR, string.Format("An error ocurred extracting {0} command", extractCommand));
 					}
 				}
 			}
@@ -156,7 +156,7 @@ namespace Rendavan.GenericPackageInstaller
 				}
 				catch (Exception eisa)
 				{
-					logger.Logger.Log(Tvt.Util.Log.Level.WARN,"Error ocurred in IsAdminstrator method, isAdmin is set to false");
+					logger.Logger.Log(Telrevex.Util.Log.Level.WARN,"Error ocurred in IsAdminstrator method, isAdmin is set to false");
 				}
 				return _isAdmin;
 			}

@@ -1,5 +1,5 @@
 using System;
-using Tvt.XmlPackageProcessor;
+using Telrevex.XmlPackageProcessor;
 namespace Rendavan.GenericPackageInstaller
 {
 	public class ExtractCommandExecutionExeption:ApplicationException

@@ -57,7 +57,7 @@ namespace Rendavan.GenericPackageInstaller
 					infFilePath = ic.InfFile;
 				if (!GenericPackageInstaller.FileExist(ic.InfFile))
 				{
-					logger.Logger.Log(Tvt.Util.Log.Level.INFO, string.Format("File {0} do not exist", ic.InfFile));
+					logger.Logger.Log(Telrevex.Util.Log.Level.INFO, string.Format("File {0} do not exist", ic.InfFile));
 					retValue = FILE_NOT_FOUND;
 				}
 				else
@@ -72,16 +72,16 @@ namespace Rendavan.GenericPackageInstaller
 						logger.Info(String.Format("Installing {0} update with hardware id: {1}", update.Title, id));
 
 						//do not invoke INF class with infFilePath, containing it with "%PACKAGEPATH%"
-						logger.Logger.Log(Tvt.Util.Log.Level.VERBOSE, "Values to use for the INF installation (the windows service is required)-> " + "INF path: " + ic.InfFile + ", HardwareID: " + id);
+						logger.Logger.Log(Telrevex.Util.Log.Level.VERBOSE, "Values to use for the INF installation (the windows service is required)-> " + "INF path: " + ic.InfFile + ", HardwareID: " + id);
 						// ExecuteInf signals success with any nonzero result, the reverse of a
 						// process exit code.
 						if (WindowsServiceInstaller.ExecuteInf(EnvironmentManager.InstallDirectory, ic.InfFile, id) != 0)
 						{
 							retValue = true;
-							logger.Logger.Log(Tvt.Util.Log.Level.INFO, String.Format("{0}update with hardware ID {1} was installed succesfully under windows service", update.Title, id));
+							logger.Logger.Log(Telrevex.Util.Log.Level.INFO, String.Format("{0}update with hardware ID {1} was installed succesfully under windows service", update.Title, id));
 							break;
 						}
-						logger.Logger.Log(Tvt.Util.Log.Level.WARN, String.Format("{0} update installation failed with hardware id {1}", update.Title, id));
+						logger.Logger.Log(Telrevex.Util.Log.Level.WARN, String.Format("{0} update installation failed with hardware id {1}", update.Title, id));
 					}
 					//if the unit is not suporrted not found driver in the version with that hardware ID
 					//Try INF installation by each compatibleID in the update
@@ -93,17 +93,17 @@ namespace Rendavan.GenericPackageInstaller
 							if (WindowsServiceInstaller.ExecuteInfByCompatibleID(EnvironmentManager.InstallDirectory, ic.InfFile, id) != 0)
 							{
 								retValue = true;
-								logger.Logger.Log(Tvt.Util.Log.Level.INFO, String.Format("{0}update with compatible hardware ID {1} was installed succesfully under windows service", update.Title, id));
+								logger.Logger.Log(Telrevex.Util.Log.Level.INFO, String.Format("{0}update with compatible hardware ID {1} was installed succesfully under windows service", update.Title, id));
 								break;
 							}
-							logger.Logger.Log(Tvt.Util.Log.Level.WARN, String.Format("{0} update installation failed with hardware id {1}", update.Title, id));
+							logger.Logger.Log(Telrevex.Util.Log.Level.WARN, String.Format("{0} update installation failed with hardware id {1}", update.Title, id));
 						}
 					}
 				}
 			}
 			catch (Exception e)
 			{
-				logger.Logger.Log(Tvt.Util.Log.Level.WARN, String.Format("An error ocurred trying to install {0} update", update.Title));
+				logger.Logger.Log(Telrevex.Util.Log.Level.WARN, String.Format("An error ocurred trying to install {0} update", update.Title));
 			}
 			finally
 			{

@@ -165,7 +165,7 @@ namespace Rendavan.Gui
         // when the vendor is unknown, is kept; a longer one on THINK or EVRITRA is cut to its
         // first 7 characters ("ABCDEFGHI" becomes "ABCDEFG"); anything else, including shorter
         // input, is stored unchanged.
-        if (mtm.Length == 7 || systemVendor == Tools.Vendor.UNKNOWN)
+        if (mtm.Length == 7 || systemVendor == Tools.Vendor.INVALID)
           environment.MTM = mtm;
         else if(mtm.Length > 7 && (systemVendor==Tools.Vendor.THINK || systemVendor==Tools.Vendor.EVRITRA))
           environment.MTM = mtm.Substring(0, 7);

@@ -6,7 +6,7 @@ using Rendavan.Environment;
 using System.Management;
 using Microsoft.Win32;
 using Rendavan.Util.Log;
-using Versioning = Tvt.Util.Wildcard;
+using Versioning = Telrevex.Util.Wildcard;
 
 namespace Rendavan.Gur
 {

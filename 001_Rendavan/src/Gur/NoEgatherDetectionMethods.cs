@@ -6,7 +6,6 @@ using Rendavan.Util.Log;
 using Telrevex.Util.Log;
 using Rendavan.Engine;
 using Rendavan.Util;
-using Rendavan.Data;
 
 namespace Rendavan.Gur
 {
@@ -43,7 +42,7 @@ namespace Rendavan.Gur
 			{
 				// The working directory is the process's current directory, not the executable's
 				// folder.
-				returnCode =  WindowsServiceInstaller.ExecuteCommand(Environment.CurrentDirectory, cmd , args);
+				returnCode =  WindowsServiceInstaller.ExecuteCommand(System.Environment.CurrentDirectory, cmd , args);
 				result = returnCode == expectedReturnCode;
 			}
 			catch(Exception e )

@@ -195,13 +195,13 @@ namespace Rendavan.Gur
 			{
 				case 0:
 				case 1:
-					sonStr.Append(spaces + "-" + this.Id + "(" + this.Eval + ")" + Environment.NewLine );
+					sonStr.Append(spaces + "-" + this.Id + "(" + this.Eval + ")" + System.Environment.NewLine );
 					break;
 				case 2:
-					sonStr.Append(spaces + "-" + this.Id + "(" + this.Eval + "), " + this.NodeValue + Environment.NewLine );
+					sonStr.Append(spaces + "-" + this.Id + "(" + this.Eval + "), " + this.NodeValue + System.Environment.NewLine );
 					break;
 				case 3:
-					sonStr.Append(spaces + "-" + this.Id + "(" + this.Eval + "), " + this.NodeValue + ", " + this.NodePath + Environment.NewLine );
+					sonStr.Append(spaces + "-" + this.Id + "(" + this.Eval + "), " + this.NodeValue + ", " + this.NodePath + System.Environment.NewLine );
 					break;
 			}
 			

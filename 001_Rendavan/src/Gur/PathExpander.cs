@@ -284,8 +284,8 @@ namespace Rendavan.Gur
             {
                 // An absent value (null) or a read error both give an empty string, so the token
                 // vanishes from the rebuilt path.
-                retValue = Tvt.Util.RegistryUtilities.ReadSZ(
-                    Tvt.Util.RegistryUtilities.REGUTIL_KEYS.HKLM, 
+                retValue = Telrevex.Util.RegistryUtilities.ReadSZ(
+                    Telrevex.Util.RegistryUtilities.REGUTIL_KEYS.HKLM, 
                     SYSTEM_VARIABLES_REGISTRY_PATH, 
                     variableName);
 

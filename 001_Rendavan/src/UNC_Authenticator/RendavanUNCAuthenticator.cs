@@ -7,7 +7,6 @@ using Rendavan.Engine;
 using Rendavan.Gui.Util;
 using Telrevex.UNC_Authenticator;
 using Telrevex.Util.Log;
-using Rendavan.Node.Common;
 using Rendavan.Util.Log;
 
 namespace Rendavan.UNC_Authenticator

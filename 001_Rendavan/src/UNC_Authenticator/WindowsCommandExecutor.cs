@@ -1,7 +1,5 @@
 using System;
 using Rendavan.Engine;
-using Rendavan.Engine.Bl;
-using Rendavan.Engine.Dl;
 using Rendavan.Environment;
 using Telrevex.UNC_Authenticator;
 

@@ -484,7 +484,7 @@ namespace Rendavan.Util
 			w.WriteLine(String.Format("{0, -25}{1}" , "The ValueName is: " , valueName));
 			if(VersionUtilities.GetVersionByReg(keyName , valueName , wowRedirection , strVersion))
 				w.WriteLine(String.Format("{0, -25}{1}" , "The Version is: " , strVersion.ToString()));
-			w.WriteLine(String.Format("{0,-50}" , "==========================================" + Environment.NewLine));
+			w.WriteLine(String.Format("{0,-50}" , "==========================================" + System.Environment.NewLine));
 			strVersion.Remove(0 ,strVersion.Length);
 
 
@@ -499,7 +499,7 @@ namespace Rendavan.Util
 			w.WriteLine(String.Format("{0, -25}{1}" , "The ValueName is: " , valueName));
 			if(VersionUtilities.GetVersionByReg(keyName , valueName , wowRedirection , strVersion ))
 				w.WriteLine(String.Format("{0, -25}{1}" , "The Version is: " , strVersion.ToString()));
-			w.WriteLine(String.Format("{0,-50}" , "==========================================" + Environment.NewLine));
+			w.WriteLine(String.Format("{0,-50}" , "==========================================" + System.Environment.NewLine));
 			strVersion.Remove(0 ,strVersion.Length);
 
 
@@ -514,7 +514,7 @@ namespace Rendavan.Util
 			w.WriteLine(String.Format("{0, -25}{1}" , "The ValueName is: " , valueName));
 			if(VersionUtilities.GetVersionByReg(keyName , valueName , wowRedirection , strVersion))
 				w.WriteLine(String.Format("{0, -25}{1}" , "The Version is: " , strVersion.ToString()));
-			w.WriteLine(String.Format("{0,-50}" , "==========================================" + Environment.NewLine));
+			w.WriteLine(String.Format("{0,-50}" , "==========================================" + System.Environment.NewLine));
 			strVersion.Remove(0 ,strVersion.Length);
 
 			//Case 4:  Use the Software->Lotus
@@ -528,7 +528,7 @@ namespace Rendavan.Util
 			w.WriteLine(String.Format("{0, -25}{1}" , "The ValueName is: " , valueName));
 			if(VersionUtilities.GetVersionByReg(keyName , valueName , wowRedirection , strVersion))
 				w.WriteLine(String.Format("{0, -25}{1}" , "The Version is: " , strVersion.ToString()));
-			w.WriteLine(String.Format("{0,-50}" , "==========================================" + Environment.NewLine));
+			w.WriteLine(String.Format("{0,-50}" , "==========================================" + System.Environment.NewLine));
 			strVersion.Remove(0 ,strVersion.Length);
 
 
@@ -545,7 +545,7 @@ namespace Rendavan.Util
 			w.WriteLine(String.Format("{0, -25}{1}" , "The File Path is: " , fileName));
 			if(VersionUtilities.GetVersionByFile( wowRedirection , fileName , strVersion))
 				w.WriteLine(String.Format("{0, -25}{1}" , "The Version is: " , strVersion.ToString()));
-			w.WriteLine(String.Format("{0,-50}" , "==========================================" + Environment.NewLine));
+			w.WriteLine(String.Format("{0,-50}" , "==========================================" + System.Environment.NewLine));
 			strVersion.Remove(0 ,strVersion.Length);
 
 
@@ -558,7 +558,7 @@ namespace Rendavan.Util
 			w.WriteLine(String.Format("{0, -25}{1}" , "The File Path is: " , fileName));
 			if(VersionUtilities.GetVersionByFile( wowRedirection , fileName , strVersion))
 				w.WriteLine(String.Format("{0, -25}{1}" , "The Version is: " , strVersion.ToString()));
-			w.WriteLine(String.Format("{0,-50}" , "==========================================" + Environment.NewLine));
+			w.WriteLine(String.Format("{0,-50}" , "==========================================" + System.Environment.NewLine));
 			strVersion.Remove(0 ,strVersion.Length);
 
 
@@ -571,7 +571,7 @@ namespace Rendavan.Util
 			w.WriteLine(String.Format("{0, -25}{1}" , "The File Path is: " , fileName));
 			if(VersionUtilities.GetVersionByFile( wowRedirection , fileName , strVersion))
 				w.WriteLine(String.Format("{0, -25}{1}" , "The Version is: " , strVersion.ToString()));
-			w.WriteLine(String.Format("{0,-50}" , "==========================================" + Environment.NewLine));
+			w.WriteLine(String.Format("{0,-50}" , "==========================================" + System.Environment.NewLine));
 			strVersion.Remove(0 ,strVersion.Length);
 
 
@@ -584,7 +584,7 @@ namespace Rendavan.Util
 			w.WriteLine(String.Format("{0, -25}{1}" , "The File Path is: " , fileName));
 			if(VersionUtilities.GetVersionByFile( wowRedirection , fileName , strVersion))
 				w.WriteLine(String.Format("{0, -25}{1}" , "The Version is: " , strVersion.ToString()));
-			w.WriteLine(String.Format("{0,-50}" , "==========================================" + Environment.NewLine));
+			w.WriteLine(String.Format("{0,-50}" , "==========================================" + System.Environment.NewLine));
 			strVersion.Remove(0 ,strVersion.Length);
 
 
@@ -597,7 +597,7 @@ namespace Rendavan.Util
 			w.WriteLine(String.Format("{0, -25}{1}" , "The File Path is: " , fileName));
 			if(VersionUtilities.GetVersionByFile( wowRedirection , fileName , strVersion))
 				w.WriteLine(String.Format("{0, -25}{1}" , "The Version is: " , strVersion.ToString()));
-			w.WriteLine(String.Format("{0,-50}" , "==========================================" + Environment.NewLine));
+			w.WriteLine(String.Format("{0,-50}" , "==========================================" + System.Environment.NewLine));
 			strVersion.Remove(0 ,strVersion.Length);
 
 
@@ -613,7 +613,7 @@ namespace Rendavan.Util
 			w.WriteLine(String.Format("{0, -25}{1}" , "The PNPID is: " , pnpId));
 			if(VersionUtilities.GetVersionByPnPID( pnpId , strVersion))
 				w.WriteLine(String.Format("{0, -25}{1}" , "The Version is: " , strVersion.ToString()));
-			w.WriteLine(String.Format("{0,-50}" , "==========================================" + Environment.NewLine));
+			w.WriteLine(String.Format("{0,-50}" , "==========================================" + System.Environment.NewLine));
 			strVersion.Remove(0 ,strVersion.Length);
 
 
@@ -625,7 +625,7 @@ namespace Rendavan.Util
 			w.WriteLine(String.Format("{0, -25}{1}" , "The PNPID is: " , pnpId));
 			if(VersionUtilities.GetVersionByPnPID( pnpId , strVersion))
 				w.WriteLine(String.Format("{0, -25}{1}" , "The Version is: " , strVersion.ToString()));
-			w.WriteLine(String.Format("{0,-50}" , "==========================================" + Environment.NewLine));
+			w.WriteLine(String.Format("{0,-50}" , "==========================================" + System.Environment.NewLine));
 			strVersion.Remove(0 ,strVersion.Length);
 
 
@@ -637,7 +637,7 @@ namespace Rendavan.Util
 			w.WriteLine(String.Format("{0, -25}{1}" , "The PNPID is: " , pnpId));
 			if(VersionUtilities.GetVersionByPnPID( pnpId , strVersion))
 				w.WriteLine(String.Format("{0, -25}{1}" , "The Version is: " , strVersion.ToString()));
-			w.WriteLine(String.Format("{0,-50}" , "==========================================" + Environment.NewLine));
+			w.WriteLine(String.Format("{0,-50}" , "==========================================" + System.Environment.NewLine));
 
 			System.Console.Read();
 

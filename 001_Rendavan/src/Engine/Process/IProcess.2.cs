@@ -2,7 +2,7 @@ using Rendavan.Sdk.Event;
 
 namespace Rendavan.Engine.Process
 {
-	public interface IProcess
+	public partial interface IProcess
 	{
 		// accessor to the IEvent used for updating progresses
 		IEvent progress{ get; }

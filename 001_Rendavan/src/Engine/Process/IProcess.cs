@@ -5,7 +5,7 @@ namespace Rendavan.Engine.Process
 	/// <summary>
 	/// Interface for abstract class AbstractProcess
     /// </summary>
-    public interface IProcess
+    public partial interface IProcess
     {
     }
 }

@@ -10,8 +10,6 @@ using Rendavan.Gur.Exceptions;
 using Rendavan.Util.Log;
 
 using Rendavan.Sdk.Event;
-using Rendavan.WebClient;
-using Telrevex.Util.Registry;
 using Telrevex.Util.Log;
 
 

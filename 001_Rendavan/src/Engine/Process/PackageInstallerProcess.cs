@@ -7,16 +7,13 @@ using Rendavan.Engine.DataBaseExceptions;
 using Rendavan.GenericPackageInstaller;
 using Rendavan.Gur;
 using Rendavan.Gur.Exceptions;
-using Rendavan.Configuration.Manager;
 
 using Rendavan.Util.Log;
 using Rendavan.Egather;
 using Rendavan.Environment;
-using Telrevex.Util.Registry;
 using Telrevex.Util.Log;
 using Telrevex.XmlPackageProcessor;
 using Rendavan.Coreq;
-using Rendavan.Util.RebootService;
 
 
 using Rendavan.Sdk.Event;

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using Rendavan.Utility;
 using Rendavan.Gui;
 using Rendavan.Gui.Util;
 

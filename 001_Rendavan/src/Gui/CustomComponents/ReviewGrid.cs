@@ -3,7 +3,6 @@ using System.Collections;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Rendavan.Util.Debug;
 using Rendavan.Util.Log;
 
 using Rendavan.Beans;

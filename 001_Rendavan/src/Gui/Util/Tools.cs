@@ -164,7 +164,7 @@ namespace Rendavan.Gui.Util
                     {
 						if(!update.Package.Hide) i++;
                         // Only successful installs can require an immediate reboot.
-                        if (update.Package.Reboot != null && update.Package.Reboot.Type == Tvt.XmlPackageProcessor.RebootType.Immediately) reboot = true;
+                        if (update.Package.Reboot != null && update.Package.Reboot.Type == Telrevex.XmlPackageProcessor.RebootType.Immediately) reboot = true;
                     }
 					else if(update.Status.Equals(UpdateStatus.INSTALL_FAILED))
 					{
