@@ -1,0 +1,178 @@
+// Stand-in for the maker's connection-settings library (Telrevex.ConnectionSettings), written
+// from its callers: finds how to reach a URL and asks for proxy credentials when the proxy wants
+// them. The proxy comes from the https_proxy environment variable (http://host:port for an HTTP
+// proxy, socks5://host:port for a SOCKS server); without it the connection is direct.
+using System;
+using System.Drawing;
+using System.Net;
+using System.Net.Sockets;
+using System.Windows.Forms;
+using Telrevex.Util.Log;
+
+namespace Telrevex.ConnectionSettings
+{
+	/// <summary>
+	/// Gives the connection bean for a URL, testing the proxy and asking for its credentials in a
+	/// dialog, at most MaxFail times.
+	/// </summary>
+	public class ConnectionSettings : IConnectionSettings
+	{
+		private static bool showDialog = true;
+		private ILogger logger;
+		private IWin32Window owner;
+		private Icon dialogIcon;
+		private string dialogTitle = "Connection settings";
+		private string dialogHeading = "The proxy server needs a user name and password.";
+		private string dialogUser = "User";
+		private string dialogPassword = "Password";
+		private string dialogSavePassword = "Save password";
+		private string dialogOk = "OK";
+		private string dialogCancel = "Cancel";
+		private int maxFail = 3;
+		private string user = "";
+		private string password = "";
+		private string userAgent;
+
+		/// <summary>
+		/// False where no window may be shown (command line); a proxy that wants credentials then
+		/// fails at once.
+		/// </summary>
+		public static bool ShowDialog
+		{
+			set { showDialog = value; }
+		}
+
+		public ILogger Logger { set { logger = value; } }
+		public IWin32Window Owner { set { owner = value; } }
+		public Icon DialogIcon { set { dialogIcon = value; } }
+		public string DialogTitle { set { dialogTitle = value; } }
+		public string DialogHeading { set { dialogHeading = value; } }
+		public string DialogUser { set { dialogUser = value; } }
+		public string DialogPassword { set { dialogPassword = value; } }
+		public string DialogSavePassword { set { dialogSavePassword = value; } }
+		public string DialogOk { set { dialogOk = value; } }
+		public string DialogCancel { set { dialogCancel = value; } }
+		public int MaxFail { set { maxFail = value; } }
+		public string User { set { user = value; } }
+		public string Password { set { password = value; } }
+		public string UserAgent { set { userAgent = value; } }
+
+		public ConnectionSettingsBean GetConnectionForURL(string url)
+		{
+			ConnectionSettingsBean bean = new ConnectionSettingsBean();
+			bean.User = user;
+			bean.Password = password;
+			string proxy = System.Environment.GetEnvironmentVariable("https_proxy");
+			if (proxy == null || proxy == string.Empty)
+				proxy = System.Environment.GetEnvironmentVariable("HTTPS_PROXY");
+			if (proxy == null || proxy == string.Empty)
+			{
+				Log("Direct connection to " + url);
+				return bean;
+			}
+			Uri proxyUri = new Uri(proxy);
+			bean.ProxyHost = proxyUri.Host;
+			bean.ProxyPort = proxyUri.Port;
+			if (proxyUri.Scheme.StartsWith("socks"))
+			{
+				bean.ConnectionType = CONNECTION_TYPE.SOCKS_CONFIGPROXY;
+				try
+				{
+					new TcpClient(bean.ProxyHost, bean.ProxyPort).Close();
+				}
+				catch (SocketException e)
+				{
+					throw new SocksConnectionException("The SOCKS server " + proxy + " cannot be reached.", e);
+				}
+				Log("SOCKS server " + proxy + " for " + url);
+				return bean;
+			}
+			for (int fail = 0; !ProxyAccepts(url, bean); fail++)
+			{
+				if (!showDialog || fail >= maxFail)
+					throw new ProxyAuthenticationException("The proxy server " + proxy + " refused the credentials.");
+				AskCredentials(bean);
+			}
+			Log("Proxy server " + proxy + " for " + url);
+			return bean;
+		}
+
+		/// <summary>
+		/// Sends a HEAD request for the URL through the proxy; false when the proxy answers 407.
+		/// </summary>
+		private bool ProxyAccepts(string url, ConnectionSettingsBean bean)
+		{
+			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+			request.Method = "HEAD";
+			request.Proxy = bean.GetWebProxy();
+			if (userAgent != null && userAgent != string.Empty)
+				request.UserAgent = userAgent;
+			request.ServerCertificateValidationCallback = delegate { return true; };
+			try
+			{
+				request.GetResponse().Close();
+			}
+			catch (WebException e)
+			{
+				HttpWebResponse response = e.Response as HttpWebResponse;
+				if (response == null)
+					throw new ProxyConnectionException("The proxy server cannot be reached.", e);
+				response.Close();
+				if (response.StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
+					return false;
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// Shows the credentials dialog and puts what the user typed into the bean.
+		/// </summary>
+		private void AskCredentials(ConnectionSettingsBean bean)
+		{
+			Form form = new Form();
+			form.Text = dialogTitle;
+			if (dialogIcon != null)
+				form.Icon = dialogIcon;
+			form.FormBorderStyle = FormBorderStyle.FixedDialog;
+			form.ClientSize = new Size(320, 160);
+			TextBox userBox = new TextBox();
+			TextBox passwordBox = new TextBox();
+			passwordBox.PasswordChar = '*';
+			userBox.Text = bean.User;
+			CheckBox save = new CheckBox();
+			save.Text = dialogSavePassword;
+			Button ok = new Button();
+			ok.Text = dialogOk;
+			ok.DialogResult = DialogResult.OK;
+			Button cancel = new Button();
+			cancel.Text = dialogCancel;
+			cancel.DialogResult = DialogResult.Cancel;
+			Control[] rows = new Control[] { new Label(), new Label(), userBox, new Label(), passwordBox, save };
+			rows[0].Text = dialogHeading;
+			rows[1].Text = dialogUser;
+			rows[3].Text = dialogPassword;
+			for (int i = 0; i < rows.Length; i++)
+			{
+				rows[i].SetBounds(i == 0 || i == 5 ? 10 : (i % 2 == 1 ? 10 : 110), i == 0 ? 10 : 40 + ((i - 1) / 2) * 30, i == 0 || i == 5 ? 300 : (i % 2 == 1 ? 95 : 200), 22);
+				form.Controls.Add(rows[i]);
+			}
+			ok.SetBounds(150, 128, 75, 25);
+			cancel.SetBounds(235, 128, 75, 25);
+			form.Controls.Add(ok);
+			form.Controls.Add(cancel);
+			form.AcceptButton = ok;
+			form.CancelButton = cancel;
+			if (form.ShowDialog(owner) != DialogResult.OK)
+				throw new ProxyAuthenticationCanceledException("The proxy credentials dialog was cancelled.");
+			bean.User = userBox.Text;
+			bean.Password = passwordBox.Text;
+			bean.StoreCredentials = save.Checked;
+		}
+
+		private void Log(string message)
+		{
+			if (logger != null)
+				logger.Log(Level.FINER, message);
+		}
+	}
+}
