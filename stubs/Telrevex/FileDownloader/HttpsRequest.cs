@@ -12,7 +12,7 @@ namespace Telrevex.FileDownloader
 	/// One HTTPS request through the connection bean's proxy. The server's certificate is trusted
 	/// when its name is one of the domains or ends with "." and one of them.
 	/// </summary>
-	internal class HttpsRequest
+	public class HttpsRequest
 	{
 		private string[] domains;
 		private bool rejected = false;
@@ -57,6 +57,15 @@ namespace Telrevex.FileDownloader
 
 		private bool Validate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
 		{
+			rejected = !IsTrusted(certificate, domains);
+			return !rejected;
+		}
+
+		/// <summary>
+		/// True when the certificate is issued to one of the domains or to a host under one.
+		/// </summary>
+		public static bool IsTrusted(X509Certificate certificate, string[] domains)
+		{
 			string name = new X509Certificate2(certificate).GetNameInfo(X509NameType.DnsName, false);
 			if (name != null && domains != null)
 			{
@@ -67,7 +76,6 @@ namespace Telrevex.FileDownloader
 						return true;
 				}
 			}
-			rejected = true;
 			return false;
 		}
 	}
