@@ -1,0 +1,2 @@
+#!/bin/sh
+echo "$0 installed" >> "${TMPDIR:-/tmp}/supportcenter-install.log"
