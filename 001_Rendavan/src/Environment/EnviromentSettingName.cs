@@ -58,6 +58,7 @@ namespace Rendavan.Environment
 		NLSOSNLang,
 		QOSLang,
 		ActiveLanguage,
+		Vendor,
 		Valid_TimeSpan,
 		AryStrLocalRepositories,
 		IgnoreRMLicCRCSize,

@@ -221,6 +221,7 @@ namespace Rendavan.Environment
 				new KeySetting(EnviromentSettingName.NLSOSLang,"\\UCSettings\\RunTime","NLSOSLang",false),
 				new KeySetting(EnviromentSettingName.QOSLang,"\\UCSettings\\RunTime","QOSLang",false),
 				new KeySetting(EnviromentSettingName.ActiveLanguage,"\\UCSettings\\RunTime","ActiveLanguage",false),
+				new KeySetting(EnviromentSettingName.Vendor,"\\UCSettings\\RunTime","Vendor",false),
 
 				// deferred package
 				new KeySetting(EnviromentSettingName.Valid_TimeSpan,"\\UCSettings\\DeferredPackages","Valid_TimeSpan",false),

@@ -52,6 +52,26 @@ namespace Rendavan.Util.Log
 			get { return fileName; }
 		}
 
+		/// <summary>
+		/// Takes the log file and level from the settings: a file name that is not rooted lies in
+		/// the install folder; a level that is not a Level name leaves the level as it is.
+		/// </summary>
+		public void Configure(string file, string levelName)
+		{
+			lock (sync)
+			{
+				if (file != null && file.Trim() != "")
+					fileName = Path.IsPathRooted(file) ? file : Rendavan.Environment.EnvironmentManager.InstallDirectory + file;
+				try
+				{
+					level = (Level)Enum.Parse(typeof(Level), levelName, true);
+				}
+				catch (Exception)
+				{
+				}
+			}
+		}
+
 		public void Finest(string message) { Write(Level.FINER, message, null); }
 		public void Fine(string message) { Write(Level.FINE, message, null); }
 		public void Fine(string message, Exception e) { Write(Level.FINE, message, e); }

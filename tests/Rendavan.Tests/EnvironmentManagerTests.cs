@@ -1,0 +1,52 @@
+using System.Reflection;
+using Microsoft.Win32;
+using Rendavan.Environment;
+using Xunit;
+
+namespace Rendavan.Tests
+{
+	public class EnvironmentManagerTests
+	{
+		private const string LOCAL = @"Software\Evritra\System Update\Preferences\UserSettings\General";
+		private const string POLICY = @"Software\Policies\Evritra\System Update\UserSettings\General";
+
+		/// <summary>
+		/// A new EnvironmentManager, as the next start of the program loads it.
+		/// </summary>
+		private static EnvironmentManager NextStart()
+		{
+			typeof(EnvironmentManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			return EnvironmentManager.Instance;
+		}
+
+		[Fact]
+		public void ChangedSettingIsWrittenAndReadByTheNextStart()
+		{
+			TestInstall.Prepare();
+			NextStart().AskBeforeClosing = "NO";
+
+			Assert.Equal("NO", Registry.LocalMachine.OpenSubKey(LOCAL).GetValue("AskBeforeClosing"));
+			Assert.Equal("NO", NextStart().AskBeforeClosing);
+		}
+
+		[Fact]
+		public void PolicyValueWinsAndIsNotWrittenBack()
+		{
+			TestInstall.Prepare();
+			Registry.LocalMachine.CreateSubKey(POLICY).SetValue("AskBeforeClosing", "NO");
+			try
+			{
+				EnvironmentManager env = NextStart();
+				Assert.Equal("NO", env.AskBeforeClosing);
+				env.AskBeforeClosing = "MAYBE";
+
+				Assert.Equal("YES", Registry.LocalMachine.OpenSubKey(LOCAL).GetValue("AskBeforeClosing"));
+				Assert.Equal("NO", NextStart().AskBeforeClosing);
+			}
+			finally
+			{
+				Registry.LocalMachine.DeleteSubKeyTree(@"Software\Policies\Evritra");
+			}
+		}
+	}
+}
