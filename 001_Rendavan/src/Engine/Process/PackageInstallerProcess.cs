@@ -27,6 +27,7 @@ namespace Rendavan.Engine.Process
 	{
 		private int progressBeforeInstalling = 0;
 		private bool CANCELED = false;
+		private bool PAUSED = false;
 		private ArrayList InstallUpdates = null;
 		private ArrayList DeferredUpdates = null;
 		private int totalInstall = 0;
@@ -152,6 +153,15 @@ namespace Rendavan.Engine.Process
 		public override void Cancel()
 		{
 			CANCELED=true;
+		}
+
+		/// <summary>
+		/// A pause takes effect before the next update is installed.
+		/// </summary>
+		public override bool Pause(bool bPause)
+		{
+			PAUSED=bPause;
+			return true;
 		}
 
 		private void SaveStatus()
@@ -287,6 +297,8 @@ namespace Rendavan.Engine.Process
 			progressBeforeInstalling +=2;
 			for(int i = 0; i < InstallUpdates.Count; i++)
 			{
+				while(PAUSED && !CANCELED)
+					System.Threading.Thread.Sleep(200);
 				// After a cancel, this and all later updates are recorded as INSTALL_FAILED with
 				// the current date.
 				if(CANCELED)
