@@ -5,16 +5,6 @@ using System;
 namespace Telrevex.FileDownloader
 {
 	/// <summary>
-	/// Result of the download of one file.
-	/// </summary>
-	public enum DownloadStatus
-	{
-		NOT_DOWNLOADED,
-		DOWNLOADED,
-		FAILED
-	}
-
-	/// <summary>
 	/// One file to download: where it is, where it goes, its SHA-1 and size.
 	/// </summary>
 	public class FileToDownloadBean
