@@ -3,9 +3,27 @@ using System;
 namespace Rendavan.Egather.Exceptions
 {
 	/// <summary>
+	/// Raised when the system data cannot be gathered; the base of the gathering errors below.
+	/// </summary>
+	public class EgatherException : Exception
+	{
+		public EgatherException()
+		{
+		}
+
+		public EgatherException(string msg) : base(msg)
+		{
+		}
+
+		public EgatherException(string msg, Exception inner) : base(msg, inner)
+		{
+		}
+	}
+
+	/// <summary>
 	/// Raised on input/output errors while gathering system data.
 	/// </summary>
-	public class EgatherIOException : Exception
+	public class EgatherIOException : EgatherException
 	{
 		/// <summary>
 		/// Takes no message and no inner exception.
@@ -32,7 +50,7 @@ namespace Rendavan.Egather.Exceptions
 	/// <summary>
 	/// Raised on runtime errors while gathering system data.
 	/// </summary>
-	public class EgatherRuntimeException : Exception
+	public class EgatherRuntimeException : EgatherException
 	{
 		public EgatherRuntimeException()
 		{
@@ -50,7 +68,7 @@ namespace Rendavan.Egather.Exceptions
 	/// <summary>
 	/// Raised on general errors while gathering system data.
 	/// </summary>
-	public class EgatherGeneralException : Exception
+	public class EgatherGeneralException : EgatherException
 	{
 		public EgatherGeneralException()
 		{

@@ -6,7 +6,6 @@ using System.Threading;
 using Rendavan.Engine.DataBaseExceptions;
 using Rendavan.Gur;
 using Rendavan.Beans;
-using Rendavan.Gur.Exceptions;
 using Rendavan.Util.Log;
 
 using Rendavan.Sdk.Event;

@@ -6,7 +6,6 @@ using Rendavan.Beans;
 using Rendavan.Engine.DataBaseExceptions;
 using Rendavan.GenericPackageInstaller;
 using Rendavan.Gur;
-using Rendavan.Gur.Exceptions;
 
 using Rendavan.Util.Log;
 using Rendavan.Egather;
