@@ -27,7 +27,7 @@ namespace Rendavan.Service.Common.InterProcessComm
 		private volatile bool running = false;
 		private NamedPipeServerStream waiting = null;
 
-		[DllImport("newdev", CharSet = CharSet.Ansi, SetLastError = true)]
+		[DllImport("newdev.dll", CharSet = CharSet.Ansi, SetLastError = true)]
 		private static extern bool UpdateDriverForPlugAndPlayDevicesA(IntPtr hwndParent, string hardwareId, string fullInfPath, uint installFlags, out bool rebootRequired);
 
 		public PipeManager()
