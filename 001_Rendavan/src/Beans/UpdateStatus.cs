@@ -74,6 +74,11 @@ namespace Rendavan.Beans
 		/// <summary>
 		/// Install paused, so defer the update now
 		/// </summary>
-		INSTALL_PAUSE_CANCEL_DEFERRED
+		INSTALL_PAUSE_CANCEL_DEFERRED,
+
+		/// <summary>
+		/// Loaded in this search and not yet in the pick list: the status of a new candidate
+		/// </summary>
+		NOT_STAGED = CANDIDATE
 	}
 }

@@ -196,7 +196,7 @@ namespace Rendavan.Engine.Process
 					{
 						if(sfolderDelegate!=null) sfolderDelegate(update.ServerURL);
 						// check if the update's severity is Starter
-						if(update.Package.Severity.Equals(Telrevex.XmlPackageProcessor.SeverityType.Starter) )
+						if(update.Package.Severity.Type.Equals(Telrevex.XmlPackageProcessor.SeverityType.Starter) )
 						{
 							update.RepositoryType = RepositoryTypes.LOCAL;
 						}

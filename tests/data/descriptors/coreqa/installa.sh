@@ -1,0 +1,2 @@
+#!/bin/sh
+echo "PackageA 2.0 $*" > "${TMPDIR:-/tmp}/packagea.installed"

@@ -1,0 +1,2 @@
+#!/bin/sh
+echo "PackageB 1.1 $*" > "${TMPDIR:-/tmp}/packageb.installed"
