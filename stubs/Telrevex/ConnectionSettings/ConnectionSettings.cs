@@ -135,38 +135,30 @@ namespace Telrevex.ConnectionSettings
 				form.Icon = dialogIcon;
 			form.FormBorderStyle = FormBorderStyle.FixedDialog;
 			form.ClientSize = new Size(320, 160);
-			TextBox userBox = new TextBox();
-			TextBox passwordBox = new TextBox();
+			AddControl(form, new Label(), dialogHeading, 10, 10, 300);
+			AddControl(form, new Label(), dialogUser, 10, 40, 95);
+			TextBox userBox = (TextBox)AddControl(form, new TextBox(), bean.User, 110, 40, 200);
+			AddControl(form, new Label(), dialogPassword, 10, 70, 95);
+			TextBox passwordBox = (TextBox)AddControl(form, new TextBox(), "", 110, 70, 200);
 			passwordBox.PasswordChar = '*';
-			userBox.Text = bean.User;
-			CheckBox save = new CheckBox();
-			save.Text = dialogSavePassword;
-			Button ok = new Button();
-			ok.Text = dialogOk;
-			ok.DialogResult = DialogResult.OK;
-			Button cancel = new Button();
-			cancel.Text = dialogCancel;
-			cancel.DialogResult = DialogResult.Cancel;
-			Control[] rows = new Control[] { new Label(), new Label(), userBox, new Label(), passwordBox, save };
-			rows[0].Text = dialogHeading;
-			rows[1].Text = dialogUser;
-			rows[3].Text = dialogPassword;
-			for (int i = 0; i < rows.Length; i++)
-			{
-				rows[i].SetBounds(i == 0 || i == 5 ? 10 : (i % 2 == 1 ? 10 : 110), i == 0 ? 10 : 40 + ((i - 1) / 2) * 30, i == 0 || i == 5 ? 300 : (i % 2 == 1 ? 95 : 200), 22);
-				form.Controls.Add(rows[i]);
-			}
-			ok.SetBounds(150, 128, 75, 25);
-			cancel.SetBounds(235, 128, 75, 25);
-			form.Controls.Add(ok);
-			form.Controls.Add(cancel);
-			form.AcceptButton = ok;
-			form.CancelButton = cancel;
+			CheckBox save = (CheckBox)AddControl(form, new CheckBox(), dialogSavePassword, 10, 100, 300);
+			form.AcceptButton = (Button)AddControl(form, new Button(), dialogOk, 150, 128, 75);
+			((Button)form.AcceptButton).DialogResult = DialogResult.OK;
+			form.CancelButton = (Button)AddControl(form, new Button(), dialogCancel, 235, 128, 75);
+			((Button)form.CancelButton).DialogResult = DialogResult.Cancel;
 			if (form.ShowDialog(owner) != DialogResult.OK)
 				throw new ProxyAuthenticationCanceledException("The proxy credentials dialog was cancelled.");
 			bean.User = userBox.Text;
 			bean.Password = passwordBox.Text;
 			bean.StoreCredentials = save.Checked;
+		}
+
+		private static Control AddControl(Form form, Control control, string text, int x, int y, int width)
+		{
+			control.Text = text;
+			control.SetBounds(x, y, width, 24);
+			form.Controls.Add(control);
+			return control;
 		}
 
 		private void Log(string message)
