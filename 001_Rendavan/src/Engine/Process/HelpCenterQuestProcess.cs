@@ -329,9 +329,9 @@ namespace Rendavan.Engine.Process
 			{
 				//Save values
 				environment.QuestRetryAfter = SUEx.Time.ToString();
-				// Only the time of day is stored, which PreProcess later reads back as the start
-				// of the back-off window.
-				environment.QuestUnavailableStartTime = System.DateTime.UtcNow.ToLongTimeString();
+				// The date and time are stored, which PreProcess later reads back as the start of
+				// the back-off window.
+				environment.QuestUnavailableStartTime = System.DateTime.UtcNow.ToString("s");
 				environment.QuestTemporarilyUnavailable = "YES";
 				rendavanLogger.Info("QuestUnavailableStartTime: " + environment.QuestUnavailableStartTime);
 
@@ -397,7 +397,7 @@ namespace Rendavan.Engine.Process
 					if(packageServerName.EndsWith("/") && uriBuilder.Path.StartsWith("/"))
 						updates[r].ServerURL = packageServerName + uriBuilder.Path.Substring(1, uriBuilder.Path.LastIndexOf(@"/"));
 					else
-						updates[r].ServerURL = packageServerName + uriBuilder.Path.Substring(0, uriBuilder.Path.LastIndexOf(@"/"));
+						updates[r].ServerURL = packageServerName + uriBuilder.Path.Substring(0, uriBuilder.Path.LastIndexOf(@"/") + 1);
 
 					updates[r].XMLFileSize = descriptor.Size;
 					updates[r].RepositoryLocation=packageServerName;
