@@ -27,7 +27,7 @@ namespace Rendavan.Sdk
 	/// <summary>
 	/// The engine: searches the repositories for the updates that apply to this machine, downloads,
 	/// installs and defers them, and keeps their status in the DataBase. Each job runs its
-	/// processes in order over one Session on the caller's thread; CurrentProgress, Pause and
+	/// processes in order over one Session on the caller's thread; Progress, Pause and
 	/// Cancel may be called from any other thread meanwhile.
 	/// </summary>
 	public class SuSdk
@@ -37,6 +37,7 @@ namespace Rendavan.Sdk
 		private const string LAST_LAUNCHED_ARGS = "LastLaunchedArgs";
 		private const string APPLICATION = "Rendavan.exe";
 		private const int PROGRESS_PERIOD = 250;
+		private const int SHUTDOWN_WAIT = 240;
 
 		private static SuSdk instance = null;
 		private static object instanceLock = new object();
@@ -51,6 +52,7 @@ namespace Rendavan.Sdk
 		private CoreqProcessor currentCoreq = null;
 		private bool cancelled = false;
 		private bool paused = false;
+		private bool busy = false;
 		private ArrayList installList = null;
 		private Hashtable pauseCancelled = null;
 
@@ -111,7 +113,7 @@ namespace Rendavan.Sdk
 		/// <summary>
 		/// Progress of the running process, or null when none runs.
 		/// </summary>
-		public IEvent CurrentProgress
+		public IEvent Progress
 		{
 			get
 			{
@@ -131,9 +133,13 @@ namespace Rendavan.Sdk
 
 		private void Begin()
 		{
-			cancelled = false;
-			paused = false;
-			pauseCancelled = null;
+			lock(this)
+			{
+				busy = true;
+				cancelled = false;
+				paused = false;
+				pauseCancelled = null;
+			}
 		}
 
 		/// <summary>
@@ -175,7 +181,7 @@ namespace Rendavan.Sdk
 		{
 			try
 			{
-				IEvent progress = CurrentProgress;
+				IEvent progress = Progress;
 				if(progress != null)
 					((ProgressDelegate)onProgress)(progress);
 			}
@@ -264,6 +270,18 @@ namespace Rendavan.Sdk
 		public Update[] GetApplicableUpdates(searchingFolderDelegate sfDelegate, ProgressDelegate onProgress)
 		{
 			Begin();
+			try
+			{
+				return Search(sfDelegate, onProgress);
+			}
+			finally
+			{
+				busy = false;
+			}
+		}
+
+		private Update[] Search(searchingFolderDelegate sfDelegate, ProgressDelegate onProgress)
+		{
 			ArrayList locations = new ArrayList();
 			if(env.AryStrLocalRepositories != null)
 				foreach(string location in env.AryStrLocalRepositories)
@@ -405,7 +423,14 @@ namespace Rendavan.Sdk
 		private string GetTextFile(Update u, Session.State state)
 		{
 			Begin();
-			Download(state, new Update[]{u}, null, null);
+			try
+			{
+				Download(state, new Update[]{u}, null, null);
+			}
+			finally
+			{
+				busy = false;
+			}
 			IList files = (state == Session.State.VIEW_LICENSE) ? u.GetLicenseFiles() : u.GetReadmeFiles();
 			return (files.Count == 0) ? null : ((FileToDownloadBean)files[0]).LocalPath;
 		}
@@ -439,20 +464,18 @@ namespace Rendavan.Sdk
 			session.DeferredUpdates = defer;
 			try
 			{
-				Download(Session.State.INSTALLATION, install, defer, onProgress);
-				Run(new PackageInstallerProcess(), session, onProgress);
-			}
-			catch(UserCancelException)
-			{
+				try
+				{
+					Download(Session.State.INSTALLATION, install, defer, onProgress);
+					Run(new PackageInstallerProcess(), session, onProgress);
+				}
+				catch(UserCancelException)
+				{
+					if(pauseCancelled == null)
+						throw;
+				}
 				if(pauseCancelled == null)
-					throw;
-			}
-			finally
-			{
-				installList = null;
-			}
-			if(pauseCancelled != null)
-			{
+					return ToArray(session.UpdateRequest);
 				foreach(Update u in install)
 					if(pauseCancelled.ContainsKey(u.Id.ToLower()))
 						db.ChangeStatus(u, UpdateStatus.INSTALL_PAUSE_CANCEL);
@@ -460,7 +483,11 @@ namespace Rendavan.Sdk
 					db.ChangeStatus(u, UpdateStatus.INSTALL_PAUSE_CANCEL_DEFERRED);
 				return ToArray(install);
 			}
-			return ToArray(session.UpdateRequest);
+			finally
+			{
+				installList = null;
+				busy = false;
+			}
 		}
 
 		/// <summary>
@@ -488,12 +515,14 @@ namespace Rendavan.Sdk
 		/// <summary>
 		/// Cancels the running job. The cancel of a paused installation keeps the updates not yet
 		/// installed as INSTALL_PAUSE_CANCEL, and the deferred ones as
-		/// INSTALL_PAUSE_CANCEL_DEFERRED, for the next start.
+		/// INSTALL_PAUSE_CANCEL_DEFERRED, for the next start. Returns false when an installer is
+		/// running: the rest are cancelled once it ends.
 		/// </summary>
 		public bool Cancel()
 		{
 			lock(this)
 			{
+				bool now = paused || !(currentProcess is PackageInstallerProcess);
 				if(paused && installList != null && pauseCancelled == null)
 				{
 					pauseCancelled = new Hashtable();
@@ -510,8 +539,8 @@ namespace Rendavan.Sdk
 				}
 				if(currentCoreq != null)
 					currentCoreq.Cancel();
+				return now;
 			}
-			return true;
 		}
 
 		#endregion
@@ -519,13 +548,15 @@ namespace Rendavan.Sdk
 		#region Application
 
 		/// <summary>
-		/// Stops the running job, applies the settings saved for later, and frees the engine for
-		/// another process. It may be called more than once.
+		/// Stops the running job and waits up to a minute for it to end, applies the settings saved
+		/// for later, and frees the engine for another process. It may be called more than once.
 		/// </summary>
 		public void ShutDownApplication()
 		{
-			if(currentProcess != null || currentCoreq != null)
+			if(busy)
 				Cancel();
+			for(int i = 0; busy && i < SHUTDOWN_WAIT; i++)
+				Thread.Sleep(PROGRESS_PERIOD);
 			try
 			{
 				Settings.ImportRegFile(EnvironmentManager.InstallDirectory + @"session\su.reg", true);
