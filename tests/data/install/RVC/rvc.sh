@@ -1,0 +1,3 @@
+#!/bin/sh
+echo "rvc" > "${TMPDIR:-/tmp}/rvc.installed"
+exit 0

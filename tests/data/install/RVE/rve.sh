@@ -1,0 +1,3 @@
+#!/bin/sh
+echo "rve" > "${TMPDIR:-/tmp}/rve.installed"
+exit 3

@@ -1,0 +1,3 @@
+#!/bin/sh
+echo "rvf" > "${TMPDIR:-/tmp}/rvf.installed"
+exit 0

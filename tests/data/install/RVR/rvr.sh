@@ -1,0 +1,3 @@
+#!/bin/sh
+echo "rvr" > "${TMPDIR:-/tmp}/rvr.installed"
+exit 0

@@ -1,0 +1,2 @@
+#!/bin/sh
+echo "rva" > "${TMPDIR:-/tmp}/rva.installed"

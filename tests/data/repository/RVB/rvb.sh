@@ -1,0 +1,2 @@
+#!/bin/sh
+echo "rvb" > "${TMPDIR:-/tmp}/rvb.installed"

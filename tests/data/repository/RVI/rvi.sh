@@ -1,0 +1,2 @@
+#!/bin/sh
+echo "rvi" > "${TMPDIR:-/tmp}/rvi.installed"

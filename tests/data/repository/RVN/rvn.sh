@@ -1,0 +1,2 @@
+#!/bin/sh
+echo "rvn" > "${TMPDIR:-/tmp}/rvn.installed"

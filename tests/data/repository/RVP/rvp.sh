@@ -1,0 +1,2 @@
+#!/bin/sh
+echo "rvp" > "${TMPDIR:-/tmp}/rvp.installed"

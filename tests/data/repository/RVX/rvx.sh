@@ -1,0 +1,2 @@
+#!/bin/sh
+echo "rvx" > "${TMPDIR:-/tmp}/rvx.installed"
