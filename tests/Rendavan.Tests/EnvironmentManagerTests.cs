@@ -5,9 +5,11 @@ using Xunit;
 
 namespace Rendavan.Tests
 {
+	[Collection("SUService")]
 	public class EnvironmentManagerTests
 	{
 		private const string LOCAL = @"Software\Evritra\System Update\Preferences\UserSettings\General";
+		private const string GENERAL = @"Software\Evritra\System Update\Preferences\UCSettings\General";
 		private const string POLICY = @"Software\Policies\Evritra\System Update\UserSettings\General";
 
 		/// <summary>
@@ -47,6 +49,39 @@ namespace Rendavan.Tests
 			{
 				Registry.LocalMachine.DeleteSubKeyTree(@"Software\Policies\Evritra");
 			}
+		}
+
+		[Fact]
+		public void FirstStartImportsTheDefaultsAndGoesOnAfterItsRestart()
+		{
+			TestInstall.Prepare();
+			Registry.LocalMachine.DeleteSubKeyTree(@"Software\Evritra\System Update\Preferences");
+
+			Assert.Throws<EnvManRebootException>(() => NextStart());
+			Assert.Equal("YES", ServiceFixture.ReadValue(LOCAL, "AskBeforeClosing"));
+			Assert.Equal("YES", Registry.LocalMachine.OpenSubKey(GENERAL).GetValue("RecoveryFlag"));
+
+			Assert.Equal("YES", NextStart().AskBeforeClosing);
+			Assert.Equal("NO", Registry.LocalMachine.OpenSubKey(GENERAL).GetValue("RecoveryFlag"));
+		}
+
+		[Fact]
+		public void SecondFailedLoadShutsDown()
+		{
+			TestInstall.Prepare();
+			Registry.LocalMachine.OpenSubKey(GENERAL, true).SetValue("RecoveryFlag", "YES");
+			Registry.LocalMachine.OpenSubKey(LOCAL, true).DeleteValue("AskBeforeClosing");
+
+			Assert.Throws<EnvManShutDownException>(() => NextStart());
+		}
+
+		[Fact]
+		public void LoggerWritesToTheConfiguredFileInTheInstallFolder()
+		{
+			string dir = TestInstall.Prepare();
+			NextStart();
+
+			Assert.Equal(dir + "Rendavan.log", Rendavan.Util.Log.RendavanLogger.Instance.FileName);
 		}
 	}
 }

@@ -51,7 +51,11 @@ namespace Rendavan.Tests
 			{
 				Match m;
 				if ((m = Regex.Match(line, @"^\[HKEY_(LOCAL_MACHINE|CURRENT_USER)\\(.*)\]$")).Success)
+				{
+					if (key != null)
+						key.Close();
 					key = (m.Groups[1].Value == "CURRENT_USER" ? Registry.CurrentUser : Registry.LocalMachine).CreateSubKey(m.Groups[2].Value);
+				}
 				else if ((m = Regex.Match(line, "^\"(.*?)\"=\"(.*)\"$")).Success)
 					key.SetValue(m.Groups[1].Value, Regex.Replace(m.Groups[2].Value, @"\\(.)", "$1"));
 				else if ((m = Regex.Match(line, "^\"(.*?)\"=hex\\(7\\):(.*)$")).Success)
@@ -63,6 +67,8 @@ namespace Rendavan.Tests
 					key.SetValue(m.Groups[1].Value, Encoding.Unicode.GetString(data).TrimEnd('\0').Split('\0'));
 				}
 			}
+			if (key != null)
+				key.Close();
 		}
 	}
 }
