@@ -414,6 +414,22 @@ namespace Rendavan.Environment
 		}
 
 		/// <summary>
+		/// The HelpFileName setting: the help file in the language's folder.
+		/// </summary>
+		public string HelpFileName
+		{
+			get { return (string)settings[EnviromentSettingName.HelpFileName]; }
+		}
+
+		/// <summary>
+		/// The LanguageOverride setting: the language used instead of the system's, when set.
+		/// </summary>
+		public string LanguageOverride
+		{
+			get { return (string)settings[EnviromentSettingName.LanguageOverride]; }
+		}
+
+		/// <summary>
 		/// The InvokeStyle setting.
 		/// </summary>
 		public string InvokeStyle

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using Rendavan.Environment;
 using Rendavan.Util.Log;
 using Telrevex.Nls;
 
@@ -36,7 +37,7 @@ namespace Rendavan.Nls
 				lock(instancelock)
 				{
 					if(instance == null)
-						instance = new NlsResources(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "nls"), null);
+						instance = new NlsResources(Path.Combine(EnvironmentManager.InstallDirectory, "nls"), EnvironmentManager.Instance.LanguageOverride);
 					return instance;
 				}
 			}
@@ -95,7 +96,7 @@ namespace Rendavan.Nls
 		/// <summary>
 		/// The help file of the language, named by the HelpFileName setting.
 		/// </summary>
-		public string Help { get { return Path.Combine(directory, "Help.htm"); } }
+		public string Help { get { return Path.Combine(directory, EnvironmentManager.Instance.HelpFileName); } }
 
 		/// <summary>
 		/// The Windows three-letter code of the language in use, for example ENU.
