@@ -71,24 +71,16 @@ namespace Rendavan.Environment
 			RendavanLogger.Instance.Warning("The settings could not be read; importing the defaults.", cause);
 			Settings.ImportRegFile(InstallDirectory + "default\\default.reg", false);
 			Settings.setRegistryValueSZ(ROOT, GENERAL, RECOVERY_FLAG, YES);
-			ImportPending();
-			throw new EnvManRebootException("The default settings were restored.", cause);
-		}
-
-		/// <summary>
-		/// Applies the writes that were queued in the pending .reg file.
-		/// </summary>
-		private static void ImportPending()
-		{
+			// Without administrator rights the flag is queued in the pending .reg file.
 			if (File.Exists(Settings.RegFile))
 				Settings.ImportRegFile(Settings.RegFile, true);
+			throw new EnvManRebootException("The default settings were restored.", cause);
 		}
 
 		private void Set(EnviromentSettingName name, object value)
 		{
 			settings[name] = value;
 			LocalRegistrySetting.Instance.GetKeySetting(name).Value = value;
-			ImportPending();
 		}
 
 		/// <summary>
