@@ -407,7 +407,7 @@ namespace Rendavan.Gui
 			{
 				GUIModel model2 = new GUIModel(ScreenNames.INSTALL_PROGRESS);
 				GUIController control = new GUIController(model, model2);
-				control.StartGUI(false);
+				control.StartGUI(true);
 			} 
 			else 
 			{				
