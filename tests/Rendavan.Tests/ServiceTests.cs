@@ -20,12 +20,13 @@ namespace Rendavan.Tests
 		}
 
 		/// <summary>
-		/// Runs the launcher the way Settings.ImportRegFile does, with the .reg path in tripled quotes.
+		/// Runs the launcher the way Settings.ImportRegFile does, with the .reg file in tripled
+		/// quotes, and with the directory ending in '\' as EgatherExecutor passes it.
 		/// </summary>
-		private int Launch(string regFile)
+		private int Launch(string directory, string regFile)
 		{
 			ProcessStartInfo info = new ProcessStartInfo(Path.Combine(fixture.Folder, "RendavanCommandLauncher.exe"),
-				"/execute regedit /arguments /s \"\"\"" + regFile + "\"\"\" /directory  /type COMMAND");
+				"/execute regedit /arguments /s \"\"\"" + regFile + "\"\"\" /directory " + directory + "\\ /type COMMAND");
 			info.UseShellExecute = false;
 			using (Process launcher = Process.Start(info))
 			{
@@ -39,14 +40,13 @@ namespace Rendavan.Tests
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "launcher test " + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Path.Combine(folder, "session"));
-			string regFile = folder + @"/session\su.reg";
-			File.WriteAllText(regFile, "Windows Registry Editor Version 5.00\r\n[HKEY_LOCAL_MACHINE\\" + KEY + "\\Launcher]\r\n"
+			File.WriteAllText(folder + @"/session\su.reg", "Windows Registry Editor Version 5.00\r\n[HKEY_LOCAL_MACHINE\\" + KEY + "\\Launcher]\r\n"
 				+ "\"Repository\"=\"C:\\\\repo dir\"\r\n\"List\"=hex(7):61,0,0,0,62,0,0,0,0,0\r\n", System.Text.Encoding.Unicode);
 
-			Assert.Equal(0, Launch(regFile));
+			Assert.Equal(0, Launch(folder, @"session\su.reg"));
 			Assert.Equal(@"C:\repo dir", ServiceFixture.ReadValue(KEY + @"\Launcher", "Repository"));
 			Assert.Equal(new string[] { "a", "b" }, ServiceFixture.ReadValue(KEY + @"\Launcher", "List"));
-			Assert.Equal(1, Launch(folder + "/missing.reg"));
+			Assert.Equal(1, Launch(folder, "missing.reg"));
 			Directory.Delete(folder, true);
 		}
 

@@ -132,12 +132,13 @@ namespace Rendavan.Service.Common.InterProcessComm
 		{
 			try
 			{
-				ProcessStartInfo info = new ProcessStartInfo(FindProgram(request.Command.Trim(), request.Directory), PassArguments(request.Arguments));
+				string directory = NativePath(request.Directory);
+				ProcessStartInfo info = new ProcessStartInfo(NativePath(FindProgram(request.Command.Trim(), directory)), PassArguments(request.Arguments));
 				info.UseShellExecute = false;
 				info.CreateNoWindow = true;
 				info.WindowStyle = ProcessWindowStyle.Hidden;
-				if (System.IO.Directory.Exists(request.Directory))
-					info.WorkingDirectory = request.Directory;
+				if (System.IO.Directory.Exists(directory))
+					info.WorkingDirectory = directory;
 				using (Process process = Process.Start(info))
 				{
 					if (request.Timeout > 0 && !process.WaitForExit(request.Timeout))
@@ -179,6 +180,15 @@ namespace Rendavan.Service.Common.InterProcessComm
 				}
 			}
 			return command;
+		}
+
+		/// <summary>
+		/// On Unix a '\\' in a path is a separator only for the managed file calls (MONO_IOMAP), not
+		/// for starting a process, so it becomes '/'.
+		/// </summary>
+		private static string NativePath(string path)
+		{
+			return System.Environment.OSVersion.Platform == PlatformID.Unix ? path.Replace('\\', '/') : path;
 		}
 
 		/// <summary>
