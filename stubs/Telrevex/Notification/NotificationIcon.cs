@@ -25,6 +25,15 @@ namespace Tvt.Notification
 		private NotifyIcon icon = new NotifyIcon();
 
 		/// <summary>
+		/// An icon left undisposed goes with the process: its finalizer would touch the display
+		/// connection that Mono has already closed when the process exits.
+		/// </summary>
+		public NotificationIcon()
+		{
+			GC.SuppressFinalize(icon);
+		}
+
+		/// <summary>
 		/// A click on the icon.
 		/// </summary>
 		public event EventHandler Click
