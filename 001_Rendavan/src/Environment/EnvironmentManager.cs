@@ -558,6 +558,23 @@ namespace Rendavan.Environment
 		}
 
 		/// <summary>
+		/// The SchedulerInstalled setting: YES once the schedule was first registered.
+		/// </summary>
+		public string SchedulerInstalled
+		{
+			get { return (string)settings[EnviromentSettingName.SchedulerInstalled]; }
+			set { Set(EnviromentSettingName.SchedulerInstalled, value); }
+		}
+
+		/// <summary>
+		/// The SchedulerPath setting: the task scheduler program, relative to the install folder.
+		/// </summary>
+		public string SchedulerPath
+		{
+			get { return (string)settings[EnviromentSettingName.SchedulerPath]; }
+		}
+
+		/// <summary>
 		/// The SchedulerLock setting.
 		/// </summary>
 		public string SchedulerLock

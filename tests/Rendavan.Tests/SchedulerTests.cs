@@ -1,0 +1,34 @@
+using System.IO;
+using System.Reflection;
+using Rendavan.Commonscheduler;
+using Rendavan.Environment;
+using Xunit;
+
+namespace Rendavan.Tests
+{
+	public class SchedulerTests
+	{
+		[Fact]
+		public void SavedScheduleIsTheRegisteredTaskUntilTurnedOff()
+		{
+			GuiBaseTests.NextStart("");
+			EnvironmentManager env = EnvironmentManager.Instance;
+			env.SchedulerAbility = "YES";
+			env.SchedulerSearchMode = "ALL";
+			env.SchedulerFrecuency = "WEEKLY";
+			env.SchedulerRunOn = "MONDAY";
+			env.SchedulerRunAt = "10";
+			env.SchedulerNotifyOptions = "DOWNLOADANDINSTALL";
+			string task = Path.Combine(Path.GetTempPath(), "SchedulerTasks", SchedulerManager.TASK_NAME + ".txt");
+
+			SchedulerManager.Instance.Save();
+			string saved = File.ReadAllText(task);
+			Assert.Contains("Command: \"" + TestInstall.Directory + "Rendavan.exe\" /CM -search A -action INSTALL -scheduler\n", saved);
+			Assert.Contains("Schedule: WEEKLY\nDay: MON\nStartTime: 10:00\n", saved);
+
+			env.SchedulerAbility = "NO";
+			SchedulerManager.Instance.Save();
+			Assert.False(File.Exists(task));
+		}
+	}
+}
