@@ -9,6 +9,8 @@ cd "$INSTALL" || exit 1
 mono RegistryTools.exe /add /path "HKEY_LOCAL_MACHINE\\Software\\Evritra\\System Update" /key InstallationDir /value "$INSTALL" /type sz
 LOCK="${TMPDIR:-/tmp}/SUService.lock"
 if ! { [ -f "$LOCK" ] && kill -0 "$(cat "$LOCK")" 2>/dev/null; }; then
+	# mono-service does not start while a lock file is left from an ended run.
+	rm -f "$LOCK"
 	mono-service -l:"$LOCK" RendavanService.exe
 	for i in 1 2 3 4 5 6 7 8 9 10; do
 		[ -S "${TMPDIR:-/tmp}/CoreFxPipe_SUService" ] && break
