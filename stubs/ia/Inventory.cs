@@ -7,7 +7,11 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Reflection;
 using System.Xml.Linq;
+
+[assembly: AssemblyVersion("1.0.0.0")]
+[assembly: AssemblyFileVersion("1.0.0.0")]
 
 namespace Telrevex.Inventory
 {

@@ -13,7 +13,7 @@ namespace Rendavan.Egather {
 		
 		private static readonly string rendavanDirectory = Rendavan.Environment.EnvironmentManager.InstallDirectory;
 		private static readonly string installDirectory = Rendavan.Environment.EnvironmentManager.InstallDirectory;
-		private static readonly string egatherPath = installDirectory + @"egather\";
+		private static readonly string egatherPath = installDirectory + "egather" + System.IO.Path.DirectorySeparatorChar;
 
 		/* Constants */
 		private const string EGATHERFILE = "ia.exe";
