@@ -1,18 +1,48 @@
+using System;
 using System.IO;
+using System.Text;
+using Microsoft.Win32;
+using Rendavan.Beans;
 using Rendavan.Egather;
 using Rendavan.Egather.Exceptions;
+using Rendavan.Gur;
 using Xunit;
 
 namespace Rendavan.Tests
 {
 	/// <summary>
 	/// The system inventory gathered by ia.exe through the launcher and SUService, and the
-	/// applicability rules evaluated over it.
+	/// applicability rules evaluated over it and over this machine's files and registry.
 	/// </summary>
 	[Collection("SUService")]
 	public class RulesTests
 	{
+		private const string KEY = @"SOFTWARE\RendavanRules";
 		private readonly string install = TestInstall.Prepare();
+
+		private static string Data(string name)
+		{
+			DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+			while (!Directory.Exists(Path.Combine(d.FullName, "tests/data")))
+				d = d.Parent;
+			return d.FullName + "/tests/data/rules/" + name;
+		}
+
+		/// <summary>
+		/// The update of a descriptor, its path written the way the program writes it.
+		/// </summary>
+		private static Update Load(string folder, string file)
+		{
+			return new Update(Data(folder) + "\\" + file);
+		}
+
+		private static GUR2 Rules(Update update)
+		{
+			GUR2 gur = new GUR2();
+			gur.SetXmlDescriptor(update);
+			gur.EGatherParser = new EgatherParser(Data("sysreco.XML"));
+			return gur;
+		}
 
 		[Fact]
 		public void InventoryComesFromThisMachine()
@@ -42,6 +72,79 @@ namespace Rendavan.Tests
 			{
 				Directory.Delete(report);
 			}
+		}
+
+		[Fact]
+		public void RuleTreeFollowsTheMachineState()
+		{
+			GUR2 gur = Rules(Load("machine", "machine.xml"));
+			string marker = Path.GetTempPath() + "rulemachine.installed";
+			File.Delete(marker);
+			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(KEY))
+			{
+				key.SetValue("Level", 2);
+				key.SetValue("Edition", "Trial");
+
+				// OS, vendor, BIOS level, the inventory tool's file version and the registry value.
+				Assert.True(gur.EvaluateDependencies(true));
+				Assert.Null(gur.CoreqUpdates);
+				Assert.True(gur.EvaluateSeverityOverride());
+				Assert.False(gur.EvaluateDetectInstall());
+
+				File.WriteAllText(marker, "");
+				Assert.False(gur.EvaluateDetectInstall());
+				key.SetValue("Edition", "Full");
+				Assert.True(gur.EvaluateDetectInstall());
+				File.Delete(marker);
+				Assert.False(gur.EvaluateDetectInstall());
+
+				key.SetValue("Level", 3);
+				Assert.False(gur.EvaluateDependencies(true));
+			}
+		}
+
+		[Fact]
+		public void ExternalDetectionRunsThroughTheService()
+		{
+			GUR2 gur = Rules(Load("extdet", "extdet.xml"));
+			string marker = Path.GetTempPath() + "ruleextdet.found";
+			File.Delete(marker);
+
+			Assert.False(gur.EvaluateDetectInstall());
+			File.WriteAllText(marker, "");
+			try
+			{
+				Assert.True(gur.EvaluateDetectInstall());
+			}
+			finally
+			{
+				File.Delete(marker);
+			}
+			// A detection program that cannot run does not detect: Not(missing.sh) holds.
+			Assert.True(gur.EvaluateDependencies(true));
+		}
+
+		[Fact]
+		public void MissingDescriptorIsAGurError()
+		{
+			Update update = Load("machine", "machine.xml");
+			update.FileName = "gone.xml";
+			Assert.Throws<GurException>(() => new GUR2().SetXmlDescriptor(update));
+		}
+
+		[Fact]
+		public void InstalledVersionIsReadFromAFileAndFromTheRegistry()
+		{
+			string descriptor = Path.GetTempPath() + "fileversion.xml";
+			File.WriteAllText(descriptor, File.ReadAllText(Data("version/file.xml")).Replace("INSTALLDIR/", install));
+			Assert.Equal("1.0.0.0", new Update(Path.GetTempPath() + "\\fileversion.xml").InstalledVersion);
+
+			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(KEY))
+			{
+				key.SetValue("Version", "3.1.4");
+				key.Flush();
+			}
+			Assert.Equal("3.1.4", Load("version", "registry.xml").InstalledVersion);
 		}
 	}
 }
