@@ -23,7 +23,7 @@ namespace Rendavan.Service.CommandLauncher
 		{
 			Hashtable values = new Hashtable();
 			string option = null;
-			foreach (string arg in Unescape(args))
+			foreach (string arg in args)
 			{
 				if (Array.IndexOf(SWITCHES, arg.ToLower()) >= 0)
 				{
@@ -57,32 +57,6 @@ namespace Rendavan.Service.CommandLauncher
 				Console.Error.WriteLine(e.Message);
 				return LAUNCH_ERROR;
 			}
-		}
-
-		/// <summary>
-		/// Mono splits a command line by shell rules and drops a '\' with the blank after it: a value
-		/// ending in '\' is glued to the switch after it ("DIR\ /type" arrives as "DIR/type").
-		/// Such a word is split again, with its '\' given back.
-		/// </summary>
-		private static ArrayList Unescape(string[] args)
-		{
-			ArrayList words = new ArrayList();
-			foreach (string arg in args)
-			{
-				string glued = null;
-				if (System.Environment.OSVersion.Platform == PlatformID.Unix)
-					foreach (string name in SWITCHES)
-						if (arg.Length > name.Length && arg.ToLower().EndsWith(name))
-							glued = name;
-				if (glued == null)
-					words.Add(arg);
-				else
-				{
-					words.Add(arg.Substring(0, arg.Length - glued.Length) + "\\");
-					words.Add(glued);
-				}
-			}
-			return words;
 		}
 	}
 }

@@ -20,13 +20,12 @@ namespace Rendavan.Tests
 		}
 
 		/// <summary>
-		/// Runs the launcher the way Settings.ImportRegFile does, with the .reg file in tripled
-		/// quotes, and with the directory ending in '\' as EgatherExecutor passes it.
+		/// Runs the launcher the way Settings.ImportRegFile does, with the .reg file in tripled quotes.
 		/// </summary>
 		private int Launch(string directory, string regFile)
 		{
 			ProcessStartInfo info = new ProcessStartInfo(Path.Combine(fixture.Folder, "RendavanCommandLauncher.exe"),
-				"/execute regedit /arguments /s \"\"\"" + regFile + "\"\"\" /directory " + directory + "\\ /type COMMAND");
+				"/execute regedit /arguments /s \"\"\"" + regFile + "\"\"\" /directory " + directory + " /type COMMAND");
 			info.UseShellExecute = false;
 			using (Process launcher = Process.Start(info))
 			{

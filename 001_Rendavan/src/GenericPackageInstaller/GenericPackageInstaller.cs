@@ -179,9 +179,9 @@ namespace Rendavan.GenericPackageInstaller
 				System.Environment.GetEnvironmentVariables().Values;
 
 			/// <summary>
-			/// Treats every environment variable value as a possible ';'-separated path list, not
-			/// only PATH, and returns on the first directory that holds the command, the command
-			/// with .exe, or the command with .com.
+			/// Treats every environment variable value as a possible path list, split at ';' and at
+			/// the platform's path separator, not only PATH, and returns on the first directory that
+			/// holds the command, the command with .exe, or the command with .com.
 			/// </summary>
 			private static bool ExistsInEnvironment (string command)
 			{
@@ -192,7 +192,7 @@ namespace Rendavan.GenericPackageInstaller
 
 					string expanded = System.Environment.ExpandEnvironmentVariables (s);
 	
-					string[] paths = expanded.Split (';');
+					string[] paths = expanded.Split (new char[] {';', Path.PathSeparator});
 					foreach (string path in paths)
 					{
 						string f = path + "\\" + command;
