@@ -40,6 +40,7 @@ namespace Rendavan.Gui.FlowScreens
 				label.TextAlign = ContentAlignment.MiddleLeft;
 				label.Padding = new Padding(GAP, 0, 0, 0);
 				label.Bounds = new Rectangle(0, 0, ClientSize.Width, 30);
+				label.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 				Controls.Add(label);
 				y += label.Height;
 			}
