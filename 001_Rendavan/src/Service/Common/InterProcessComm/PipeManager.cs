@@ -110,7 +110,7 @@ namespace Rendavan.Service.Common.InterProcessComm
 		/// Runs one request.
 		/// </summary>
 		/// <returns>The program's exit code, or non-zero when a driver was installed</returns>
-		public static int Execute(ServiceRequest request)
+		private static int Execute(ServiceRequest request)
 		{
 			ServiceLogger.Instance.Info(request.Type + " " + request.Command + " " + request.Arguments + " in " + request.Directory);
 			if (request.Type == RequestType.COMMAND)
