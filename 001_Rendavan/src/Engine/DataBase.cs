@@ -47,7 +47,8 @@ namespace Rendavan.Engine
 
 		/// <summary>
 		/// Reads the records again from the file, so changes made by another run are seen.
-		/// Deferred updates whose deferral span (Valid_TimeSpan, in days) has passed become EXPIRED.
+		/// Deferred updates whose deferral span has passed become EXPIRED: Valid_TimeSpan days,
+		/// where 0 expires them at once.
 		/// </summary>
 		public void Load()
 		{
@@ -74,7 +75,7 @@ namespace Rendavan.Engine
 		private bool ExpireDeferred()
 		{
 			int days;
-			if(!Int32.TryParse(EnvironmentManager.Instance.Valid_TimeSpan, out days) || days <= 0)
+			if(!Int32.TryParse(EnvironmentManager.Instance.Valid_TimeSpan, out days) || days < 0)
 				return false;
 			bool changed = false;
 			long limit = DateTime.Now.AddDays(-days).Ticks;
