@@ -477,7 +477,7 @@ namespace Rendavan.Sdk
 				if(pauseCancelled == null)
 					return ToArray(session.UpdateRequest);
 				foreach(Update u in install)
-					if(pauseCancelled.ContainsKey(u.Id.ToLower()))
+					if(pauseCancelled.ContainsKey(u.Id.ToLower()) && u.Status != UpdateStatus.INSTALL_SUCCESSFUL)
 						db.ChangeStatus(u, UpdateStatus.INSTALL_PAUSE_CANCEL);
 				foreach(Update u in defer)
 					db.ChangeStatus(u, UpdateStatus.INSTALL_PAUSE_CANCEL_DEFERRED);

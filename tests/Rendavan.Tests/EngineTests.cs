@@ -1,0 +1,247 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Rendavan.Beans;
+using Rendavan.Engine;
+using Rendavan.Engine.Process;
+using Rendavan.Environment;
+using Rendavan.GenericPackageInstaller;
+using Rendavan.Sdk;
+using Telrevex.Helpcenter.LocalRepositoryIndexProcessor;
+using Xunit;
+
+namespace Rendavan.Tests
+{
+	/// <summary>
+	/// The engine's jobs through SuSdk, as the command line calls it, over copies of the test
+	/// repositories under tests/data, with SUService running.
+	/// </summary>
+	[Collection("SUService")]
+	public class EngineTests
+	{
+		private const string RUN_KEY = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
+		private readonly string temp = Path.GetTempPath();
+		private string install;
+		private string repository;
+
+		public EngineTests(ServiceFixture fixture)
+		{
+		}
+
+		/// <summary>
+		/// A first start of the engine on a clean machine, with a copy of tests/data/NAME as its
+		/// only local repository.
+		/// </summary>
+		private SuSdk Start(string name)
+		{
+			install = TestInstall.Prepare();
+			File.Delete(install + "UpdatesDataBase.dat");
+			if (Directory.Exists(install + "session"))
+				Directory.Delete(install + "session", true);
+			foreach (string file in Directory.GetFiles(temp, "*.installed").Concat(new string[] { temp + "newdev.log", temp + "RendavanReboot.log" }))
+				File.Delete(file);
+			repository = Path.Combine(temp, "repository " + Guid.NewGuid().ToString("N"));
+			Copy(Path.Combine(Path.GetDirectoryName(TestInstall.Directory.TrimEnd('/')), "..", "..", "tests", "data", name), repository);
+			return Restart();
+		}
+
+		/// <summary>The next run of the program: settings, database and engine loaded again.</summary>
+		private SuSdk Restart()
+		{
+			foreach (Type type in new Type[] { typeof(EnvironmentManager), typeof(DataBase), typeof(SuSdk) })
+				type.GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			EnvironmentManager.Instance.RepositorySwitch = true;
+			EnvironmentManager.Instance.AryStrLocalRepositories = new string[] { repository };
+			return SuSdk.Instance;
+		}
+
+		private static void Copy(string from, string to)
+		{
+			Directory.CreateDirectory(to);
+			foreach (string file in Directory.GetFiles(from))
+				File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+			foreach (string folder in Directory.GetDirectories(from))
+				Copy(folder, Path.Combine(to, Path.GetFileName(folder)));
+		}
+
+		private static Update Find(Update[] updates, string id)
+		{
+			return updates.FirstOrDefault(u => u.Id == id);
+		}
+
+		private static string[] Ids(Update[] updates)
+		{
+			return updates.Select(u => u.Id).ToArray();
+		}
+
+		private static UpdateStatus StatusOf(SuSdk sdk, string id)
+		{
+			foreach (UpdateStatus status in Enum.GetValues(typeof(UpdateStatus)))
+				if (Find(sdk.GetUpdatesByStatus(status), id) != null)
+					return status;
+			throw new Exception(id + " is not in the database");
+		}
+
+		[Fact]
+		public void SearchReturnsApplicableUpdatesCoreqsFirst()
+		{
+			SuSdk sdk = Start("repository");
+			sdk.GetSystemProperties();
+			Update[] updates = sdk.GetApplicableUpdates(null, null);
+
+			Assert.Equal(new string[] { "RVA_10", "RVB_10", "RVP_10" }, Ids(updates).OrderBy(id => id).ToArray());
+			Assert.True(Array.IndexOf(Ids(updates), "RVB_10") < Array.IndexOf(Ids(updates), "RVA_10"));
+			Assert.Equal(RepositoryTypes.LOCAL, Find(updates, "RVA_10").RepositoryType);
+			Assert.Equal(RepositoryTypes.PRELOAD, Find(updates, "RVP_10").RepositoryType);
+			Assert.All(updates, u => Assert.Equal(UpdateStatus.PICK_LIST, u.Status));
+			Assert.True(File.Exists(install + @"session/RVA_10/rva.xml"));
+		}
+
+		[Fact]
+		public void HiddenAndDeferredUpdatesKeepTheirStatusAcrossRuns()
+		{
+			SuSdk sdk = Start("repository");
+			Update[] updates = sdk.GetApplicableUpdates(null, null);
+			sdk.DeclineUpdate(Find(updates, "RVB_10"));
+			sdk.InstallUpdates(null, new Update[] { Find(updates, "RVP_10") }, null);
+
+			sdk.ShutDownApplication();
+			sdk = Restart();
+			updates = sdk.GetApplicableUpdates(null, null);
+			Assert.Equal(UpdateStatus.DECLINED, Find(updates, "RVB_10").Status);
+			Assert.Equal(UpdateStatus.DEFERRED, Find(updates, "RVP_10").Status);
+			Assert.Equal(new string[] { "RVB_10" }, Ids(sdk.GetUpdatesByStatus(UpdateStatus.DECLINED)));
+
+			sdk.RestoreDeclinedUpdates(sdk.GetUpdatesByStatus(UpdateStatus.DECLINED));
+			Directory.Delete(Path.Combine(repository, "RVP"), true);
+			updates = sdk.GetApplicableUpdates(null, null);
+			Assert.Equal(UpdateStatus.PICK_LIST, Find(updates, "RVB_10").Status);
+			Assert.Null(Find(updates, "RVP_10"));
+			Assert.Equal(UpdateStatus.NOT_SUPPORTED, StatusOf(sdk, "RVP_10"));
+
+			sdk.DeleteExpiredAndNotSupportedUpdates();
+			Assert.Empty(sdk.GetUpdatesByStatus(UpdateStatus.NOT_SUPPORTED));
+			Assert.False(Directory.Exists(install + "session/RVP_10"));
+		}
+
+		[Fact]
+		public void DeferralExpiresAfterItsTimeSpan()
+		{
+			SuSdk sdk = Start("repository");
+			Update[] updates = sdk.GetApplicableUpdates(null, null);
+			sdk.InstallUpdates(null, new Update[] { Find(updates, "RVP_10") }, null);
+
+			EnvironmentManager.Instance.Valid_TimeSpan = "0";
+			sdk.ReloadUpdateData();
+			Assert.Equal(UpdateStatus.EXPIRED, StatusOf(sdk, "RVP_10"));
+			EnvironmentManager.Instance.Valid_TimeSpan = "30";
+		}
+
+		[Fact]
+		public void ReadmeAndLicenseAreFetchedIntoTheSession()
+		{
+			SuSdk sdk = Start("repository");
+			Update rvb = Find(sdk.GetApplicableUpdates(null, null), "RVB_10");
+
+			Assert.Equal("Readme of RVB\n", File.ReadAllText(sdk.GetReadme(rvb)));
+			Assert.Equal("Licence of RVB\n", File.ReadAllText(sdk.GetLicense(rvb)));
+			Assert.Null(sdk.GetLicense(Find(sdk.GetApplicableUpdates(null, null), "RVA_10")));
+		}
+
+		[Fact]
+		public void EmptyRepositoryGivesNoUpdatesAndMissingOneFails()
+		{
+			SuSdk sdk = Start("repository");
+			File.Delete(Path.Combine(repository, "database.xml"));
+			Assert.Empty(sdk.GetApplicableUpdates(null, null));
+
+			Directory.Delete(repository, true);
+			Assert.Throws<LocalRepositoryDatabaseException>(() => sdk.GetApplicableUpdates(null, null));
+		}
+
+		[Fact]
+		public void InstallRunsInstallersThroughServiceAndRecordsSuccess()
+		{
+			SuSdk sdk = Start("install");
+			Update[] updates = sdk.GetApplicableUpdates(null, null);
+			Update[] result = sdk.InstallUpdates(new Update[] { Find(updates, "RVC_10"), Find(updates, "RVD_10") }, null, null);
+
+			Assert.Equal(new string[] { "RVC_10", "RVD_10" }, Ids(result));
+			Assert.All(result, u => Assert.Equal(UpdateStatus.INSTALL_SUCCESSFUL, u.Status));
+			Assert.True(File.Exists(install + "session/RVC_10/rvc.sh"));
+			Assert.Equal("rvc\n", File.ReadAllText(temp + "rvc.installed"));
+			Assert.Contains(@"PCI\VEN_1AF4&DEV_1000", File.ReadAllText(temp + "newdev.log"));
+			Assert.True(Find(sdk.GetUpdatesByStatus(UpdateStatus.INSTALL_SUCCESSFUL), "RVC_10").InstallDate > DateTime.Now.AddMinutes(-5).Ticks);
+			updates = sdk.GetApplicableUpdates(null, null);
+			Assert.Null(Find(updates, "RVC_10"));
+			Assert.Null(Find(updates, "RVD_10"));
+		}
+
+		[Fact]
+		public void WrongExitCodeFailsAndItsDependantIsNotInstalled()
+		{
+			SuSdk sdk = Start("install");
+			Update[] updates = sdk.GetApplicableUpdates(null, null);
+			Update[] result = sdk.InstallUpdates(new Update[] { Find(updates, "RVF_10"), Find(updates, "RVE_10") }, null, null);
+
+			Assert.Equal(UpdateStatus.INSTALL_FAILED, Find(result, "RVE_10").Status);
+			Assert.Equal(UpdateStatus.INSTALL_FAILED, Find(result, "RVF_10").Status);
+			Assert.True(File.Exists(temp + "rve.installed"));
+			Assert.False(File.Exists(temp + "rvf.installed"));
+		}
+
+		[Fact]
+		public void DownloadOnlyDefersAndDeferredInstallLater()
+		{
+			SuSdk sdk = Start("install");
+			Update[] result = sdk.InstallUpdates(null, new Update[] { Find(sdk.GetApplicableUpdates(null, null), "RVC_10") }, null);
+
+			Assert.Equal(UpdateStatus.DEFERRED, result[0].Status);
+			Assert.True(File.Exists(install + "session/RVC_10/rvc.sh"));
+			Assert.False(File.Exists(temp + "rvc.installed"));
+
+			sdk = Restart();
+			result = sdk.InstallDeferredUpdates(sdk.GetUpdatesByStatus(UpdateStatus.DEFERRED));
+			Assert.Equal(UpdateStatus.INSTALL_SUCCESSFUL, result[0].Status);
+			Assert.True(File.Exists(temp + "rvc.installed"));
+		}
+
+		[Fact]
+		public void ForcedRebootLeavesTheRestForContinueInstall()
+		{
+			SuSdk sdk = Start("install");
+			Update[] updates = sdk.GetApplicableUpdates(null, null);
+			Update[] result = sdk.InstallUpdates(new Update[] { Find(updates, "RVR_10"), Find(updates, "RVC_10"), Find(updates, "RVD_10") }, null, null);
+
+			Assert.Equal(UpdateStatus.INSTALL_SUCCESSFUL, Find(result, "RVR_10").Status);
+			Assert.Equal(UpdateStatus.INSTALL_AFTER_REBOOT, Find(result, "RVC_10").Status);
+			Assert.Equal(UpdateStatus.INSTALL_AFTER_REBOOT, Find(result, "RVD_10").Status);
+			Assert.True(File.Exists(temp + "RendavanReboot.log"));
+			Assert.Equal(install + "Rendavan.exe CONTINUEINSTALL", ServiceFixture.ReadValue(RUN_KEY, "ContinueAfterReboot"));
+
+			sdk.ShutDownApplication();
+			Restart();
+			new ContinueAfterReboot().StartAfterReboot(new string[] { "CONTINUEINSTALL" });
+			sdk = Restart();
+			Assert.Equal(UpdateStatus.INSTALL_SUCCESSFUL, StatusOf(sdk, "RVC_10"));
+			Assert.Equal(UpdateStatus.INSTALL_SUCCESSFUL, StatusOf(sdk, "RVD_10"));
+			Assert.Null(ServiceFixture.ReadValue(RUN_KEY, "ContinueAfterReboot"));
+		}
+
+		[Fact]
+		public void CancelOfPausedInstallKeepsUpdatesForTheNextStart()
+		{
+			SuSdk sdk = Start("install");
+			Update[] updates = sdk.GetApplicableUpdates(null, null);
+			Update[] result = sdk.InstallUpdates(new Update[] { Find(updates, "RVC_10") }, new Update[] { Find(updates, "RVD_10") },
+				delegate { if (sdk.Pause(true)) sdk.Cancel(); });
+
+			Assert.Equal(UpdateStatus.INSTALL_PAUSE_CANCEL, result[0].Status);
+			Assert.Equal(UpdateStatus.INSTALL_PAUSE_CANCEL_DEFERRED, StatusOf(sdk, "RVD_10"));
+			Assert.False(File.Exists(temp + "rvc.installed"));
+			sdk.DeletePauseUpdates();
+			Assert.Empty(sdk.GetUpdatesByStatus(UpdateStatus.INSTALL_PAUSE_CANCEL));
+		}
+	}
+}
