@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Diagnostics;
-using System.ServiceProcess;
 using Rendavan.Beans;
 using Rendavan.Engine.DataBaseExceptions;
 using Rendavan.GenericPackageInstaller;
