@@ -462,6 +462,15 @@ namespace Rendavan.Environment
 		}
 
 		/// <summary>
+		/// The Valid_TimeSpan setting: the days a deferred update stays valid.
+		/// </summary>
+		public string Valid_TimeSpan
+		{
+			get { return (string)settings[EnviromentSettingName.Valid_TimeSpan]; }
+			set { Set(EnviromentSettingName.Valid_TimeSpan, value); }
+		}
+
+		/// <summary>
 		/// The MTM setting.
 		/// </summary>
 		public string MTM

@@ -233,29 +233,31 @@ namespace Rendavan.Sdk
 		#region Search
 
 		/// <summary>
-		/// Reads the machine's type, operating system and language from the inventory and keeps
-		/// them in the run-time settings; values the inventory lacks stay as they were.
+		/// Reads the machine's type, operating system and language from the inventory, each
+		/// falling back to the run-time setting; a machine type found fills an empty MTM setting.
 		/// </summary>
 		public SystemProperties GetSystemProperties()
 		{
+			SystemProperties properties = new SystemProperties();
 			try
 			{
 				EgatherParser parser = EgatherManager.EgatherMinimal;
-				if(parser.MTM != null && parser.MTM.Trim().Length > 0)
-					env.MTM = parser.MTM.Trim();
-				if(parser.OS != null && parser.OS.Trim().Length > 0)
-					env.QOS = env.NLSOS = parser.OS.Trim();
-				if(parser.OSLanguage != null && parser.OSLanguage.Trim().Length > 0)
-					env.QOSLang = env.NLSOSLang = parser.OSLanguage.Trim();
+				properties.Mtm = parser.MTM;
+				properties.Os = parser.OS;
+				properties.OsLanguage = parser.OSLanguage;
 			}
 			catch(Exception e)
 			{
 				logger.Severe("The system properties could not be gathered", e);
 			}
-			SystemProperties properties = new SystemProperties();
-			properties.Mtm = env.MTM;
-			properties.Os = env.QOS;
-			properties.OsLanguage = env.QOSLang;
+			if(properties.Mtm != null && properties.Mtm.Trim().Length > 0 && env.MTM.Trim().Length == 0)
+				env.MTM = properties.Mtm.Trim();
+			if(properties.Mtm == null || properties.Mtm.Trim().Length == 0)
+				properties.Mtm = env.MTM;
+			if(properties.Os == null || properties.Os.Trim().Length == 0)
+				properties.Os = env.QOS;
+			if(properties.OsLanguage == null || properties.OsLanguage.Trim().Length == 0)
+				properties.OsLanguage = env.QOSLang;
 			return properties;
 		}
 
