@@ -87,6 +87,7 @@ namespace Rendavan.Tests
 		public void SearchReturnsApplicableUpdatesCoreqsFirst()
 		{
 			SuSdk sdk = Start("repository");
+			File.WriteAllText(temp + "rvi.installed", "rvi\n");
 			sdk.GetSystemProperties();
 			Update[] updates = sdk.GetApplicableUpdates(null, null);
 
