@@ -241,11 +241,13 @@ namespace Rendavan.Engine.Process
 									else
 										testString = install.InstallCommand;
 								}
-								// This changes the working directory for the whole process, so
-								// that relative file names in the install command resolve against
-								// the server folder.
+								// Relative file names in the install command resolve against the
+								// server folder; the working directory is restored afterwards.
+								string curDir = System.Environment.CurrentDirectory;
 								System.Environment.CurrentDirectory = update.ServerURL;
-								if(CmdFileExist(testString))
+								bool preload = CmdFileExist(testString);
+								System.Environment.CurrentDirectory = curDir;
+								if(preload)
 								{
 									update.RepositoryType = RepositoryTypes.PRELOAD;
 								}
