@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Win32;
 using Rendavan.Beans;
@@ -16,6 +17,7 @@ using Rendavan.Util.Log;
 using Telrevex.FileDownloader;
 using Telrevex.Helpcenter.LocalRepository;
 using Telrevex.Util;
+using Telrevex.XmlPackageProcessor;
 
 namespace Rendavan.Sdk
 {
@@ -55,6 +57,9 @@ namespace Rendavan.Sdk
 		private bool busy = false;
 		private ArrayList installList = null;
 		private Hashtable pauseCancelled = null;
+
+		[DllImport("tools.dll")]
+		private static extern bool RestartSystem();
 
 		private SuSdk()
 		{
@@ -477,7 +482,10 @@ namespace Rendavan.Sdk
 						throw;
 				}
 				if(pauseCancelled == null)
+				{
+					RebootIfForced(install);
 					return ToArray(session.UpdateRequest);
+				}
 				foreach(Update u in install)
 					if(pauseCancelled.ContainsKey(u.Id.ToLower()) && u.Status != UpdateStatus.INSTALL_SUCCESSFUL)
 						db.ChangeStatus(u, UpdateStatus.INSTALL_PAUSE_CANCEL);
@@ -489,6 +497,24 @@ namespace Rendavan.Sdk
 			{
 				installList = null;
 				busy = false;
+			}
+		}
+
+		/// <summary>
+		/// A successful update that forces a reboot or shutdown restarts the machine; the updates
+		/// left for after it run with CONTINUEINSTALL.
+		/// </summary>
+		private static void RebootIfForced(IList installed)
+		{
+			foreach(Update u in installed)
+			{
+				if(u.Status == UpdateStatus.INSTALL_SUCCESSFUL && u.Package.Reboot != null
+					&& (u.Package.Reboot.Type == RebootType.FORCED_REBOOT || u.Package.Reboot.Type == RebootType.FORCED_SHUTDOWN))
+				{
+					logger.Info(u.Id + " forces a restart of the machine");
+					RestartSystem();
+					return;
+				}
 			}
 		}
 
