@@ -55,8 +55,8 @@ namespace Rendavan.Sdk
 		private bool cancelled = false;
 		private bool paused = false;
 		private bool busy = false;
-		private ArrayList installList = null;
-		private Hashtable pauseCancelled = null;
+		private bool installing = false;
+		private long pauseCancelled = 0;
 
 		[DllImport("tools.dll")]
 		private static extern bool RestartSystem();
@@ -143,7 +143,7 @@ namespace Rendavan.Sdk
 				busy = true;
 				cancelled = false;
 				paused = false;
-				pauseCancelled = null;
+				pauseCancelled = 0;
 			}
 		}
 
@@ -464,7 +464,7 @@ namespace Rendavan.Sdk
 			foreach(Update u in defer)
 				db.Add(u);
 
-			installList = install;
+			installing = true;
 			Session session = new Session();
 			session.SessionState = Session.State.INSTALLATION;
 			session.UpdateRequest = install;
@@ -478,16 +478,16 @@ namespace Rendavan.Sdk
 				}
 				catch(UserCancelException)
 				{
-					if(pauseCancelled == null)
+					if(pauseCancelled == 0)
 						throw;
 				}
-				if(pauseCancelled == null)
+				if(pauseCancelled == 0)
 				{
 					RebootIfForced(install);
 					return ToArray(session.UpdateRequest);
 				}
 				foreach(Update u in install)
-					if(pauseCancelled.ContainsKey(u.Id.ToLower()) && u.Status != UpdateStatus.INSTALL_SUCCESSFUL)
+					if(u.InstallDate >= pauseCancelled || !Installed(u))
 						db.ChangeStatus(u, UpdateStatus.INSTALL_PAUSE_CANCEL);
 				foreach(Update u in defer)
 					db.ChangeStatus(u, UpdateStatus.INSTALL_PAUSE_CANCEL_DEFERRED);
@@ -495,7 +495,7 @@ namespace Rendavan.Sdk
 			}
 			finally
 			{
-				installList = null;
+				installing = false;
 				busy = false;
 			}
 		}
@@ -516,6 +516,15 @@ namespace Rendavan.Sdk
 					return;
 				}
 			}
+		}
+
+		/// <summary>
+		/// True when the installer reached the update: it was installed, failed, or left for
+		/// after a reboot.
+		/// </summary>
+		private static bool Installed(Update u)
+		{
+			return u.Status == UpdateStatus.INSTALL_SUCCESSFUL || u.Status == UpdateStatus.INSTALL_FAILED || u.Status == UpdateStatus.INSTALL_AFTER_REBOOT;
 		}
 
 		/// <summary>
@@ -551,13 +560,8 @@ namespace Rendavan.Sdk
 			lock(this)
 			{
 				bool now = paused || !(currentProcess is PackageInstallerProcess);
-				if(paused && installList != null && pauseCancelled == null)
-				{
-					pauseCancelled = new Hashtable();
-					IList left = (currentProcess is PackageInstallerProcess) ? db.GetUpdateWithStatus(UpdateStatus.INSTALL_PENDING) : installList;
-					foreach(Update u in left)
-						pauseCancelled[u.Id.ToLower()] = u;
-				}
+				if(paused && installing && pauseCancelled == 0)
+					pauseCancelled = DateTime.Now.Ticks;
 				cancelled = true;
 				paused = false;
 				if(currentProcess != null)
