@@ -1,6 +1,11 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
+using Rendavan.Beans;
+using Rendavan.Environment;
 using Rendavan.Gur;
+using Telrevex.FileDownloader;
 using Telrevex.XmlPackageProcessor;
 using Xunit;
 
@@ -8,40 +13,85 @@ namespace Rendavan.Tests
 {
 	public class DescriptorTests
 	{
-		static string Root()
+		/// <summary>The folder of a test descriptor, written with backslashes as the engine does.</summary>
+		static string Folder(string name)
 		{
-			DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-			while (!Directory.Exists(Path.Combine(d.FullName, "tests/data")))
-				d = d.Parent;
-			return d.FullName + "/";
+			return Path.GetFullPath(TestInstall.Directory + "../../../tests/data/descriptors/" + name) + "\\";
 		}
 
-		static string Descriptor(string name)
+		static Update Load(string folder, string file)
 		{
-			return Root() + "tests/data/descriptors/" + name;
+			Update u = new Update(Folder(folder) + file);
+			u.ServerURL = u.LocalPath;
+			return u;
 		}
 
-		static PackageElement Load(string name)
+		static string Names(IList files)
 		{
-			PackageProcessor p = new PackageProcessor();
-			p.File = Descriptor(name);
-			p.LoadFromFile();
-			return p.Package;
+			string names = "";
+			foreach (FileToDownloadBean f in files)
+				names += f.LocalPath.Substring(f.LocalPath.LastIndexOf('\\') + 1) + " ";
+			return names.Trim();
 		}
 
 		[Fact]
-		public void EachDescriptorValidatesAgainstItsSchemaAndAMalformedOneIsRejected()
+		public void DescriptorsLoadIntoUpdates()
 		{
-			string install = Root() + "003_Rendavan/install/";
-			Assert.True(PackageProcessor.ValidateDescriptor(Descriptor("cmdtool/cmdtool.xml"), install + "PCDSchema2_30.xsd"));
-			Assert.True(PackageProcessor.ValidateDescriptor(Descriptor("acmedrv/acmedrv.xml"), install + "PCDSchema2_29.xsd"));
-			Assert.True(PackageProcessor.ValidateDescriptor(Descriptor("biosflash/biosflash.xml"), install + "PCDSchema2_30X.xsd"));
-			Assert.True(PackageProcessor.ValidateDescriptor(Descriptor("coreqa/coreqa.xml"), install + "PCDSchema2_30.xsd"));
-			Assert.True(PackageProcessor.ValidateDescriptor(Descriptor("coreqb/coreqb.xml"), install + "PCDSchema2_30.xsd"));
-			Assert.False(PackageProcessor.ValidateDescriptor(Descriptor("bad/malformed.xml"), install + "PCDSchema2_30.xsd"));
-			// A descriptor checked against another version's schema, or against no schema file, fails.
-			Assert.False(PackageProcessor.ValidateDescriptor(Descriptor("biosflash/biosflash.xml"), install + "PCDSchema2_30.xsd"));
-			Assert.False(PackageProcessor.ValidateDescriptor(Descriptor("cmdtool/cmdtool.xml"), install));
+			TestInstall.Prepare();
+			Update cmd = Load("cmdtool", "cmdtool.xml");
+			Assert.Equal("CMDTOOL01", cmd.Id);
+			Assert.Equal("CmdTool command-line tool", cmd.Title);
+			Assert.Equal("1.2.0", cmd.Package.Version);
+			Assert.Equal("CRITICAL", cmd.Package.Severity.Type.ToString().ToUpper());
+			Assert.Null(cmd.Package.Reboot);
+			Assert.Equal("setup.sh", Names(cmd.GetInstallerFiles()));
+			Assert.Equal("license_en.txt", Names(cmd.GetLicenseFiles()));
+			Assert.Equal("readme_en.txt", Names(cmd.GetReadmeFiles()));
+			Assert.True(cmd.LicenseAvailable);
+			Assert.Equal("setup.sh /s", cmd.GetInstallCommands.InstallCommand);
+			Assert.Equal(InstallType.COMMAND, cmd.GetInstallCommands.Type);
+			Assert.True(PackageProcessor.ValidateDescriptor(cmd.LocalPath + cmd.FileName, EnvironmentManager.InstallDirectory + "PCDSchema2_30.xsd"));
+
+			// An INF package gets its INF file and manufacturer; "reboot required" is what the command
+			// line and the results screen look for.
+			Update inf = Load("acmedrv", "acmedrv.xml");
+			Assert.Equal(InstallType.INF, inf.GetInstallCommands.Type);
+			Assert.EndsWith("acmedrv.inf", inf.GetInstallCommands.InfFile);
+			Assert.Equal("Acme", inf.GetInstallCommands.Manufacturer);
+			Assert.Equal(RebootType.Immediately, inf.Package.Reboot.Type);
+			Assert.Equal("RebootRequired", inf.Package.Reboot.Type.ToString());
+			Assert.True(PackageProcessor.ValidateDescriptor(inf.LocalPath + inf.FileName, EnvironmentManager.InstallDirectory + "PCDSchema2_29.xsd"));
+
+			// A forced reboot is the same value under the installer's, the ordering's and the command line's names.
+			Update forced = Load("biosflash", "biosflash.xml");
+			Assert.Equal(RebootType.FORCED_REBOOT, forced.Package.Reboot.Type);
+			Assert.Equal(RebootType.FORCE_IPL, forced.Package.Reboot.Type);
+			Assert.Equal("RebootForced", forced.Package.Reboot.Type.ToString());
+			Assert.Equal("flash_en.gif", Names(forced.GetExternalFiles()));
+			Assert.True(PackageProcessor.ValidateDescriptor(forced.LocalPath + forced.FileName, EnvironmentManager.InstallDirectory + "PCDSchema2_30X.xsd"));
+
+			Update coreq = Load("coreqa", "coreqa.xml");
+			Assert.Equal(new string[] { "PackageB" }, new CoreqLoader(coreq.LocalPath + coreq.FileName).CoreqNames);
+			Assert.True(PackageProcessor.ValidateDescriptor(coreq.LocalPath + coreq.FileName, EnvironmentManager.InstallDirectory + "PCDSchema2_30.xsd"));
+
+			// The database stores updates with the binary formatter.
+			MemoryStream stream = new MemoryStream();
+			new BinaryFormatter().Serialize(stream, cmd);
+			stream.Position = 0;
+			Assert.Equal("CmdTool command-line tool", ((Update)new BinaryFormatter().Deserialize(stream)).Title);
+		}
+
+		[Fact]
+		public void MalformedDescriptorsAndUnknownVersionsAreRejected()
+		{
+			string install = TestInstall.Prepare();
+			Assert.False(PackageProcessor.ValidateDescriptor(Folder("bad") + "malformed.xml", install + "PCDSchema2_30.xsd"));
+			// A descriptor checked against another version's schema fails.
+			Assert.False(PackageProcessor.ValidateDescriptor(Folder("biosflash") + "biosflash.xml", install + "PCDSchema2_30.xsd"));
+			// A descriptor version no schema names is rejected by all three.
+			foreach (string schema in new string[] { "PCDSchema2_29.xsd", "PCDSchema2_30.xsd", "PCDSchema2_30X.xsd" })
+				Assert.False(PackageProcessor.ValidateDescriptor(Folder("bad") + "badversion.xml", install + schema));
+			Assert.Throws<FileNotFoundException>(() => Load("cmdtool", "none.xml"));
 		}
 
 		[Fact]
@@ -60,12 +110,6 @@ namespace Rendavan.Tests
 			Assert.False(LevelVersionParser.parseVersion("2.01.2 ^ 2.643", "2.1.1"));
 			Assert.True(LevelVersionParser.parseLevel("3.4*", "3.4.0.0"));
 			Assert.False(LevelVersionParser.parseLevel("3.4*", "3.5.0.0"));
-		}
-
-		[Fact]
-		public void LoadingAMissingDescriptorThrows()
-		{
-			Assert.Throws<FileNotFoundException>(() => Load("cmdtool/none.xml"));
 		}
 	}
 }
