@@ -3,9 +3,11 @@ using System.IO;
 using System.Text;
 using Microsoft.Win32;
 using Rendavan.Beans;
+using Rendavan.Coreq;
 using Rendavan.Egather;
 using Rendavan.Egather.Exceptions;
 using Rendavan.Gur;
+using Telrevex.XmlPackageProcessor;
 using Xunit;
 
 namespace Rendavan.Tests
@@ -145,6 +147,25 @@ namespace Rendavan.Tests
 				key.Flush();
 			}
 			Assert.Equal("3.1.4", Load("version", "registry.xml").InstalledVersion);
+		}
+
+		[Fact]
+		public void CoreqProcessorKeepsApplicableUpdatesWithTheirCoreqsFirst()
+		{
+			Update app = Load("coreq", "app.xml");
+			Update lib = Load("coreq", "lib.xml");
+			Update done = Load("coreq", "done.xml");
+			Update other = Load("coreq", "other.xml");
+			File.Delete(Path.GetTempPath() + "ruleapp.installed");
+			File.Delete(Path.GetTempPath() + "rulelib.installed");
+			EgatherManager.InvalidateEgather();
+
+			// The inventory comes from ia.exe on this machine; done is installed, other is for Windows.
+			Update[] result = new CoreqProcessor().ProcessUpdates(new Update[] { app, done, lib, other });
+
+			Assert.Equal(new Update[] { lib, app }, result);
+			Assert.Equal(new Update[] { lib }, app.Detector.CoreqUpdates);
+			Assert.Equal(SeverityType.Critical, lib.Package.Severity.Type);
 		}
 	}
 }
