@@ -20,7 +20,7 @@ namespace Telrevex.XmlPackageProcessor
 		private bool hide;
 		/// <summary>True for descriptors of the 2.29 schema family, set by the loader.</summary>
 		public bool compatiblePackage;
-		private TitleElement title;
+		private DescListElement title;
 		private DescListElement summary;
 		private DescListElement url;
 		private SeverityElement severity;
@@ -40,7 +40,7 @@ namespace Telrevex.XmlPackageProcessor
 			version = PackageProcessor.Attribute(e, "version");
 			pcdDescriptorVersion = PackageProcessor.Attribute(e, "PCDDescriptorVersion");
 			hide = PackageProcessor.Flag(e, "hide");
-			if (e["Title"] != null) title = new TitleElement(e["Title"]);
+			if (e["Title"] != null) title = new DescListElement(e["Title"]);
 			if (e["Summary"] != null) summary = new DescListElement(e["Summary"]);
 			if (e["Url"] != null) url = new DescListElement(e["Url"]);
 			if (e["Severity"] != null) severity = new SeverityElement(e["Severity"]);
@@ -65,7 +65,7 @@ namespace Telrevex.XmlPackageProcessor
 		/// <summary>Gets whether the package is hidden from the user.</summary>
 		public bool Hide { get { return hide; } }
 		/// <summary>Gets the titles.</summary>
-		public TitleElement Title { get { return title; } }
+		public DescListElement Title { get { return title; } }
 		/// <summary>Gets the summaries.</summary>
 		public DescListElement Summary { get { return summary; } }
 		/// <summary>Gets the web addresses.</summary>
@@ -91,52 +91,7 @@ namespace Telrevex.XmlPackageProcessor
 	}
 
 	/// <summary>
-	/// Title: attribute default, child elements Desc with attribute id and the title as text.
-	/// </summary>
-	[Serializable]
-	public class TitleElement
-	{
-		private TitleDescElement[] descs;
-		private Language defaultLanguage;
-
-		internal TitleElement(XmlElement e)
-		{
-			defaultLanguage = PackageProcessor.Lang(e, "default");
-			XmlElement[] list = PackageProcessor.Children(e, "Desc");
-			descs = new TitleDescElement[list.Length];
-			for (int i = 0; i < list.Length; i++)
-				descs[i] = new TitleDescElement(list[i]);
-		}
-
-		/// <summary>Gets the titles, one a language.</summary>
-		public TitleDescElement[] Descs { get { return descs; } }
-		/// <summary>Gets the language used when the user's has no title.</summary>
-		public Language Default { get { return defaultLanguage; } }
-	}
-
-	/// <summary>
-	/// One title.
-	/// </summary>
-	[Serializable]
-	public class TitleDescElement
-	{
-		private Language id;
-		private string value;
-
-		internal TitleDescElement(XmlElement e)
-		{
-			id = PackageProcessor.Lang(e, "id");
-			value = e.InnerText;
-		}
-
-		/// <summary>Gets the language.</summary>
-		public Language Id { get { return id; } }
-		/// <summary>Gets the title.</summary>
-		public string Value { get { return value; } }
-	}
-
-	/// <summary>
-	/// Summary or Url: attribute default, child elements Desc with attribute id and the text.
+	/// Title, Summary or Url: attribute default, child elements Desc with attribute id and the text.
 	/// </summary>
 	[Serializable]
 	public class DescListElement
@@ -160,7 +115,7 @@ namespace Telrevex.XmlPackageProcessor
 	}
 
 	/// <summary>
-	/// One summary or address.
+	/// One title, summary or address.
 	/// </summary>
 	[Serializable]
 	public class DescElement
@@ -178,6 +133,8 @@ namespace Telrevex.XmlPackageProcessor
 		public Language Id { get { return id; } }
 		/// <summary>Gets the text.</summary>
 		public string Desc { get { return desc; } }
+		/// <summary>Gets the text, as titles name it.</summary>
+		public string Value { get { return desc; } }
 	}
 
 	/// <summary>
