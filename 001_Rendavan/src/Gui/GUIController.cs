@@ -18,6 +18,7 @@ using Telrevex.Helpcenter.Quest;
 using Telrevex.ConnectionSettings;
 using Telrevex.UNC_Authenticator;
 using Rendavan.Environment;
+using Rendavan.Egather.Exceptions;
 using Rendavan.Util.Log;
 using System.Management;
 using System.Runtime.InteropServices;

@@ -172,6 +172,7 @@ namespace Rendavan.Gui.CustomComponents
 			ylocation += u.Height;
 			updatepanel.Controls.Add(u);
 			reviewlist.Add(u);
+			updatepanel.Height += u.Height;
 			Height += u.Height;
 		}
 		

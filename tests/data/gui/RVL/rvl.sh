@@ -1,0 +1,2 @@
+#!/bin/sh
+echo "rvl" > "${TMPDIR:-/tmp}/rvl.installed"

@@ -1,0 +1,2 @@
+#!/bin/sh
+echo "rvs" > "${TMPDIR:-/tmp}/rvs.installed"
