@@ -1,6 +1,7 @@
 // Stand-in for WMI (System.Management), which Mono does not implement. It answers, from this
 // machine, the queries the program makes: Win32_LogicalDisk (one per mounted block device and the
-// root, DeviceID = mount point, DriveType 2 removable, 3 fixed, 5 optical, FreeSpace, Size), and
+// root, DeviceID = mount point, "/." for the root so that a "\folder" appended to it names a
+// folder, DriveType 2 removable, 3 fixed, 5 optical, FreeSpace, Size), and
 // the ASSOCIATORS OF chain logical disk -> Win32_DiskPartition -> Win32_DiskDrive (InterfaceType
 // USB, 1394 or IDE from the device's place in /sys).
 using System;
@@ -48,8 +49,8 @@ namespace System.Management
 		}
 
 		/// <summary>
-		/// Loads the logical disk of the path: the one with that DeviceID, else the one that holds
-		/// that path.
+		/// Loads the logical disk of the path: the one with that DeviceID, else the one mounted on
+		/// the longest prefix of it, else the root.
 		/// </summary>
 		public void Get()
 		{
@@ -62,7 +63,8 @@ namespace System.Management
 			foreach(ManagementObject disk in Machine.LogicalDisks())
 			{
 				string id = (string)disk["DeviceID"];
-				if(key == id || key.StartsWith(id) && (best == null || id.Length > ((string)best["DeviceID"]).Length))
+				bool holds = key == id || key.StartsWith(id + "/");
+				if(best == null && id == Machine.ROOT || holds && (best == null || best["DeviceID"].Equals(Machine.ROOT) || id.Length > ((string)best["DeviceID"]).Length))
 					best = disk;
 			}
 			if(best == null)
@@ -162,6 +164,8 @@ namespace System.Management
 	/// <summary>Reads the disks of this machine.</summary>
 	internal class Machine
 	{
+		internal const string ROOT = "/.";
+
 		/// <summary>Mounted block devices by mount point, and the root.</summary>
 		internal static ArrayList LogicalDisks()
 		{
@@ -176,7 +180,7 @@ namespace System.Management
 				seen[mount] = true;
 				string device = f[0].StartsWith("/dev/") ? f[0].Substring(5) : "";
 				ManagementObject disk = new ManagementObject();
-				disk["DeviceID"] = mount;
+				disk["DeviceID"] = (mount == "/") ? ROOT : mount;
 				disk["Name"] = mount;
 				disk["FileSystem"] = f[2];
 				disk["DriveType"] = (f[2] == "iso9660" || f[2] == "udf") ? 5 : IsRemovable(device) ? 2 : 3;
