@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -7,6 +8,7 @@ using Rendavan.Engine;
 using Rendavan.Engine.Process;
 using Rendavan.Environment;
 using Rendavan.Sdk;
+using Rendavan.Sdk.Exceptions;
 using Telrevex.Helpcenter.LocalRepositoryIndexProcessor;
 using Xunit;
 
@@ -150,14 +152,31 @@ namespace Rendavan.Tests
 		}
 
 		[Fact]
-		public void EmptyRepositoryGivesNoUpdatesAndMissingOneFails()
+		public void EmptyRepositoryGivesNoUpdatesAndMissingOrCorruptedOneFails()
 		{
 			SuSdk sdk = Start("repository");
+			File.WriteAllText(Path.Combine(repository, "database.xml"), "<Database><Package");
+			Assert.Throws<LocalRepositoryDatabaseException>(() => sdk.GetApplicableUpdates(null, null));
 			File.Delete(Path.Combine(repository, "database.xml"));
 			Assert.Empty(sdk.GetApplicableUpdates(null, null));
 
 			Directory.Delete(repository, true);
 			Assert.Throws<LocalRepositoryDatabaseException>(() => sdk.GetApplicableUpdates(null, null));
+		}
+
+		[Fact]
+		public void SecondEngineProcessIsRefused()
+		{
+			Start("repository");
+			using (Process other = Process.Start("sleep", "30"))
+			{
+				File.WriteAllText(temp + "SuSdk.instance", other.Id.ToString());
+				typeof(SuSdk).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+				Assert.Throws<AnotherInstanceRunningException>(() => SuSdk.Instance);
+				other.Kill();
+				other.WaitForExit();
+			}
+			Assert.NotNull(SuSdk.Instance);
 		}
 
 		[Fact]
