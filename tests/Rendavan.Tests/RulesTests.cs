@@ -106,6 +106,14 @@ namespace Rendavan.Tests
 		}
 
 		[Fact]
+		public void InventoryRulesMatchTheGatheredFacts()
+		{
+			// Language, CPU, model, BIOS date, EC, programs, drivers, disk and device IDs hold;
+			// none of the near misses under Not does.
+			Assert.True(Rules(Load("inventory", "inventory.xml")).EvaluateDependencies(true));
+		}
+
+		[Fact]
 		public void ExternalDetectionRunsThroughTheService()
 		{
 			GUR2 gur = Rules(Load("extdet", "extdet.xml"));
