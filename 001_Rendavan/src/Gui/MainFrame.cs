@@ -65,6 +65,11 @@ namespace Rendavan.Gui
 		/// True if user opted to pause an action before
 		/// </summary>
 		private bool pauseAndResumeMode = false;
+
+		/// <summary>
+		/// True once the user agreed to close and the application is exiting.
+		/// </summary>
+		private bool exiting = false;
 		
 		/// <summary>
 		/// Class constructor.
@@ -718,6 +723,9 @@ namespace Rendavan.Gui
 		/// </summary>
 		protected override void OnClosing(CancelEventArgs e)
 		{
+			// Under Mono, Application.Exit below raises Closing again; the answer is already given.
+			if (this.exiting)
+				return;
 			//Showing the dialog in order to ask the user if he wants to close
 			if (this.controller.AskBeforeClosing())
 			{
@@ -728,6 +736,7 @@ namespace Rendavan.Gui
 			
 				base.OnClosing(e);
 				
+				this.exiting = true;
 				Application.Exit();
 			}
 			else

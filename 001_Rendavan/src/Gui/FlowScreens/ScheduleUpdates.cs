@@ -659,8 +659,8 @@ namespace Rendavan.Gui.FlowScreens
 			{
 				// Removing entry 0 shifts every later entry down by one. Monday, picked at index
 				// 2, ends up at index 1, which is the index that gets stored.
-				runon.Items.RemoveAt(0);
 				runondefault = false;
+				runon.Items.RemoveAt(0);
 			}
 			EnableSaveAndReset(true);
 		}
@@ -673,8 +673,8 @@ namespace Rendavan.Gui.FlowScreens
 		{
 			if ((runatdefault) && (runat.SelectedIndex != 0))
 			{
-				runat.Items.RemoveAt(0);
 				runatdefault = false;
+				runat.Items.RemoveAt(0);
 			}
 			EnableSaveAndReset(true);
 		}
