@@ -28,8 +28,14 @@ namespace Rendavan.Tests
 			{
 				System.Environment.CurrentDirectory = cwd;
 				foreach(Process p in Process.GetProcesses())
-					if(File.Exists("/proc/" + p.Id + "/cmdline") && File.ReadAllText("/proc/" + p.Id + "/cmdline").Contains("hh.exe\0" + TestInstall.Directory))
-						p.Kill();
+					try
+					{
+						if(File.ReadAllText("/proc/" + p.Id + "/cmdline").Contains("hh.exe\0" + TestInstall.Directory))
+							p.Kill();
+					}
+					catch(IOException)
+					{
+					}
 			}
 		}
 	}
