@@ -166,7 +166,7 @@ namespace Rendavan.Service.Common.InterProcessComm
 		private static string FindProgram(string command, string directory)
 		{
 			string path = System.Environment.GetEnvironmentVariable("PATH");
-			string folders = directory + Path.PathSeparator + AppDomain.CurrentDomain.BaseDirectory
+			string folders = directory + Path.PathSeparator + Path.GetDirectoryName(typeof(PipeManager).Assembly.Location)
 				+ Path.PathSeparator + (path == null ? "" : path);
 			foreach (string folder in folders.Split(Path.PathSeparator))
 			{
