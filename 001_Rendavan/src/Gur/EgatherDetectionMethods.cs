@@ -84,9 +84,7 @@ namespace Rendavan.Gur
 				bool named = file != null
 					? driver.DriverPath != null && driver.DriverPath.Substring(driver.DriverPath.LastIndexOfAny(new char[] { '\\', '/' }) + 1).ToLower() == file.ToLower()
 					: driver.ServiceName != null && driver.ServiceName.ToLower() == serviceName.ToLower();
-				if (named && driver.ServiceVersion != null && (level != null
-					? LevelVersionParser.parseLevel(level, driver.ServiceVersion)
-					: LevelVersionParser.parseVersion(version, driver.ServiceVersion)))
+				if (named && driver.ServiceVersion != null && Matches(level, version, driver.ServiceVersion))
 					return true;
 			}
 			return false;
@@ -103,7 +101,7 @@ namespace Rendavan.Gur
 			if (ec == null || versions == null)
 				return false;
 			foreach (string version in versions)
-				if (version != null && LevelVersionParser.parseVersion(version, ec))
+				if (version != null && Matches(null, version, ec))
 					return true;
 			return false;
 		}
@@ -131,9 +129,7 @@ namespace Rendavan.Gur
 			if (models == null || firmwares == null)
 				return false;
 			for (int i = 0; i < models.Length && i < firmwares.Length; i++)
-				if (LevelVersionParser.parseLevel(model, models[i]) && (level != null
-					? LevelVersionParser.parseLevel(level, firmwares[i])
-					: LevelVersionParser.parseVersion(version, firmwares[i])))
+				if (LevelVersionParser.parseLevel(model, models[i]) && Matches(level, version, firmwares[i]))
 					return true;
 			return false;
 		}
@@ -189,6 +185,14 @@ namespace Rendavan.Gur
 		public bool EvalCPU(string[] widths)
 		{
 			return AnyLevel(widths, parser.CPU);
+		}
+
+		/// <summary>
+		/// Matches the value against the level pattern when one is given, else the version pattern.
+		/// </summary>
+		private static bool Matches(string level, string version, string value)
+		{
+			return level != null ? LevelVersionParser.parseLevel(level, value) : LevelVersionParser.parseVersion(version, value);
 		}
 
 		private static bool AnyLevel(string[] patterns, string value)
