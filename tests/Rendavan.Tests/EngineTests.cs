@@ -7,6 +7,7 @@ using Rendavan.Beans;
 using Rendavan.Engine;
 using Rendavan.Engine.Process;
 using Rendavan.Environment;
+using Rendavan.GenericPackageInstaller;
 using Rendavan.Sdk;
 using Rendavan.Sdk.Exceptions;
 using Telrevex.Helpcenter.LocalRepositoryIndexProcessor;
@@ -238,6 +239,14 @@ namespace Rendavan.Tests
 			Assert.Equal(UpdateStatus.INSTALL_AFTER_REBOOT, Find(result, "RVD_10").Status);
 			Assert.True(File.Exists(temp + "RendavanReboot.log"));
 			Assert.Equal(install + "Rendavan.exe CONTINUEINSTALL", ServiceFixture.ReadValue(RUN_KEY, "ContinueAfterReboot"));
+
+			sdk.ShutDownApplication();
+			Restart();
+			new ContinueAfterReboot().StartAfterReboot(new string[] { "CONTINUEINSTALL" });
+			sdk = Restart();
+			Assert.Equal(UpdateStatus.INSTALL_SUCCESSFUL, StatusOf(sdk, "RVC_10"));
+			Assert.Equal(UpdateStatus.INSTALL_SUCCESSFUL, StatusOf(sdk, "RVD_10"));
+			Assert.Null(ServiceFixture.ReadValue(RUN_KEY, "ContinueAfterReboot"));
 		}
 
 		[Fact]
