@@ -2,7 +2,6 @@ namespace Rendavan.Service.Server
 {
 	using Rendavan.Service.Common.InterProcessComm;
 	using System;
-	using System.Management;
 	using Rendavan.Service.Common.Util;
 	using System.ServiceProcess;
 
