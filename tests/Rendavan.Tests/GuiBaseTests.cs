@@ -145,5 +145,24 @@ namespace Rendavan.Tests
 
 			Assert.Equal(expected, LicenseNotice.ShowLicenseNotice(true, null));
 		}
+
+		[Theory]
+		[InlineData(false, "Send", UserInformation.Choice.SEND)]
+		[InlineData(true, "Send", UserInformation.Choice.NEVERSHOW)]
+		[InlineData(false, "Do not send", UserInformation.Choice.DONOTSEND)]
+		public void UserInformationReturnsTheChoiceClicked(bool tick, string button, UserInformation.Choice expected)
+		{
+			NextStart("");
+			Rendavan.Beans.SystemProperties props = new Rendavan.Beans.SystemProperties();
+			props.Mtm = "2373ABC ";
+			props.Os = "Linux";
+			props.OsLanguage = "EN";
+			UserInformation.PromptMTM = true;
+			WhenShown(tick, button);
+
+			Assert.Equal(expected, UserInformation.ShowUserInformation(props, "User information", null));
+			if(expected != UserInformation.Choice.DONOTSEND)
+				Assert.Equal("2373ABC", UserInformation.MTMPrompted);
+		}
 	}
 }

@@ -19,6 +19,7 @@ namespace Rendavan.Gui.FlowScreens
 		{
 			this.BackColor = SystemColors.Window;
 			this.AutoScroll = true;
+			this.Padding = new Padding(21, 0, 21, 0);
 			this.Name = "HiddenUpdates";
 			rows = new ReviewUpdate[hidden.Length];
 			for(int i = hidden.Length - 1; i >= 0; i--)

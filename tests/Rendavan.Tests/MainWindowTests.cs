@@ -1,0 +1,118 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Rendavan.Beans;
+using Rendavan.Engine;
+using Rendavan.Environment;
+using Rendavan.Gui;
+using Rendavan.Gui.CustomComponents;
+using Rendavan.Gui.FlowScreens;
+using Rendavan.Gui.Util;
+using Rendavan.Sdk;
+using Xunit;
+
+namespace Rendavan.Tests
+{
+	/// <summary>
+	/// The main window's history and hidden-update screens, reached by their keyboard shortcuts,
+	/// over a copy of tests/data/install searched with SUService running.
+	/// </summary>
+	[Collection("SUService")]
+	public class MainWindowTests
+	{
+		public MainWindowTests(ServiceFixture fixture)
+		{
+		}
+
+		/// <summary>
+		/// A first start on a clean machine with a copy of tests/data/install as the repository.
+		/// </summary>
+		private static SuSdk Start()
+		{
+			GuiBaseTests.NextStart("");
+			string install = TestInstall.Directory;
+			File.Delete(install + "UpdatesDataBase.dat");
+			foreach (string file in Directory.GetFiles(Path.GetTempPath(), "*.installed"))
+				File.Delete(file);
+			string repository = Path.Combine(Path.GetTempPath(), "repository " + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(repository);
+			string data = Path.Combine(install, "..", "..", "..", "tests", "data", "install");
+			foreach (string file in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
+			{
+				string copy = repository + file.Substring(data.Length);
+				Directory.CreateDirectory(Path.GetDirectoryName(copy));
+				File.Copy(file, copy);
+			}
+			foreach (Type type in new Type[] { typeof(DataBase), typeof(SuSdk) })
+				type.GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			EnvironmentManager.Instance.RepositorySwitch = true;
+			EnvironmentManager.Instance.AryStrLocalRepositories = new string[] { repository };
+			return SuSdk.Instance;
+		}
+
+		/// <summary>
+		/// Opens the main window on the Welcome screen and presses Ctrl and the key.
+		/// </summary>
+		private static MainFrame Press(SuSdk sdk, Keys key)
+		{
+			new GUIController(sdk, new GUIModel(ScreenNames.WELCOME)).StartGUI(false);
+			MainFrame frame = (MainFrame)ResourceManager.MainFrame;
+			typeof(MainFrame).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(frame, new object[] { new KeyEventArgs(Keys.Control | key) });
+			return frame;
+		}
+
+		private static void Close(MainFrame frame, SuSdk sdk)
+		{
+			frame.Dispose();
+			sdk.ShutDownApplication();
+		}
+
+		[Fact]
+		public void RestoredUpdateLeavesTheHiddenListAndIsOfferedAgain()
+		{
+			SuSdk sdk = Start();
+			sdk.DeclineUpdate(sdk.GetApplicableUpdates(null, null).First(u => u.Id == "RVF_10"));
+			MainFrame frame = Press(sdk, Keys.R);
+			try
+			{
+				Assert.IsType<HiddenUpdates>(frame.CurrentControl);
+				SUButton restore = frame.CurrentControl.Controls.OfType<ReviewUpdate>().Single().Controls.OfType<Control>()
+					.SelectMany(c => c.Controls.OfType<SUButton>()).Single();
+				restore.PerformClick();
+
+				Assert.IsType<EmptyPanel>(frame.CurrentControl);
+				Assert.Contains(sdk.GetApplicableUpdates(null, null), u => u.Id == "RVF_10");
+			}
+			finally
+			{
+				Close(frame, sdk);
+			}
+		}
+
+		[Fact]
+		public void HistoryListsEachInstalledOrFailedUpdateWithItsDate()
+		{
+			SuSdk sdk = Start();
+			MainFrame frame = Press(sdk, Keys.H);
+			Assert.IsType<EmptyPanel>(frame.CurrentControl);
+			frame.Dispose();
+
+			Update[] updates = sdk.GetApplicableUpdates(null, null);
+			sdk.InstallUpdates(new Update[] { updates.First(u => u.Id == "RVC_10"), updates.First(u => u.Id == "RVE_10") }, null, null);
+			frame = Press(sdk, Keys.H);
+			try
+			{
+				ListView list = frame.CurrentControl.Controls.OfType<ListView>().Single();
+				string[] rows = list.Items.Cast<ListViewItem>().Select(i => i.SubItems[0].Text + "|" + i.SubItems[1].Text).OrderBy(r => r).ToArray();
+				Assert.Equal(new string[] { "Install package RVC_10|Installed", "Install package RVE_10|Failed" }, rows);
+				Assert.Equal(DateTime.Now.ToString("d"), DateTime.Parse(list.Items[0].SubItems[2].Text).ToString("d"));
+			}
+			finally
+			{
+				Close(frame, sdk);
+			}
+		}
+	}
+}
