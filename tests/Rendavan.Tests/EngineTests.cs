@@ -250,6 +250,20 @@ namespace Rendavan.Tests
 		}
 
 		[Fact]
+		public void CancelOfRunningInstallFailsTheRest()
+		{
+			SuSdk sdk = Start("install");
+			Update[] updates = sdk.GetApplicableUpdates(null, null);
+			bool? cancelled = null;
+			Update[] result = sdk.InstallUpdates(new Update[] { Find(updates, "RVC_10"), Find(updates, "RVD_10") }, null,
+				delegate(Rendavan.Sdk.Event.IEvent e) { if (cancelled == null && e.GroupProcessName == "InstallerGroup") cancelled = sdk.Cancel(); });
+
+			Assert.False(cancelled);
+			Assert.All(result, u => Assert.Equal(UpdateStatus.INSTALL_FAILED, u.Status));
+			Assert.False(File.Exists(temp + "rvc.installed"));
+		}
+
+		[Fact]
 		public void CancelOfPausedInstallKeepsUpdatesForTheNextStart()
 		{
 			SuSdk sdk = Start("install");
