@@ -264,7 +264,7 @@ namespace Rendavan.Tests
 		}
 
 		[Fact]
-		public void CancelOfPausedInstallKeepsUpdatesForTheNextStart()
+		public void CancelOfPausedInstallIsResumedAtTheNextStart()
 		{
 			SuSdk sdk = Start("install");
 			Update[] updates = sdk.GetApplicableUpdates(null, null);
@@ -274,8 +274,15 @@ namespace Rendavan.Tests
 			Assert.Equal(UpdateStatus.INSTALL_PAUSE_CANCEL, result[0].Status);
 			Assert.Equal(UpdateStatus.INSTALL_PAUSE_CANCEL_DEFERRED, StatusOf(sdk, "RVD_10"));
 			Assert.False(File.Exists(temp + "rvc.installed"));
+
+			sdk = Restart();
+			Update[] paused = sdk.GetUpdatesByStatus(UpdateStatus.INSTALL_PAUSE_CANCEL);
+			Update[] pausedDeferred = sdk.GetUpdatesByStatus(UpdateStatus.INSTALL_PAUSE_CANCEL_DEFERRED);
 			sdk.DeletePauseUpdates();
 			Assert.Empty(sdk.GetUpdatesByStatus(UpdateStatus.INSTALL_PAUSE_CANCEL));
+			result = sdk.InstallUpdates(paused, pausedDeferred, null);
+			Assert.Equal(UpdateStatus.INSTALL_SUCCESSFUL, result[0].Status);
+			Assert.Equal(UpdateStatus.DEFERRED, result[1].Status);
 		}
 	}
 }
