@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Drawing;
+using System.IO;
 
 using Rendavan.Environment;
 using Rendavan.FileDownloader;
@@ -80,7 +81,7 @@ namespace Rendavan.Billboard
 		}
 		private static object lc = new object();
 		private static string billboardPath = 
-							EnvironmentManager.InstallDirectory + "session\\billboard\\";
+							Path.Combine(Path.Combine(EnvironmentManager.InstallDirectory, "session"), "billboard") + Path.DirectorySeparatorChar;
 
 		public void LoadLiveFeed()
 		{

@@ -222,12 +222,12 @@ namespace Rendavan.Util
         public static void RunURL(string url)
         {
 
-            // Only Windows 2000, XP and any 6.x version launch anything. Every other result,
-            // including UNKNOWN, returns without opening anything or logging.
+            // Only Windows 2000, XP, any 6.x version and Unix (Mono) launch anything. Every other
+            // result returns without opening anything or logging.
             OSName osName = GetOSName();
             if (osName == OSName.WINDOWS2000)
                 RunURLOn2K(url);
-            else if (osName == OSName.WINDOWSXP || osName == OSName.WINDOWSVISTA)
+            else if (osName == OSName.WINDOWSXP || osName == OSName.WINDOWSVISTA || System.Environment.OSVersion.Platform == PlatformID.Unix)
                 RunURLAbove2K(url);
         }
         static void RunExecutable(string application)
