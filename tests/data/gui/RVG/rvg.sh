@@ -1,0 +1,2 @@
+#!/bin/sh
+echo "rvg" > "${TMPDIR:-/tmp}/rvg.installed"
