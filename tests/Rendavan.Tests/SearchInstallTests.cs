@@ -38,6 +38,7 @@ namespace Rendavan.Tests
 		public void Dispose()
 		{
 			finished = true;
+			EnvironmentManager.PackageFromUser = false;
 			if (controller != null)
 			{
 				controller.Sdk.ShutDownApplication();
