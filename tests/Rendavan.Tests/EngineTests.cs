@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Rendavan.Beans;
 using Rendavan.Engine;
 using Rendavan.Engine.Process;
@@ -247,6 +248,25 @@ namespace Rendavan.Tests
 			Assert.Equal(UpdateStatus.INSTALL_SUCCESSFUL, StatusOf(sdk, "RVC_10"));
 			Assert.Equal(UpdateStatus.INSTALL_SUCCESSFUL, StatusOf(sdk, "RVD_10"));
 			Assert.Null(ServiceFixture.ReadValue(RUN_KEY, "ContinueAfterReboot"));
+		}
+
+		[Fact]
+		public void ForcedRebootAfterHiddenUpdatesLeavesOnlyTheLaterOnes()
+		{
+			SuSdk sdk = Start("install");
+			foreach (string name in new string[] { "RVE", "RVF" })
+			{
+				string descriptor = Path.Combine(repository, name, name.ToLower() + ".xml");
+				File.WriteAllText(descriptor, File.ReadAllText(descriptor).Replace("PCDDescriptorVersion=\"230\"", "PCDDescriptorVersion=\"230\" hide=\"true\""));
+			}
+			string index = Path.Combine(repository, "database.xml");
+			File.WriteAllText(index, Regex.Replace(File.ReadAllText(index), "size=\"\\d+\"", "size=\"0\""));
+			Update[] updates = sdk.GetApplicableUpdates(null, null);
+			Update[] result = sdk.InstallUpdates(new string[] { "RVE_10", "RVF_10", "RVR_10", "RVC_10" }.Select(id => Find(updates, id)).ToArray(), null, null);
+
+			Assert.Equal(UpdateStatus.INSTALL_FAILED, Find(result, "RVF_10").Status);
+			Assert.Equal(UpdateStatus.INSTALL_SUCCESSFUL, Find(result, "RVR_10").Status);
+			Assert.Equal(UpdateStatus.INSTALL_AFTER_REBOOT, Find(result, "RVC_10").Status);
 		}
 
 		[Fact]

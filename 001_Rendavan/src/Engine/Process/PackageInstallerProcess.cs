@@ -162,14 +162,12 @@ namespace Rendavan.Engine.Process
 			return true;
 		}
 
-		private void SaveStatus()
+		private void SaveStatus(int current)
 		{
 			logger.Info("Saving status of the updates for the reboot");
 			DataBase db = DataBase.Instance;
-			// Starts at totalInstall, the count of visible updates so far, not the loop index. So
-			// where hidden updates come first, the range can start before or after the current
-			// update.
-			for(int i=totalInstall; i < InstallUpdates.Count;i++)
+			// The updates after the current one are left for after the reboot.
+			for(int i=current + 1; i < InstallUpdates.Count;i++)
 			{
 				Update u = (Update)InstallUpdates[i];
 				database.ChangeStatus(u, UpdateStatus.INSTALL_AFTER_REBOOT);
@@ -341,10 +339,10 @@ namespace Rendavan.Engine.Process
 					// Both steps happen before installing.
 					if(update.Package.Reboot != null)
 						if(update.Package.Reboot.Type == RebootType.FORCED_REBOOT || update.Package.Reboot.Type == RebootType.FORCED_SHUTDOWN)
-							if(totalInstall < InstallUpdates.Count)
+							if(i < InstallUpdates.Count - 1)
 							{
 								logger.Logger.Log(Level.INFO, "********The package has reboot type forced or shutdown********");
-								SaveStatus();
+								SaveStatus(i);
 								WriteInRegistry();
 							}
 
