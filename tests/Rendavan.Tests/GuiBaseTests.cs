@@ -43,7 +43,7 @@ namespace Rendavan.Tests
 				for(int i = 0; i < 100; i++)
 				{
 					Thread.Sleep(100);
-					Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Visible);
+					Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Visible && x is DialogForm);
 					if(f != null)
 					{
 						f.Invoke(new MethodInvoker(delegate()

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Rendavan.Beans;
+using Rendavan.Commonscheduler;
 using Rendavan.Engine;
 using Rendavan.Environment;
 using Rendavan.Gui;
@@ -108,6 +109,54 @@ namespace Rendavan.Tests
 				string[] rows = list.Items.Cast<ListViewItem>().Select(i => i.SubItems[0].Text + "|" + i.SubItems[1].Text).OrderBy(r => r).ToArray();
 				Assert.Equal(new string[] { "Install package RVC_10|Installed", "Install package RVE_10|Failed" }, rows);
 				Assert.Equal(DateTime.Now.ToString("d"), DateTime.Parse(list.Items[0].SubItems[2].Text).ToString("d"));
+			}
+			finally
+			{
+				Close(frame, sdk);
+			}
+		}
+
+		private static T Find<T>(Control root, Func<T, bool> match) where T : Control
+		{
+			foreach (Control c in root.Controls)
+			{
+				if (c is T && match((T)c))
+					return (T)c;
+				T found = Find(c, match);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
+
+		private static void Pick(Control screen, string item)
+		{
+			SUComboBox box = Find<SUComboBox>(screen, b => b.Items.Contains(item));
+			box.SelectedIndex = box.Items.IndexOf(item);
+		}
+
+		[Fact]
+		public void SavedScheduleAfterTheLicenceNoticeIsRegisteredAndShownAgain()
+		{
+			SuSdk sdk = Start();
+			string task = Path.Combine(Path.GetTempPath(), "SchedulerTasks", SchedulerManager.TASK_NAME + ".txt");
+			File.Delete(task);
+			MainFrame frame = Press(sdk, Keys.S);
+			try
+			{
+				Control screen = frame.CurrentControl;
+				Find<SUCheckBox>(screen, c => true).Checked = true;
+				Find<SURadioButton>(screen, r => r.Text == "Download and install them").Checked = true;
+				Pick(screen, "All updates");
+				Pick(screen, "Monday");
+				Pick(screen, "10:00 AM");
+				GuiBaseTests.WhenShown(false, "I accept");
+				Find<SUButton>(screen, b => b.Text == "Save").PerformClick();
+
+				Assert.IsNotType<ScheduleUpdates>(frame.CurrentControl);
+				Assert.Contains("/CM -search A -action INSTALL -scheduler\nSchedule: WEEKLY\nDay: MON\nStartTime: 10:00\n", File.ReadAllText(task));
+				typeof(MainFrame).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(frame, new object[] { new KeyEventArgs(Keys.Control | Keys.S) });
+				Assert.Equal("Monday", Find<SUComboBox>(frame.CurrentControl, b => b.Items.Contains("Monday")).Text);
 			}
 			finally
 			{

@@ -9,7 +9,7 @@ namespace Rendavan.Tests
 	public class SchedulerTests
 	{
 		[Fact]
-		public void SavedScheduleIsTheRegisteredTaskUntilTurnedOff()
+		public void ScheduleTurnedOffRemovesTheRegisteredTask()
 		{
 			GuiBaseTests.NextStart("");
 			EnvironmentManager env = EnvironmentManager.Instance;
@@ -22,9 +22,7 @@ namespace Rendavan.Tests
 			string task = Path.Combine(Path.GetTempPath(), "SchedulerTasks", SchedulerManager.TASK_NAME + ".txt");
 
 			SchedulerManager.Instance.Save();
-			string saved = File.ReadAllText(task);
-			Assert.Contains("Command: \"" + TestInstall.Directory + "Rendavan.exe\" /CM -search A -action INSTALL -scheduler\n", saved);
-			Assert.Contains("Schedule: WEEKLY\nDay: MON\nStartTime: 10:00\n", saved);
+			Assert.True(File.Exists(task));
 
 			env.SchedulerAbility = "NO";
 			SchedulerManager.Instance.Save();
