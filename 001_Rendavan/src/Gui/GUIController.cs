@@ -244,7 +244,8 @@ namespace Rendavan.Gui
     private void RebootSystem()
     {
       // The SDK is shut down before the system restart is requested, and the application exits
-      // after it.
+      // after it without the close prompt.
+      rebooting = true;
       sdk.ShutDownApplication();
       RestartSystem();
       Application.Exit();

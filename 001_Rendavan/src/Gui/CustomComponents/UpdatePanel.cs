@@ -16,6 +16,7 @@ namespace Rendavan.Gui.CustomComponents
 	{
 		private UpdateDetails details;
 		private SUCheckBox select;
+		private SULabel title;
 		private SULabel size;
 		private FlowLayoutPanel linkpanel;
 
@@ -30,15 +31,20 @@ namespace Rendavan.Gui.CustomComponents
 			EventHandler[] eh = d.UpdateEvents;
 
 			this.select = new SUCheckBox();
+			this.title = new SULabel();
 			this.size = new SULabel();
 			this.linkpanel = new FlowLayoutPanel();
 			this.SuspendLayout();
 
-			this.select.Text = u.Title;
-			this.select.Font = Tools.UpdateFont;
 			this.select.Location = new Point(5, 2);
-			this.select.Size = new Size(360, 24);
-			this.select.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+			this.select.Size = new Size(18, 22);
+			this.title.Text = u.Title;
+			this.title.Font = Tools.UpdateFont;
+			this.title.TextAlign = ContentAlignment.MiddleLeft;
+			this.title.Location = new Point(23, 2);
+			this.title.Size = new Size(342, 22);
+			this.title.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+			this.title.Click += new EventHandler(this.TitleClicked);
 			this.select.Checked = !d.Type.Equals(UpdateDetails.ReviewType.PICKLIST);
 			// Expired and no longer supported updates are listed but cannot be chosen.
 			this.select.Enabled = u.Status != UpdateStatus.EXPIRED && u.Status != UpdateStatus.NOT_SUPPORTED;
@@ -67,6 +73,7 @@ namespace Rendavan.Gui.CustomComponents
 			this.Size = new Size(465, 48);
 			this.Controls.Add(this.linkpanel);
 			this.Controls.Add(this.size);
+			this.Controls.Add(this.title);
 			this.Controls.Add(this.select);
 			this.Name = "UpdatePanel";
 			this.ResumeLayout(false);
@@ -88,6 +95,12 @@ namespace Rendavan.Gui.CustomComponents
 				this.details.Type = UpdateDetails.ReviewType.PICKLIST;
 			else if (this.details.Type.Equals(UpdateDetails.ReviewType.PICKLIST))
 				this.details.Type = UpdateDetails.ReviewType.REVIEW;
+		}
+
+		private void TitleClicked(object sender, EventArgs args)
+		{
+			if (this.select.Enabled)
+				this.select.Checked = !this.select.Checked;
 		}
 
 		private void ShowUrl(object sender, EventArgs args)
