@@ -286,10 +286,11 @@ namespace Rendavan.Tests
 		[Fact]
 		public void CancelOfPausedInstallIsResumedAtTheNextStart()
 		{
-			SuSdk sdk = Start("install");
-			Update[] updates = sdk.GetApplicableUpdates(null, null);
-			Update[] result = sdk.InstallUpdates(new Update[] { Find(updates, "RVC_10") }, new Update[] { Find(updates, "RVD_10") },
-				delegate { if (sdk.Pause(true)) sdk.Cancel(); });
+			SuSdk first = Start("install");
+			Update[] updates = first.GetApplicableUpdates(null, null);
+			Update[] result = first.InstallUpdates(new Update[] { Find(updates, "RVC_10") }, new Update[] { Find(updates, "RVD_10") },
+				delegate { if (first.Pause(true)) first.Cancel(); });
+			SuSdk sdk = first;
 
 			Assert.Equal(UpdateStatus.INSTALL_PAUSE_CANCEL, result[0].Status);
 			Assert.Equal(UpdateStatus.INSTALL_PAUSE_CANCEL_DEFERRED, StatusOf(sdk, "RVD_10"));
