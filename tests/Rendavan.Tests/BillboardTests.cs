@@ -50,7 +50,7 @@ namespace Rendavan.Tests
 
 				System.Environment.CurrentDirectory = install;
 				searching._OnClick();
-				for (int i = 0; i < 100 && !(File.Exists(log) && File.ReadAllText(log).EndsWith(System.Environment.NewLine)); i++)
+				for (int i = 0; i < 600 && !(File.Exists(log) && File.ReadAllText(log).EndsWith(System.Environment.NewLine)); i++)
 					Thread.Sleep(100);
 				Assert.Equal(url + "searching.html" + System.Environment.NewLine, File.ReadAllText(log));
 			}

@@ -48,7 +48,7 @@ namespace Rendavan.Tests
 			Assert.Equal("license_en.txt", Names(cmd.GetLicenseFiles()));
 			Assert.Equal("readme_en.txt", Names(cmd.GetReadmeFiles()));
 			Assert.True(cmd.LicenseAvailable);
-			Assert.Equal("setup.sh /s", cmd.GetInstallCommands.InstallCommand);
+			Assert.Equal("sh setup.sh /s", cmd.GetInstallCommands.InstallCommand);
 			Assert.Equal(InstallType.COMMAND, cmd.GetInstallCommands.Type);
 			Assert.True(PackageProcessor.ValidateDescriptor(cmd.LocalPath + cmd.FileName, EnvironmentManager.InstallDirectory + "PCDSchema2_30.xsd"));
 

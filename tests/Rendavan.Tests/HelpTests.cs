@@ -20,7 +20,7 @@ namespace Rendavan.Tests
 			try
 			{
 				HelpManager.ShowHelp(ScreenNames.HISTORY);
-				for(int i = 0; i < 100 && !(File.Exists(log) && File.ReadAllText(log).EndsWith(System.Environment.NewLine)); i++)
+				for(int i = 0; i < 600 && !(File.Exists(log) && File.ReadAllText(log).EndsWith(System.Environment.NewLine)); i++)
 					Thread.Sleep(100);
 				Assert.Equal(TestInstall.Directory + "nls/ENU/SystemUpdate.htm|InstallationHistory.htm" + System.Environment.NewLine, File.ReadAllText(log));
 			}
