@@ -64,6 +64,25 @@ namespace Rendavan.Tests
 		}
 
 		[Fact]
+		public void RebootRequiredPackageRestartsTheMachineUnlessNoReboot()
+		{
+			string descriptor = Path.Combine(repository, "RVC", "rvc.xml");
+			File.WriteAllText(descriptor, File.ReadAllText(descriptor).Replace("<Severity type=\"1\"/>", "<Severity type=\"1\"/><Reboot type=\"3\"/>"));
+			File.WriteAllText(Path.Combine(repository, "database.xml"), "<Database><Package url=\"\\RVC\\rvc.xml\" size=\"" + new FileInfo(descriptor).Length + "\"/></Database>");
+
+			Startup.Main(new string[] { "/CM", "-search", "C", "-action", "INSTALL", "-scheduler", "-repository", repository, "-noicon", "-includerebootpackages", "3", "-noreboot" });
+			Assert.True(File.Exists(temp + "rvc.installed"));
+			Assert.False(File.Exists(temp + "RendavanReboot.log"));
+
+			File.Delete(temp + "rvc.installed");
+			File.Delete(TestInstall.Directory + "UpdatesDataBase.dat");
+			typeof(DataBase).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			Startup.Main(new string[] { "/CM", "-search", "C", "-action", "INSTALL", "-scheduler", "-repository", repository, "-noicon", "-includerebootpackages", "3" });
+			Assert.True(File.Exists(temp + "rvc.installed"));
+			Assert.True(File.Exists(temp + "RendavanReboot.log"));
+		}
+
+		[Fact]
 		public void InvalidCommandLineDoesNothing()
 		{
 			Startup.Main(new string[] { "/CM", "-search", "X", "-action", "INSTALL", "-scheduler", "-repository", repository, "-noicon" });
