@@ -94,9 +94,17 @@ namespace Rendavan.Util.Log
 
 		private void Write(Level l, string message, Exception e)
 		{
-			if (l < level)
-				return;
-			string line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + l + " " + message
+			if (l >= level)
+				Append(fileName, l.ToString(), message, e);
+		}
+
+		/// <summary>
+		/// Appends one dated line (and the exception, if any) to a log file; a file that cannot be
+		/// written is skipped.
+		/// </summary>
+		internal static void Append(string fileName, string level, string message, Exception e)
+		{
+			string line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + level + " " + message
 				+ (e == null ? "" : System.Environment.NewLine + e);
 			lock (sync)
 			{

@@ -51,21 +51,7 @@ namespace Rendavan.Service.Common.Util
 
 		private void Write(string level, string message, Exception e)
 		{
-			string line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + level + " " + message
-				+ (e == null ? "" : System.Environment.NewLine + e);
-			lock (sync)
-			{
-				try
-				{
-					File.AppendAllText(fileName, line + System.Environment.NewLine);
-				}
-				catch (IOException)
-				{
-				}
-				catch (UnauthorizedAccessException)
-				{
-				}
-			}
+			Rendavan.Util.Log.RendavanLogger.Append(fileName, level, message, e);
 		}
 	}
 }
