@@ -238,7 +238,6 @@ namespace Rendavan.Tests
 			Assert.Equal(UpdateStatus.INSTALL_SUCCESSFUL, Find(result, "RVR_10").Status);
 			Assert.Equal(UpdateStatus.INSTALL_AFTER_REBOOT, Find(result, "RVC_10").Status);
 			Assert.Equal(UpdateStatus.INSTALL_AFTER_REBOOT, Find(result, "RVD_10").Status);
-			Assert.True(File.Exists(temp + "RendavanReboot.log"));
 			Assert.Equal(install + "Rendavan.exe CONTINUEINSTALL", ServiceFixture.ReadValue(RUN_KEY, "ContinueAfterReboot"));
 
 			sdk.ShutDownApplication();

@@ -48,7 +48,7 @@ namespace Rendavan.Tests
 
 			Assert.True(File.Exists(temp + "rvc.installed"));
 			Assert.True(File.Exists(temp + "rvr.installed"));
-			Assert.True(File.Exists(temp + "RendavanReboot.log"));
+			Assert.False(File.Exists(temp + "RendavanReboot.log"));
 			Assert.Equal("/CM -search A -action INSTALL -scheduler -repository " + repository + " -noicon -includerebootpackages 1",
 				ServiceFixture.ReadValue(@"Software\Evritra\System Update", "LastLaunchedArgs"));
 		}
@@ -68,13 +68,14 @@ namespace Rendavan.Tests
 		{
 			string descriptor = Path.Combine(repository, "RVC", "rvc.xml");
 			File.WriteAllText(descriptor, File.ReadAllText(descriptor).Replace("<Severity type=\"1\"/>", "<Severity type=\"1\"/><Reboot type=\"3\"/>"));
-			File.WriteAllText(Path.Combine(repository, "database.xml"), "<Database><Package url=\"\\RVC\\rvc.xml\" size=\"" + new FileInfo(descriptor).Length + "\"/></Database>");
+			File.WriteAllText(Path.Combine(repository, "database.xml"), "<Database><Package url=\"\\RVC\\rvc.xml\" size=\"" + new FileInfo(descriptor).Length + "\"/><Package url=\"\\RVE\\rve.xml\" size=\"663\"/></Database>");
 
 			Startup.Main(new string[] { "/CM", "-search", "C", "-action", "INSTALL", "-scheduler", "-repository", repository, "-noicon", "-includerebootpackages", "3", "-noreboot" });
 			Assert.True(File.Exists(temp + "rvc.installed"));
 			Assert.False(File.Exists(temp + "RendavanReboot.log"));
 
 			File.Delete(temp + "rvc.installed");
+			File.Delete(temp + "rve.installed");
 			File.Delete(TestInstall.Directory + "UpdatesDataBase.dat");
 			typeof(DataBase).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			Startup.Main(new string[] { "/CM", "-search", "C", "-action", "INSTALL", "-scheduler", "-repository", repository, "-noicon", "-includerebootpackages", "3" });

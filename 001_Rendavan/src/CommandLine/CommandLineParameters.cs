@@ -132,9 +132,6 @@ namespace Rendavan.CommandLine
 				bool repositoryPromote = (( u.RepositoryType.ToString() == "LOCAL" ) ||
 					(u.RepositoryType.ToString() == "PRELOAD"))
 					&& EnvironmentManager.Instance.IgnoreLocalLicense.ToUpper( new CultureInfo("en-US",false)).Equals("YES");
-					// Reset for each update, so after filtering this flag reflects only the last
-					// update the filter looked at.
-					rebootrequired = false;
 				switch(searchMode)
 				{
 					// searchMode and notifyMethod were upper-cased in ValidateArguments, so the

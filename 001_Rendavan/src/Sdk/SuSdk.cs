@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Win32;
 using Rendavan.Beans;
@@ -57,9 +56,6 @@ namespace Rendavan.Sdk
 		private bool busy = false;
 		private bool installing = false;
 		private long pauseCancelled = 0;
-
-		[DllImport("tools.dll")]
-		private static extern bool RestartSystem();
 
 		private SuSdk()
 		{
@@ -482,10 +478,7 @@ namespace Rendavan.Sdk
 						throw;
 				}
 				if(pauseCancelled == 0)
-				{
-					RebootIfForced(install);
 					return ToArray(session.UpdateRequest);
-				}
 				foreach(Update u in install)
 					if(u.InstallDate >= pauseCancelled || !Installed(u))
 						db.ChangeStatus(u, UpdateStatus.INSTALL_PAUSE_CANCEL);
@@ -497,24 +490,6 @@ namespace Rendavan.Sdk
 			{
 				installing = false;
 				busy = false;
-			}
-		}
-
-		/// <summary>
-		/// A successful update that forces a reboot or shutdown restarts the machine; the updates
-		/// left for after it run with CONTINUEINSTALL.
-		/// </summary>
-		private static void RebootIfForced(IList installed)
-		{
-			foreach(Update u in installed)
-			{
-				if(u.Status == UpdateStatus.INSTALL_SUCCESSFUL && u.Package.Reboot != null
-					&& (u.Package.Reboot.Type == RebootType.FORCED_REBOOT || u.Package.Reboot.Type == RebootType.FORCED_SHUTDOWN))
-				{
-					logger.Info(u.Id + " forces a restart of the machine");
-					RestartSystem();
-					return;
-				}
 			}
 		}
 

@@ -395,15 +395,7 @@ namespace Rendavan.Engine.Process
 		private void LaunchEgather()
 		{
 				logger.Logger.Log (LoggingLevel.PROCESS, "Launching Egather");
-				try
-				{
-					EgatherParser eParser = EgatherManager.Egather;
-				}
-				catch(Exception e)
-				{
-					// Nothing is cached on failure: the search's own call gathers again and reports the error.
-					logger.Logger.Log(LoggingLevel.ERROR, "Egather failed in the background", e);
-				}
+				EgatherParser eParser = EgatherManager.Egather;
 		}// LaunchEgather
 
 		/// <summary>
