@@ -292,6 +292,7 @@ namespace Rendavan.Gui
         // removed.
         Application.DoEvents();
         Tools.KillSplash();
+        Splasher.Close();
         // With launchGUI, this call owns the message loop and blocks until the frame closes.
         // Otherwise the frame is shown on an existing loop.
         if(launchGUI)

@@ -102,6 +102,7 @@ namespace Rendavan.Gui
 
 			if (launchMainScreen) 
 			{
+				Splasher.Show();
 				GUIModel model2 = new GUIModel(ScreenNames.WELCOME);
 				GUIController control = new GUIController(model, model2);
 				// The welcome flow is the only one that passes true to StartGUI; every other entry

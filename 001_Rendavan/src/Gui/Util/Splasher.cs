@@ -48,6 +48,12 @@ namespace Rendavan.Gui.Util
 			// the splash is still open.
 			MySplashThread.ApartmentState = ApartmentState.STA;
 			MySplashThread.Start();
+			// Text is measured and drawn through one library that two threads must not use at
+			// once, so the caller goes on only when the splash is drawn.
+			while(MySplashThread.IsAlive && (MySplashForm == null || !MySplashForm.IsHandleCreated))
+				Thread.Sleep(50);
+			if(MySplashForm != null)
+				MySplashForm.Invoke(new MethodInvoker(MySplashForm.Refresh));
 
 		}
 
