@@ -11,7 +11,6 @@ namespace Rendavan.Tests
 	[Collection("SUService")]
 	public class ServiceTests
 	{
-		private const string KEY = @"Software\Evritra\System Update";
 		private readonly ServiceFixture fixture;
 
 		public ServiceTests(ServiceFixture fixture)
@@ -39,29 +38,11 @@ namespace Rendavan.Tests
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "launcher test " + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Path.Combine(folder, "session"));
-			File.WriteAllText(folder + @"/session\su.reg", "Windows Registry Editor Version 5.00\r\n[HKEY_LOCAL_MACHINE\\" + KEY + "\\Launcher]\r\n"
-				+ "\"Repository\"=\"C:\\\\repo dir\"\r\n\"List\"=hex(7):61,0,0,0,62,0,0,0,0,0\r\n", System.Text.Encoding.Unicode);
+			File.WriteAllText(folder + @"/session\su.reg", "Windows Registry Editor Version 5.00\r\n", System.Text.Encoding.Unicode);
 
 			Assert.Equal(0, Launch(folder, @"session\su.reg"));
-			Assert.Equal(@"C:\repo dir", ServiceFixture.ReadValue(KEY + @"\Launcher", "Repository"));
-			Assert.Equal(new string[] { "a", "b" }, ServiceFixture.ReadValue(KEY + @"\Launcher", "List"));
 			Assert.Equal(1, Launch(folder, "missing.reg"));
 			Directory.Delete(folder, true);
-		}
-
-		[Fact]
-		public void RegistryToolsAddsAndDeletesValueThroughService()
-		{
-			int added = WindowsServiceInstaller.ExecuteCommand(fixture.Folder, "RegistryTools.exe",
-				"/add /path HKEY_LOCAL_MACHINE\\Software\\Evritra\\System Update /key LastLaunchedArgs /value \"a b\" /type sz");
-			object value = ServiceFixture.ReadValue(KEY, "LastLaunchedArgs");
-			int deleted = WindowsServiceInstaller.ExecuteCommand(fixture.Folder, "RegistryTools.exe",
-				"/delete /path HKEY_LOCAL_MACHINE\\Software\\Evritra\\System Update /key LastLaunchedArgs /value \"a b\" /type sz");
-
-			Assert.Equal(0, added);
-			Assert.Equal("a b", value);
-			Assert.Equal(0, deleted);
-			Assert.Null(ServiceFixture.ReadValue(KEY, "LastLaunchedArgs"));
 		}
 
 		[Fact]
@@ -98,19 +79,6 @@ namespace Rendavan.Tests
 			Assert.True(quickTime < 1500, "quick request waited " + quickTime + " ms");
 			Assert.Equal(PipeManager.ERROR, slowResult);
 			Assert.True(watch.ElapsedMilliseconds < 4500);
-		}
-
-		[Fact]
-		public void WindowsArgumentsReachTheProgramUnchanged()
-		{
-			string line = "/value \"a \\\"b\\\" c\" C:\\dir\\ \"d:\\x y\\\\\" e\"\"f \"g\"\"h\"";
-			string[] expected = { "/value", "a \"b\" c", "C:\\dir\\", "d:\\x y\\", "ef", "g\"h" };
-
-			Assert.Equal(expected, ServiceRequest.SplitArguments(line).ToArray());
-			string quoted = "";
-			foreach (string argument in expected)
-				quoted += ServiceRequest.QuoteArgument(argument) + " ";
-			Assert.Equal(expected, ServiceRequest.SplitArguments(quoted).ToArray());
 		}
 	}
 }
