@@ -101,6 +101,7 @@ namespace Rendavan.Tests
 			frame.Dispose();
 
 			Update[] updates = sdk.GetApplicableUpdates(null, null);
+			DateTime before = DateTime.Now;
 			sdk.InstallUpdates(new Update[] { updates.First(u => u.Id == "RVC_10"), updates.First(u => u.Id == "RVE_10") }, null, null);
 			frame = Press(sdk, Keys.H);
 			try
@@ -108,7 +109,7 @@ namespace Rendavan.Tests
 				ListView list = frame.CurrentControl.Controls.OfType<ListView>().Single();
 				string[] rows = list.Items.Cast<ListViewItem>().Select(i => i.SubItems[0].Text + "|" + i.SubItems[1].Text).OrderBy(r => r).ToArray();
 				Assert.Equal(new string[] { "Install package RVC_10|Installed", "Install package RVE_10|Failed" }, rows);
-				Assert.Equal(DateTime.Now.ToString("d"), DateTime.Parse(list.Items[0].SubItems[2].Text).ToString("d"));
+				Assert.InRange(DateTime.Parse(list.Items[0].SubItems[2].Text).Date, before.Date, DateTime.Now.Date);
 			}
 			finally
 			{

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using Microsoft.Win32;
 using Rendavan.Beans;
 using Rendavan.Coreq;
@@ -49,14 +50,28 @@ namespace Rendavan.Tests
 		[Fact]
 		public void InventoryComesFromThisMachine()
 		{
+			string locale = System.Environment.GetEnvironmentVariable("LC_ALL");
+			System.Environment.SetEnvironmentVariable("LC_ALL", "de_DE.UTF-8");
 			EgatherManager.InvalidateEgather();
-			EgatherParser inventory = EgatherManager.Egather;
+			try
+			{
+				EgatherParser inventory = EgatherManager.Egather;
 
-			Assert.Equal("Linux", inventory.OS);
-			Assert.Equal("EN", inventory.OSLanguage);
-			string vendor = "/sys/class/dmi/id/sys_vendor";
-			Assert.Equal(File.Exists(vendor) ? File.ReadAllText(vendor).Trim() : "", inventory.SystemVendor);
-			Assert.Contains("mono-runtime", inventory.AddRemoveProgramsProductCodes);
+				Assert.Equal("Linux", inventory.OS);
+				Assert.Equal("DE", inventory.OSLanguage);
+				string vendor = "/sys/class/dmi/id/sys_vendor";
+				Assert.Equal(File.Exists(vendor) ? File.ReadAllText(vendor).Trim() : "", inventory.SystemVendor);
+				// The first installed package of the package database, where there is one.
+				string status = "/var/lib/dpkg/status";
+				Match package = Regex.Match(File.Exists(status) ? File.ReadAllText(status) : "", @"^Package: (.+)(\n.+)*?\nStatus: .* installed$", RegexOptions.Multiline);
+				if (package.Success)
+					Assert.Contains(package.Groups[1].Value, inventory.AddRemoveProgramsProductCodes);
+			}
+			finally
+			{
+				System.Environment.SetEnvironmentVariable("LC_ALL", locale);
+				EgatherManager.InvalidateEgather();
+			}
 		}
 
 		[Fact]
