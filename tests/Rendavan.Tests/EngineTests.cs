@@ -45,7 +45,7 @@ namespace Rendavan.Tests
 			foreach (string file in Directory.GetFiles(temp, "*.installed").Concat(new string[] { temp + "newdev.log", temp + "RendavanReboot.log" }))
 				File.Delete(file);
 			repository = Path.Combine(temp, "repository " + Guid.NewGuid().ToString("N"));
-			Copy(Path.Combine(Path.GetDirectoryName(TestInstall.Directory.TrimEnd('/')), "..", "..", "tests", "data", name), repository);
+			TestInstall.Copy(Path.Combine(Path.GetDirectoryName(TestInstall.Directory.TrimEnd('/')), "..", "..", "tests", "data", name), repository);
 			return Restart();
 		}
 
@@ -57,15 +57,6 @@ namespace Rendavan.Tests
 			EnvironmentManager.Instance.RepositorySwitch = true;
 			EnvironmentManager.Instance.AryStrLocalRepositories = new string[] { repository };
 			return SuSdk.Instance;
-		}
-
-		private static void Copy(string from, string to)
-		{
-			Directory.CreateDirectory(to);
-			foreach (string file in Directory.GetFiles(from))
-				File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-			foreach (string folder in Directory.GetDirectories(from))
-				Copy(folder, Path.Combine(to, Path.GetFileName(folder)));
 		}
 
 		private static Update Find(Update[] updates, string id)

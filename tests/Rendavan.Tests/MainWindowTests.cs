@@ -38,14 +38,7 @@ namespace Rendavan.Tests
 			foreach (string file in Directory.GetFiles(Path.GetTempPath(), "*.installed"))
 				File.Delete(file);
 			string repository = Path.Combine(Path.GetTempPath(), "repository " + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(repository);
-			string data = Path.Combine(install, "..", "..", "..", "tests", "data", "install");
-			foreach (string file in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
-			{
-				string copy = repository + file.Substring(data.Length);
-				Directory.CreateDirectory(Path.GetDirectoryName(copy));
-				File.Copy(file, copy);
-			}
+			TestInstall.Copy(Path.Combine(install, "..", "..", "..", "tests", "data", "install"), repository);
 			foreach (Type type in new Type[] { typeof(DataBase), typeof(SuSdk) })
 				type.GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			EnvironmentManager.Instance.RepositorySwitch = true;

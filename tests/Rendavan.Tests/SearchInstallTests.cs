@@ -72,9 +72,9 @@ namespace Rendavan.Tests
 				File.Delete(file);
 			string data = Path.Combine(Path.GetDirectoryName(TestInstall.Directory.TrimEnd('/')), "..", "..", "tests", "data");
 			string repository = Path.Combine(temp, "gui " + Guid.NewGuid().ToString("N"));
-			Copy(Path.Combine(data, "repository"), repository);
-			Copy(Path.Combine(data, "descriptors", "cmdtool"), Path.Combine(repository, "CMDTOOL"));
-			Copy(Path.Combine(data, "gui"), repository);
+			TestInstall.Copy(Path.Combine(data, "repository"), repository);
+			TestInstall.Copy(Path.Combine(data, "descriptors", "cmdtool"), Path.Combine(repository, "CMDTOOL"));
+			TestInstall.Copy(Path.Combine(data, "gui"), repository);
 			Start(repository, quiet);
 		}
 
@@ -94,15 +94,6 @@ namespace Rendavan.Tests
 			controller = new GUIController(SuSdk.Instance, new GUIModel(ScreenNames.WELCOME));
 			controller.StartGUI(false);
 			WaitFor(() => Frame.Visible);
-		}
-
-		private static void Copy(string from, string to)
-		{
-			Directory.CreateDirectory(to);
-			foreach (string file in Directory.GetFiles(from))
-				File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
-			foreach (string folder in Directory.GetDirectories(from))
-				Copy(folder, Path.Combine(to, Path.GetFileName(folder)));
 		}
 
 		/// <summary>

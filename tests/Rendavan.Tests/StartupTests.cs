@@ -29,16 +29,7 @@ namespace Rendavan.Tests
 			foreach (Type type in new Type[] { typeof(EnvironmentManager), typeof(DataBase), typeof(SuSdk) })
 				type.GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			repository = Path.Combine(temp, "repository " + Guid.NewGuid().ToString("N"));
-			Copy(Path.Combine(Path.GetDirectoryName(TestInstall.Directory.TrimEnd('/')), "..", "..", "tests", "data", "install"), repository);
-		}
-
-		private static void Copy(string from, string to)
-		{
-			Directory.CreateDirectory(to);
-			foreach (string file in Directory.GetFiles(from))
-				File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-			foreach (string folder in Directory.GetDirectories(from))
-				Copy(folder, Path.Combine(to, Path.GetFileName(folder)));
+			TestInstall.Copy(Path.Combine(Path.GetDirectoryName(TestInstall.Directory.TrimEnd('/')), "..", "..", "tests", "data", "install"), repository);
 		}
 
 		[Fact]

@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Text;
-using System.Text.RegularExpressions;
 using Microsoft.Win32;
 using Xunit;
 
@@ -37,38 +35,20 @@ namespace Rendavan.Tests
 		{
 			string dir = Directory;
 			Registry.LocalMachine.CreateSubKey(@"Software\Evritra\System Update").SetValue("InstallationDir", dir);
-			Import(dir + "default" + Path.DirectorySeparatorChar + "default.reg");
+			RegistryTools.Regedit.Main(new string[] { "/s", dir + "default" + Path.DirectorySeparatorChar + "default.reg" });
 			return dir;
 		}
 
 		/// <summary>
-		/// Imports the string and multi-string values of a .reg file into the registry.
+		/// Copies a folder with its subfolders, overwriting files already there.
 		/// </summary>
-		public static void Import(string file)
+		public static void Copy(string from, string to)
 		{
-			RegistryKey key = null;
-			foreach (string line in File.ReadAllLines(file))
-			{
-				Match m;
-				if ((m = Regex.Match(line, @"^\[HKEY_(LOCAL_MACHINE|CURRENT_USER)\\(.*)\]$")).Success)
-				{
-					if (key != null)
-						key.Close();
-					key = (m.Groups[1].Value == "CURRENT_USER" ? Registry.CurrentUser : Registry.LocalMachine).CreateSubKey(m.Groups[2].Value);
-				}
-				else if ((m = Regex.Match(line, "^\"(.*?)\"=\"(.*)\"$")).Success)
-					key.SetValue(m.Groups[1].Value, Regex.Replace(m.Groups[2].Value, @"\\(.)", "$1"));
-				else if ((m = Regex.Match(line, "^\"(.*?)\"=hex\\(7\\):(.*)$")).Success)
-				{
-					string[] hex = m.Groups[2].Value.Split(',');
-					byte[] data = new byte[hex.Length];
-					for (int i = 0; i < hex.Length; i++)
-						data[i] = Convert.ToByte(hex[i], 16);
-					key.SetValue(m.Groups[1].Value, Encoding.Unicode.GetString(data).TrimEnd('\0').Split('\0'));
-				}
-			}
-			if (key != null)
-				key.Close();
+			System.IO.Directory.CreateDirectory(to);
+			foreach (string file in System.IO.Directory.GetFiles(from))
+				File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
+			foreach (string folder in System.IO.Directory.GetDirectories(from))
+				Copy(folder, Path.Combine(to, Path.GetFileName(folder)));
 		}
 	}
 }
