@@ -38,14 +38,7 @@ namespace Rendavan.Tests
 			foreach (string file in Directory.GetFiles(Path.GetTempPath(), "*.installed"))
 				File.Delete(file);
 			string repository = Path.Combine(Path.GetTempPath(), "repository " + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(repository);
-			string data = Path.Combine(install, "..", "..", "..", "tests", "data", "install");
-			foreach (string file in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
-			{
-				string copy = repository + file.Substring(data.Length);
-				Directory.CreateDirectory(Path.GetDirectoryName(copy));
-				File.Copy(file, copy);
-			}
+			TestInstall.Copy(Path.Combine(install, "..", "..", "..", "tests", "data", "install"), repository);
 			foreach (Type type in new Type[] { typeof(DataBase), typeof(SuSdk) })
 				type.GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			EnvironmentManager.Instance.RepositorySwitch = true;
@@ -101,6 +94,7 @@ namespace Rendavan.Tests
 			frame.Dispose();
 
 			Update[] updates = sdk.GetApplicableUpdates(null, null);
+			DateTime before = DateTime.Now;
 			sdk.InstallUpdates(new Update[] { updates.First(u => u.Id == "RVC_10"), updates.First(u => u.Id == "RVE_10") }, null, null);
 			frame = Press(sdk, Keys.H);
 			try
@@ -108,7 +102,7 @@ namespace Rendavan.Tests
 				ListView list = frame.CurrentControl.Controls.OfType<ListView>().Single();
 				string[] rows = list.Items.Cast<ListViewItem>().Select(i => i.SubItems[0].Text + "|" + i.SubItems[1].Text).OrderBy(r => r).ToArray();
 				Assert.Equal(new string[] { "Install package RVC_10|Installed", "Install package RVE_10|Failed" }, rows);
-				Assert.Equal(DateTime.Now.ToString("d"), DateTime.Parse(list.Items[0].SubItems[2].Text).ToString("d"));
+				Assert.InRange(DateTime.Parse(list.Items[0].SubItems[2].Text).Date, before.Date, DateTime.Now.Date);
 			}
 			finally
 			{
