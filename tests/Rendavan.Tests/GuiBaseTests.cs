@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -34,10 +35,12 @@ namespace Rendavan.Tests
 		}
 
 		/// <summary>
-		/// Once a dialog shows, ticks its check box when asked and clicks the button with that text.
+		/// Once a dialog shows, ticks its check box when asked and clicks the button with that text;
+		/// the list returned then holds the texts of the dialog's labels.
 		/// </summary>
-		internal static void WhenShown(bool tick, string button)
+		internal static List<string> WhenShown(bool tick, string button)
 		{
+			List<string> texts = new List<string>();
 			new Thread(delegate()
 			{
 				for(int i = 0; i < 100; i++)
@@ -48,6 +51,7 @@ namespace Rendavan.Tests
 					{
 						f.Invoke(new MethodInvoker(delegate()
 						{
+							texts.AddRange(f.Controls.OfType<Label>().Select(l => l.Text));
 							if(tick)
 								f.Controls.OfType<SUCheckBox>().First().Checked = true;
 							f.Controls.OfType<SUButton>().First(b => b.Text == button).PerformClick();
@@ -56,6 +60,7 @@ namespace Rendavan.Tests
 					}
 				}
 			}) { IsBackground = true }.Start();
+			return texts;
 		}
 
 		[Fact]

@@ -1,9 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Rendavan.Beans;
 using Rendavan.Engine;
 using Rendavan.Environment;
+using Rendavan.Gui;
+using Rendavan.Gui.CustomComponents;
+using Rendavan.Gui.FlowScreens;
+using Rendavan.Gui.Util;
 using Rendavan.Sdk;
 using Xunit;
 
@@ -11,7 +20,8 @@ namespace Rendavan.Tests
 {
 	/// <summary>
 	/// Rendavan.exe's start modes through Startup.Main, with a copy of tests/data/install as the
-	/// repository and SUService running.
+	/// repository and SUService running. Windows and the tray balloon are handled from a helper
+	/// thread as a user handles them.
 	/// </summary>
 	[Collection("SUService")]
 	public class StartupTests
@@ -26,6 +36,10 @@ namespace Rendavan.Tests
 			foreach (string file in Directory.GetFiles(temp, "*.installed"))
 				File.Delete(file);
 			File.Delete(temp + "RendavanReboot.log");
+			File.Delete(temp + "newdev.log");
+			// Runs the messages an earlier start left on this thread, such as the quit that its
+			// Application.Exit posts when no message loop runs.
+			Application.DoEvents();
 			foreach (Type type in new Type[] { typeof(EnvironmentManager), typeof(DataBase), typeof(SuSdk) })
 				type.GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			repository = Path.Combine(temp, "repository " + Guid.NewGuid().ToString("N"));
@@ -110,6 +124,129 @@ namespace Rendavan.Tests
 
 			Assert.Equal("SCHEDULER -weekly", ServiceFixture.ReadValue(@"Software\Evritra\System Update", "LastLaunchedArgs"));
 			Assert.False(File.Exists(TestInstall.Directory + "UpdatesDataBase.dat"));
+		}
+
+		/// <summary>
+		/// Without the licence notice and the close prompt: once a new main window shows a screen of
+		/// type T, keeps the screen and closes the window as the user does, which ends the program's
+		/// message loop. A tray balloon that shows first is clicked as the mouse does. After a minute
+		/// without that screen, the message loop on this thread is ended.
+		/// </summary>
+		private static List<Control> CloseWhenShown<T>() where T : Control
+		{
+			EnvironmentManager.Instance.DisplayLicenseNotice = EnvironmentManager.Instance.AskBeforeClosing = "NO";
+			List<Control> shown = new List<Control>();
+			object before = ResourceManager.MainFrame;
+			Control here = new Control();
+			here.CreateControl();
+			new Thread(delegate()
+			{
+				for (int i = 0; i < 600 && shown.Count == 0; i++)
+				{
+					Thread.Sleep(100);
+					Form balloon = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.GetType().Name == "BalloonWindow");
+					if (balloon != null)
+						balloon.Invoke(new MethodInvoker(delegate()
+						{
+							typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(balloon, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0) });
+						}));
+					MainFrame frame = ResourceManager.MainFrame as MainFrame;
+					if (frame != before && frame != null && frame.Visible && frame.CurrentControl is T)
+						frame.Invoke(new MethodInvoker(delegate()
+						{
+							shown.Add(frame.CurrentControl);
+							frame.Close();
+						}));
+				}
+				if (shown.Count == 0)
+					here.BeginInvoke(new MethodInvoker(Application.Exit));
+			}) { IsBackground = true }.Start();
+			return shown;
+		}
+
+		/// <summary>
+		/// The ids of the updates on a pick list, in order.
+		/// </summary>
+		private static string[] Ids(Control list)
+		{
+			PickList pickList = (PickList)list;
+			return new UpdateDetails[][] { pickList.CriticalDetails, pickList.RecommendedDetails, pickList.OptionalDetails, pickList.ExtraDetails }
+				.SelectMany(details => details).Select(d => d.Update.Id).OrderBy(id => id).ToArray();
+		}
+
+		[Fact]
+		public void CommandLineListBalloonClickOpensThePickListWithTheListedUpdates()
+		{
+			List<Control> shown = CloseWhenShown<PickList>();
+			Startup.Main(new string[] { "/CM", "-search", "A", "-action", "LIST", "-repository", repository });
+
+			Assert.Equal(new string[] { "RVC_10", "RVD_10", "RVE_10", "RVF_10", "RVR_10" }, Ids(shown.Single()));
+		}
+
+		[Fact]
+		public void CommandLineDownloadDefersOnlyCriticalUpdatesAndBalloonClickListsThem()
+		{
+			List<Control> shown = CloseWhenShown<PickList>();
+			Startup.Main(new string[] { "/CM", "-search", "C", "-action", "DOWNLOAD", "-repository", repository });
+
+			Assert.Equal(PickList.PickListMode.DEFER, ((PickList)shown.Single()).Mode);
+			Assert.Equal(new string[] { "RVC_10", "RVD_10", "RVE_10", "RVR_10" }, Ids(shown.Single()));
+			Assert.False(File.Exists(temp + "rvc.installed"));
+		}
+
+		[Fact]
+		public void TvtOpensTheMainWindowOnWelcomeWithItsInvokeStyle()
+		{
+			List<Control> shown = CloseWhenShown<Welcome>();
+			Startup.Main(new string[] { "TVT" });
+
+			Assert.IsType<Welcome>(shown.Single());
+			Assert.Equal("TVT", ServiceFixture.ReadValue(@"Software\Evritra\System Update\Preferences\UCSettings\RunTime", "InvokeStyle"));
+		}
+
+		[Fact]
+		public void PackageModeListsExactlyTheNamedPackages()
+		{
+			EnvironmentManager.Instance.RepositorySwitch = true;
+			EnvironmentManager.Instance.AryStrLocalRepositories = new string[] { repository };
+			List<Control> shown = CloseWhenShown<PickList>();
+			Startup.Main(new string[] { "PACKAGE", "RVC_10", "RVF_10" });
+
+			Assert.Equal(new string[] { "RVC_10", "RVF_10" }, Ids(shown.Single()));
+		}
+
+		[Fact]
+		public void ContinueInstallWithGuiInstallsWhatTheRebootLeftAndKeepsTheResultsOpen()
+		{
+			EnvironmentManager.Instance.RepositorySwitch = true;
+			EnvironmentManager.Instance.AryStrLocalRepositories = new string[] { repository };
+			SuSdk sdk = SuSdk.Instance;
+			Update[] updates = sdk.GetApplicableUpdates(null, null);
+			sdk.InstallUpdates(new string[] { "RVR_10", "RVC_10" }.Select(id => updates.Single(u => u.Id == id)).ToArray(), null, null);
+			sdk.ShutDownApplication();
+			Assert.False(File.Exists(temp + "rvc.installed"));
+			foreach (Type type in new Type[] { typeof(DataBase), typeof(SuSdk) })
+				type.GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+
+			List<Control> shown = CloseWhenShown<Results>();
+			Startup.Main(new string[] { "CONTINUEINSTALL", "SHOWGUI" });
+
+			Assert.IsType<Results>(shown.Single());
+			Assert.True(File.Exists(temp + "rvc.installed"));
+		}
+
+		[Fact]
+		public void SecondInteractiveStartShowsAlreadyRunning()
+		{
+			List<string> shown = GuiBaseTests.WhenShown(false, "OK");
+			using (Process first = Process.Start("sleep", "60"))
+			{
+				File.WriteAllText(temp + "Rendavan.instance", first.Id.ToString());
+				Startup.Main(new string[0]);
+				first.Kill();
+			}
+
+			Assert.Contains("System Update is already running.", shown);
 		}
 	}
 }
