@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Rendavan.Beans;
 using Rendavan.Commonscheduler;
@@ -18,7 +19,8 @@ namespace Rendavan.Tests
 {
 	/// <summary>
 	/// The main window's history and hidden-update screens, reached by their keyboard shortcuts,
-	/// over a copy of tests/data/install searched with SUService running.
+	/// and About from the Help button's menu, over a copy of tests/data/install searched with
+	/// SUService running.
 	/// </summary>
 	[Collection("SUService")]
 	public class MainWindowTests
@@ -54,12 +56,20 @@ namespace Rendavan.Tests
 		}
 
 		/// <summary>
+		/// Opens the main window on the Welcome screen.
+		/// </summary>
+		private static MainFrame Open(SuSdk sdk)
+		{
+			new GUIController(sdk, new GUIModel(ScreenNames.WELCOME)).StartGUI(false);
+			return (MainFrame)ResourceManager.MainFrame;
+		}
+
+		/// <summary>
 		/// Opens the main window on the Welcome screen and presses Ctrl and the key.
 		/// </summary>
 		private static MainFrame Press(SuSdk sdk, Keys key)
 		{
-			new GUIController(sdk, new GUIModel(ScreenNames.WELCOME)).StartGUI(false);
-			MainFrame frame = (MainFrame)ResourceManager.MainFrame;
+			MainFrame frame = Open(sdk);
 			typeof(MainFrame).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(frame, new object[] { new KeyEventArgs(Keys.Control | key) });
 			return frame;
 		}
@@ -157,6 +167,37 @@ namespace Rendavan.Tests
 				Assert.Contains("/CM -search A -action INSTALL -scheduler\nSchedule: WEEKLY\nDay: MON\nStartTime: 10:00\n", File.ReadAllText(task));
 				typeof(MainFrame).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(frame, new object[] { new KeyEventArgs(Keys.Control | Keys.S) });
 				Assert.Equal("Monday", Find<SUComboBox>(frame.CurrentControl, b => b.Items.Contains("Monday")).Text);
+			}
+			finally
+			{
+				Close(frame, sdk);
+			}
+		}
+
+		[Fact]
+		public void AboutFromTheHelpMenuShowsTheVersionAndBuildDate()
+		{
+			SuSdk sdk = Start();
+			MainFrame frame = Open(sdk);
+			string text = null;
+			new Thread(delegate()
+			{
+				About about;
+				while ((about = Application.OpenForms.OfType<About>().FirstOrDefault(f => f.Visible)) == null)
+					Thread.Sleep(100);
+				about.Invoke(new MethodInvoker(delegate()
+				{
+					text = about.Controls.OfType<SUTransparentRichTextBox>().Single().Text;
+					about.Close();
+				}));
+			}) { IsBackground = true }.Start();
+			try
+			{
+				ContextMenu help = (ContextMenu)typeof(MainFrame).GetField("helpmenu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(frame);
+				help.MenuItems.Cast<MenuItem>().Single(i => i.Text == "About").PerformClick();
+
+				Assert.Contains("Version " + typeof(EnvironmentManager).Assembly.GetName().Version, text);
+				Assert.Contains("Build date: " + File.GetLastWriteTime(typeof(EnvironmentManager).Assembly.Location).ToShortDateString(), text);
 			}
 			finally
 			{
