@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
 using Telrevex.FileDownloader;
 using Telrevex.ConnectionSettings;
 
@@ -84,7 +83,7 @@ namespace Rendavan.FileDownloader
 			request.Request.Method = method;
 			if (fileInfo.DownloadSize > 0)
 				request.Request.AddRange(fileInfo.DownloadSize);
-			using (HttpWebResponse response = request.GetResponse())
+			using (HttpsResponse response = request.GetResponse())
 			{
 				responseStatus = (int)response.StatusCode;
 				Write(response.GetResponseStream(), fileInfo, downDelegate);

@@ -125,10 +125,17 @@ namespace Telrevex.ConnectionSettings
 		}
 
 		/// <summary>
-		/// Shows the credentials dialog and puts what the user typed into the bean.
+		/// Shows the credentials dialog, on the owner's thread, and puts what the user typed into
+		/// the bean.
 		/// </summary>
 		private void AskCredentials(ConnectionSettingsBean bean)
 		{
+			Control ownerControl = owner as Control;
+			if (ownerControl != null && ownerControl.InvokeRequired)
+			{
+				ownerControl.Invoke(new MethodInvoker(delegate { AskCredentials(bean); }));
+				return;
+			}
 			Form form = new Form();
 			form.Text = dialogTitle;
 			if (dialogIcon != null)

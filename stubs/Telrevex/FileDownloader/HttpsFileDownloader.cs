@@ -3,7 +3,6 @@
 using System;
 using System.Collections;
 using System.IO;
-using System.Net;
 using System.Security.Cryptography;
 using System.Threading;
 using Telrevex.ConnectionSettings;
@@ -157,7 +156,7 @@ namespace Telrevex.FileDownloader
 			HttpsRequest request = new HttpsRequest(bean.ServerPath, connection, certificates, userAgent);
 			if (offset > 0)
 				request.Request.AddRange(offset);
-			HttpWebResponse response = request.GetResponse();
+			HttpsResponse response = request.GetResponse();
 			try
 			{
 				int status = (int)response.StatusCode;

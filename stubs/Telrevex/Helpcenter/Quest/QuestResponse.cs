@@ -8,7 +8,6 @@
 using System;
 using System.Collections;
 using System.IO;
-using System.Net;
 using System.Xml;
 using Telrevex.ConnectionSettings;
 using Telrevex.FileDownloader;
@@ -50,7 +49,7 @@ namespace Telrevex.Helpcenter.Quest
 				+ "&os=" + Uri.EscapeDataString(os + "") + "&lang=" + Uri.EscapeDataString(osLang + "")
 				+ "&level=" + Uri.EscapeDataString(clientLevel + "");
 			Log("Selection request: " + query);
-			HttpWebResponse response = new HttpsRequest(query, connection, certificates, null).GetResponse();
+			HttpsResponse response = new HttpsRequest(query, connection, certificates, null).GetResponse();
 			progress = 50;
 			try
 			{
