@@ -103,9 +103,9 @@ namespace Rendavan.ConnectionSettings
 			  EnvironmentManager.Instance.User=settings.User;
 			  EnvironmentManager.Instance.Password=settings.Password;
 			}
-			// Hashtable.Add throws if the host was added in between. A later null-reference error
+			// A host added in between by another thread gets this bean. A later null-reference error
 			// is rethrown as ConnectException, and other errors are rethrown as they are.
-			connectionList.Add(uri.Host,settings);
+			connectionList[uri.Host]=settings;
 		}
 		else
 			logger.Logger.Log(Level.FINER,string.Format("Connection settings bean found for {0}",uri.Host));

@@ -1,4 +1,3 @@
-using System;
 using Telrevex.ConnectionSettings;
 
 namespace Rendavan.FileDownloader

@@ -133,7 +133,20 @@ namespace Telrevex.ConnectionSettings
 			Control ownerControl = owner as Control;
 			if (ownerControl != null && ownerControl.InvokeRequired)
 			{
-				ownerControl.Invoke(new MethodInvoker(delegate { AskCredentials(bean); }));
+				Exception error = null;
+				ownerControl.Invoke(new MethodInvoker(delegate
+				{
+					try
+					{
+						AskCredentials(bean);
+					}
+					catch (Exception e)
+					{
+						error = e;
+					}
+				}));
+				if (error != null)
+					throw error;
 				return;
 			}
 			Form form = new Form();
