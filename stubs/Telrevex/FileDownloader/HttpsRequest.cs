@@ -98,7 +98,7 @@ namespace Telrevex.FileDownloader
 				client.Close();
 				if (rejected)
 					throw new CertificateValidationException("The certificate of " + uri.Host + " is not issued to a trusted domain.");
-				if (e is IOException)
+				if (e is IOException || e is System.Security.Authentication.AuthenticationException)
 					throw new ConnectException("Cannot connect to " + uri.GetLeftPart(UriPartial.Authority) + " through the SOCKS server: " + e.Message, e);
 				throw;
 			}
