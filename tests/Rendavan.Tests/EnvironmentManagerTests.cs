@@ -66,6 +66,21 @@ namespace Rendavan.Tests
 		}
 
 		[Fact]
+		public void StartWithoutLanguageOverrideOrRepositoriesLoadsTheOthers()
+		{
+			TestInstall.Prepare();
+			Registry.LocalMachine.OpenSubKey(@"Software\Evritra\System Update", true).DeleteValue("LanguageOverride");
+			RegistryKey local = Registry.LocalMachine.OpenSubKey(LOCAL, true);
+			for (int i = 1; i <= 20; i++)
+				local.DeleteValue("RepositoryLocation" + i, false);
+			local.SetValue("AskBeforeClosing", "NO");
+
+			EnvironmentManager env = NextStart();
+			Assert.Null(env.AryStrLocalRepositories);
+			Assert.Equal("NO", env.AskBeforeClosing);
+		}
+
+		[Fact]
 		public void SecondFailedLoadShutsDown()
 		{
 			TestInstall.Prepare();

@@ -319,7 +319,8 @@ namespace Rendavan.Environment
 		}
 		/// <summary>
 		/// Each entry is marked writable before it is read. A null value aborts the whole read with
-		/// an exception, so GetSettings then never applies the policy layers after it.
+		/// an exception, so GetSettings then never applies the policy layers after it; only the
+		/// language override and the repository list may be unset.
 		/// </summary>
 		public override void ReadRegistry(Hashtable settings)
 		{
@@ -336,7 +337,7 @@ namespace Rendavan.Environment
 					else
 						settings[_settings[i]._name]=_settings[i].Value;
 				}
-				else
+				else if(_settings[i]._name!=EnviromentSettingName.LanguageOverride && _settings[i]._name!=EnviromentSettingName.AryStrLocalRepositories)
 				{
 					throw new Exception("Read registry "+_settings[i]._name+" failed!");
 				}
