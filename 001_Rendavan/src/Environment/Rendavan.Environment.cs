@@ -536,9 +536,14 @@ namespace Rendavan.Environment
 						// can be compared directly.
 						string totalkeypath = root.ToLower().Trim() + "\\" + key.ToLower().Trim();	// HKEY_LOCAL_MACHINE\Software\Policies\Evritra\System Update\User Defaults
 						// Prefixes are tried in this order and the first one that matches sets the
-						// level. A larger number is a stronger layer, and 6 is the machine-wide
-						// policy.
-						if (totalkeypath.StartsWith("HKEY_LOCAL_MACHINE\\Software\\Policies\\Evritra\\System Update".ToLower().Trim()))	// HKEY_LOCAL_MACHINE\software\policies\Evritra\System update
+						// level; a User Defaults prefix is tried before the shorter one it extends.
+						// A larger number is a stronger layer, and 6 is the machine-wide policy.
+						if (totalkeypath.StartsWith("HKEY_LOCAL_MACHINE\\Software\\Policies\\Evritra\\System Update\\User Defaults".ToLower().Trim())) // HKEY_LOCAL_MACHINE\Software\Policies\Evritra\System Update\User Defaults
+						{
+							KeyLevel[i] = 4;
+							break;
+						}
+						else if (totalkeypath.StartsWith("HKEY_LOCAL_MACHINE\\Software\\Policies\\Evritra\\System Update".ToLower().Trim()))	// HKEY_LOCAL_MACHINE\software\policies\Evritra\System update
 						{
 							KeyLevel[i] = 6;
 							break; 
@@ -548,9 +553,9 @@ namespace Rendavan.Environment
 							KeyLevel[i] = 5;
 							break;
 						}
-						else if (totalkeypath.StartsWith("HKEY_LOCAL_MACHINE\\Software\\Policies\\Evritra\\System Update\\User Defaults".ToLower().Trim())) // HKEY_LOCAL_MACHINE\Software\Policies\Evritra\System Update\User Defaults
+						else if (totalkeypath.StartsWith("HKEY_LOCAL_MACHINE\\Software\\Evritra\\System Update\\User Defaults".ToLower().Trim()))	// HKEY_LOCAL_MACHINE\Software\Evritra\System Update\User Defaults
 						{
-							KeyLevel[i] = 4;
+							KeyLevel[i] = 1;
 							break;
 						}
 						else if (totalkeypath.StartsWith("HKEY_LOCAL_MACHINE\\Software\\Evritra\\System Update".ToLower().Trim()))	// HKEY_LOCAL_MACHINE\Software\Evritra\System Update
@@ -561,11 +566,6 @@ namespace Rendavan.Environment
 						else if (totalkeypath.StartsWith("HKEY_CURRENT_USER\\Software\\Evritra\\System Update".ToLower().Trim()))	// HKEY_CURRENT_USER\Software\Evritra\System Update
 						{
 							KeyLevel[i] = 2;
-							break;
-						}
-						else if (totalkeypath.StartsWith("HKEY_LOCAL_MACHINE\\Software\\Evritra\\System Update\\User Defaults".ToLower().Trim()))	// HKEY_LOCAL_MACHINE\Software\Evritra\System Update\User Defaults
-						{
-							KeyLevel[i] = 1;
 							break;
 						}
 					}
