@@ -32,6 +32,17 @@ namespace Rendavan.Tests
 		}
 
 		[Fact]
+		public void NullSettingIsWrittenEmptyUnderAMissingKey()
+		{
+			TestInstall.Prepare();
+			EnvironmentManager env = NextStart();
+			Registry.LocalMachine.DeleteSubKeyTree(LOCAL);
+			env.AskBeforeClosing = null;
+
+			Assert.Equal("", Registry.LocalMachine.OpenSubKey(LOCAL).GetValue("AskBeforeClosing"));
+		}
+
+		[Fact]
 		public void PolicyValueWinsAndIsNotWrittenBack()
 		{
 			TestInstall.Prepare();

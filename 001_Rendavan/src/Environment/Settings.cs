@@ -180,6 +180,9 @@ namespace Rendavan.Environment
         /// </summary>
         public static void setRegistryValueSZ(string root, string key, string field, string val)
         {
+            // A null value is stored as "".
+            if (val == null)
+                val = "";
             if (MatchingTable.WriteOrNot(root, key, field))
             {
                 if (EnvironmentManager.IsAdministrator || EnvironmentManager.IsWindowsVista)
@@ -189,10 +192,6 @@ namespace Rendavan.Environment
                     {
                         if (RK.OpenSubKey(key) != null)
                         {
-                            // A null value is only replaced by "" when the key already exists. On
-                            // the create path, null is passed through unchanged.
-                            if (val == null)
-                                val = "";
                             // The first OpenSubKey is read-only and is used only as an existence
                             // check. The write needs the writable handle opened here.
                             RK.OpenSubKey(key, true).SetValue(field, val);
@@ -312,6 +311,9 @@ namespace Rendavan.Environment
         public static void setRegistryValueSZM(string root, string key, string field, string[] val)
         {
             string[] reg = { "" };
+            // An empty or null array is stored as a single empty string.
+            if (val == null || val.Length < 1)
+                val = reg;
             // Only non-admin, non-Vista callers go to the .reg file. The else branch writes to the
             // registry directly.
             if (MatchingTable.WriteOrNot(root, key, field))
@@ -380,18 +382,12 @@ namespace Rendavan.Environment
                     {
                         if (RK.OpenSubKey(key) != null)
                         {
-                            // An empty or null array is stored as a single empty string. On the
-                            // create path, a null array throws at val.Length.
-                            if (val == null || val.Length < 1)
-                                val = reg;
                             RK.OpenSubKey(key, true).SetValue(field, val);
                         }
                         else
                         {
                             Console.WriteLine("Creating sub Key...");
                             RK.CreateSubKey(key);
-                            if (val.Length < 1)
-                                val = reg;
                             RK.OpenSubKey(key, true).SetValue(field, val);
                         }
                         RK.Close();
