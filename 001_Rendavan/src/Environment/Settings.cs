@@ -223,32 +223,31 @@ namespace Rendavan.Environment
                         {
                             rd.Close();
                             fs.Close();
-                            StreamWriter wr0 = new StreamWriter(RegFile, true, System.Text.Encoding.Unicode);
-                            wr0.WriteLine("Windows Registry Editor Version 5.00");
-                            wr0.Close();
+                            using (StreamWriter wr0 = new StreamWriter(RegFile, true, System.Text.Encoding.Unicode))
+                                wr0.WriteLine("Windows Registry Editor Version 5.00");
                         }
                         else if ("Windows Registry Editor Version 5.00" != line1.Trim())
                         {
                             rd.Close();
-                            StreamWriter wr0 = new StreamWriter(RegFile, true, System.Text.Encoding.Unicode);
-                            wr0.WriteLine("Windows Registry Editor Version 5.00");
-                            wr0.Close();
+                            using (StreamWriter wr0 = new StreamWriter(RegFile, true, System.Text.Encoding.Unicode))
+                                wr0.WriteLine("Windows Registry Editor Version 5.00");
                         }
                         else
                             rd.Close();
 
-                        StreamWriter wr = new StreamWriter(RegFile, true, System.Text.Encoding.Unicode);
-                        wr.WriteLine("[" + root + "\\" + key + "]");
-                        // The value is written unescaped. A quote or backslash inside val would
-                        // produce an invalid or altered .reg entry.
-                        wr.WriteLine("\"" + field + "\"=\"" + val + "\"");
-                        wr.Close();
+                        using (StreamWriter wr = new StreamWriter(RegFile, true, System.Text.Encoding.Unicode))
+                        {
+                            wr.WriteLine("[" + root + "\\" + key + "]");
+                            // Backslashes and quotes inside val are escaped as regedit reads them.
+                            wr.WriteLine("\"" + field + "\"=\"" + val.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
+                        }
                         fs.Close();
                         logger.Info("writting:" + field + "to reg file");
                     }
                     catch (System.Exception ex)
                     {
                         logger.Fine("exception occurs:" + ex.Message);
+                        throw;
                     }
                 }
             }
@@ -329,50 +328,46 @@ namespace Rendavan.Environment
                         {
                             rd.Close();
                             fs.Close();
-                            StreamWriter wr0 = new StreamWriter(RegFile, true, System.Text.Encoding.Unicode);
-                            wr0.WriteLine("Windows Registry Editor Version 5.00");
-                            wr0.Close();
+                            using (StreamWriter wr0 = new StreamWriter(RegFile, true, System.Text.Encoding.Unicode))
+                                wr0.WriteLine("Windows Registry Editor Version 5.00");
                         }
                         else if ("Windows Registry Editor Version 5.00" != line1.Trim())
                         {
                             rd.Close();
-                            StreamWriter wr0 = new StreamWriter(RegFile, true, System.Text.Encoding.Unicode);
-                            wr0.WriteLine("Windows Registry Editor Version 5.00");
-                            wr0.Close();
+                            using (StreamWriter wr0 = new StreamWriter(RegFile, true, System.Text.Encoding.Unicode))
+                                wr0.WriteLine("Windows Registry Editor Version 5.00");
                         }
                         else
                             rd.Close();
 
-                        StreamWriter wr = new StreamWriter(RegFile, true, System.Text.Encoding.Unicode);
-                        wr.WriteLine("[" + root + "\\" + key + "]");
                         string sz = "";
                         string sz1 = "";
-                        // Each string is encoded as REG_MULTI_SZ hex in UTF-16LE: every ASCII byte
-                        // becomes "XX,00," and every string ends with "00,00,". For example, "ab"
-                        // gives "61,00,62,00,00,00".
+                        // Each string is encoded as REG_MULTI_SZ hex in UTF-16LE, two hex digits a
+                        // byte, and ends with "00,00,"; the list ends with one more "00,00". For
+                        // example, {"ab"} gives "61,00,62,00,00,00,00,00".
                         for (int i = 0; i < val.Length; i++)
                         {
-                            byte[] zbytes = System.Text.Encoding.ASCII.GetBytes(val[i]);
+                            byte[] zbytes = System.Text.Encoding.Unicode.GetBytes(val[i]);
                             for (int j = 0; j < zbytes.Length; j++)
                             {
-                                // ToString("X") gives no leading zero, so bytes below 0x10 come
-                                // out as a single hex digit, such as "9".
-                                string value1 = System.Convert.ToInt32(zbytes[j].ToString()).ToString("X");
-                                value1 += ",00,";
+                                string value1 = System.Convert.ToInt32(zbytes[j].ToString()).ToString("X2");
+                                value1 += ",";
                                 sz += value1;
                             }
                             sz += "00,00,";
-                            // The trailing comma is dropped. The final list terminator "00,00" is
-                            // never added.
-                            sz1 = sz.Remove(sz.Length - 1, 1);
                         }
-                        wr.WriteLine("\"" + field + "\"" + "=" + "hex(7):" + sz1);
-                        wr.Close();
+                        sz1 = sz + "00,00";
+                        using (StreamWriter wr = new StreamWriter(RegFile, true, System.Text.Encoding.Unicode))
+                        {
+                            wr.WriteLine("[" + root + "\\" + key + "]");
+                            wr.WriteLine("\"" + field + "\"" + "=" + "hex(7):" + sz1);
+                        }
                         fs.Close();
                     }
                     catch (System.Exception ex)
                     {
                         logger.Fine("exception occurs:" + ex.Message);
+                        throw;
                     }
                 }
                 else
