@@ -113,6 +113,7 @@ namespace Rendavan.Gui.Util
 			Graphics g = label.CreateGraphics();
 			SizeF size = g.MeasureString(c, f, (SystemInformation.WorkingArea.Width)-200);
 			g.Dispose();
+			label.Dispose();
 
 			return new Size((int)Math.Ceiling(size.Width) + 30,(int)Math.Ceiling(size.Height) + 10);
 		}
