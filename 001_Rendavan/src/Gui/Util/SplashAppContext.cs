@@ -48,6 +48,7 @@ namespace Rendavan.Gui.Util
 				MainForm = (Form)mainframe; // set mainframe as MainForm. --> This prevents termination of the application
 				MainForm.Show(); // show mainform
 				mainframe.SetFocusOnShowingScreen(); // set focus to default screen. --> For better usability
+				framedone = true;
 			}else if(sender is MainFrame) // for usual close actions
 				base.OnMainFormClosed(sender,e);
 		}
@@ -62,8 +63,8 @@ namespace Rendavan.Gui.Util
 		{
 			get
 			{
-				// Polls every 100 ms until framedone; nothing in this class sets it, so the getter
-				// blocks the caller.
+				// Polls every 100 ms until the main frame has taken over from the splash and is
+				// shown.
 				while(!framedone)
 					System.Threading.Thread.Sleep(100);
 				return mainframe;
