@@ -369,6 +369,27 @@ namespace Rendavan.Tests
 		}
 
 		[Fact]
+		public void RemovedReviewEntriesLeaveTheOthersAndThenTheEmptyLabelInView()
+		{
+			Open(true);
+			Search();
+			foreach (string id in new string[] { "RVB_10", "RVQ_10", "RVS_10", "RVG_10" })
+				All(Row(id)).OfType<SUCheckBox>().Single().Checked = true;
+			Button(Screen, "Next").PerformClick();
+			WaitFor(() => Screen is ReviewUpdates);
+
+			for (int i = 0; i < 2; i++)
+				All(All(Screen).OfType<ReviewUpdate>().First()).OfType<SUButton>().Single().PerformClick();
+			ReviewUpdate[] left = All(Screen).OfType<ReviewUpdate>().ToArray();
+			Assert.Equal(2, left.Length);
+			Assert.All(left, r => Assert.True(r.Bottom <= r.Parent.ClientSize.Height));
+			foreach (ReviewUpdate r in left)
+				All(r).OfType<SUButton>().Single().PerformClick();
+			Label empty = All(Screen).OfType<Label>().First(l => l.Text == ResourceManager.GetString("NO_SELECTIONS_TEXT"));
+			Assert.True(empty.Bottom <= empty.Parent.ClientSize.Height);
+		}
+
+		[Fact]
 		public void DeferredUpdateIsListedAndInstalledLater()
 		{
 			Open(true);
