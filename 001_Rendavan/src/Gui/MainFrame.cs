@@ -255,12 +255,12 @@ namespace Rendavan.Gui
 			//Get the right size for 96 and 120
 			Graphics g = this.CreateGraphics();
 			// Below 120 DPI (for example 96) the window is 850x560, otherwise 900x600; this Size
-			// overrides the designer ClientSize of 712x466. The Graphics object here is never
-			// disposed.
+			// overrides the designer ClientSize of 712x466.
 			if (g.DpiX < 120)
 				this.Size = new Size(850,560);
 			else
 				this.Size = new Size(900,600);
+			g.Dispose();
 		}
 		
 		/// <summary>

@@ -324,7 +324,11 @@ namespace Rendavan.Gui.CustomComponents
                 if(hasfocus)
                     ControlPaint.DrawFocusRectangle(e.Graphics, bounds);
                 else
-                    e.Graphics.DrawRectangle(new Pen(this.BackColor, 1f), bounds);
+                {
+                    Pen pen = new Pen(this.BackColor, 1f);
+                    e.Graphics.DrawRectangle(pen, bounds);
+                    pen.Dispose();
+                }
             }
         }
 	}

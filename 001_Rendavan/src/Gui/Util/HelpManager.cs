@@ -33,6 +33,7 @@ namespace Rendavan.Gui.Util
 				prc.StartInfo.CreateNoWindow=false;
 				prc.StartInfo.WindowStyle= ProcessWindowStyle.Normal;
 				prc.Start();
+				prc.Dispose();
 			}
 			catch(Exception ex) 
 			{
@@ -59,6 +60,7 @@ namespace Rendavan.Gui.Util
 				prc.StartInfo.CreateNoWindow=false;
 				prc.StartInfo.WindowStyle= ProcessWindowStyle.Normal;
 				prc.Start();
+				prc.Dispose();
 			}
 			catch(Exception ex) 
 			{
