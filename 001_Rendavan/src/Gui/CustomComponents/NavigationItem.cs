@@ -291,21 +291,25 @@ namespace Rendavan.Gui.CustomComponents
         protected override void OnGotFocus(EventArgs e)
         {
             hasfocus = true;
+            base.OnGotFocus(e);
         }
 
         protected override void OnLostFocus(EventArgs e)
         {
             hasfocus = false;
+            base.OnLostFocus(e);
         }
 
         protected override void OnEnter(EventArgs e)
         {
             this.Invalidate();
+            base.OnEnter(e);
         }
 
         protected override void OnLeave(EventArgs e)
         {
             this.Invalidate();
+            base.OnLeave(e);
         }
 
         protected override void OnPaint(System.Windows.Forms.PaintEventArgs e)
