@@ -119,7 +119,7 @@ namespace Rendavan.Gui.CustomComponents
         /// <summary>
         /// Gets and sets the text of the text box. 
         /// </summary>
-        [Category("Quinn Custom Properties"), DefaultValue("DescriptionText"), Description("Sets this step's status text.")]
+        [Category("Quinn Custom Properties"), DefaultValue("Mtm Text Box"), Description("Sets this step's status text.")]
         public String MTMText
         {
             get { return this.mtmTextBox.Text; }
@@ -182,12 +182,12 @@ namespace Rendavan.Gui.CustomComponents
         }
 
         /// <summary>
-        /// Gets only the width of the text box.
+        /// Gets only the width of the description label.
         /// </summary>
         [Category("Quinn Custom Properties"), Description("Gets this step's width in pixels")]
         public int StepWidth
         {
-            get { return this.mtmTextBox.Width; }
+            get { return this.descriptionText.Width; }
         }
 
         /// <summary>
