@@ -228,15 +228,17 @@ namespace Rendavan.Util
 				version.Append(VersionInfo.ProductMinorPart.ToString()+".");
 				version.Append(VersionInfo.ProductBuildPart.ToString()+".");
 				version.Append(VersionInfo.ProductPrivatePart.ToString());
-				
-				// Redirection is restored only if this call turned it off.
-				if (redirected)
-					Wow64RevertWow64FsRedirection(oldvalue);
 			}
 			catch(Exception e)
 			{
 				logger.Severe("GetVersionByFile failed ", e);
 				result = false;
+			}
+			finally
+			{
+				// Redirection is restored only if this call turned it off, also when reading failed.
+				if (redirected)
+					Wow64RevertWow64FsRedirection(oldvalue);
 			}
 			return result;
 		}
