@@ -400,6 +400,7 @@ namespace Rendavan.Util
 							hDeviceInfoSet ,
 							ref DeviceInfoData , 
 							SPDIT_COMPATDRIVER);
+						SetupDiDestroyDeviceInfoList(hDeviceInfoSet);
 						return false;
 					}
 
