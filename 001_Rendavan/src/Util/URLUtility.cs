@@ -273,8 +273,9 @@ namespace Rendavan.Util
 
             SECURITY_ATTRIBUTES sa = new SECURITY_ATTRIBUTES();
             SECURITY_ATTRIBUTES ta = new SECURITY_ATTRIBUTES();
-            // CreateProcess reads nLength to learn the structure size, so it is set for both
-            // attribute blocks before the call.
+            // CreateProcess reads cb and nLength to learn the structure sizes, so they are set for
+            // the startup information and both attribute blocks before the call.
+            si.cb = Marshal.SizeOf(si);
             sa.nLength = Marshal.SizeOf(sa);
             ta.nLength = Marshal.SizeOf(ta);
 
