@@ -62,6 +62,9 @@ namespace Rendavan.Util
             [In] ref STARTUPINFO lpStartupInfo,
             out PROCESS_INFORMATION lpProcessInformation);
 
+        [DllImport("kernel32.dll", SetLastError = true)]
+        public static extern bool CloseHandle(IntPtr hObject);
+
         public enum OSName
         {
             UNKNOWN,
@@ -295,6 +298,9 @@ namespace Rendavan.Util
                 // A failed call is only logged. No exception leaves this method.
                 RendavanLogger.Instance.Info("Process ID (PID): " + pi.dwProcessId);
                 RendavanLogger.Instance.Info("Process Handle : " + pi.hProcess);
+                // The browser is not waited for, so its thread and process handles are closed.
+                CloseHandle(pi.hThread);
+                CloseHandle(pi.hProcess);
             }
             else
             {
