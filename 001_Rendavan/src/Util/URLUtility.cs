@@ -125,7 +125,9 @@ namespace Rendavan.Util
                             retName = OSName.WINDOWS95;
                             break;
                         case 10:
-                            if (os.Version.Revision.ToString() == "2222A")
+                            // Second Edition is 4.10.2222 A: its build number, in the low word,
+                            // is 2222, and the letter is only in the service pack text.
+                            if ((os.Version.Build & 0xFFFF) == 2222)
                                 retName = OSName.WINDOWS98SECONDEDITION;
                             else
                                 retName = OSName.WINDOWS98;
