@@ -43,7 +43,10 @@ namespace Rendavan.Billboard
             try
             {
                 bool isFin = false;
-                string osLang = Registry.CurrentUser.OpenSubKey("Control Panel").OpenSubKey("International").GetValue("sLanguage") as string;
+                string osLang = null;
+                using (RegistryKey panel = Registry.CurrentUser.OpenSubKey("Control Panel"))
+                using (RegistryKey international = panel.OpenSubKey("International"))
+                    osLang = international.GetValue("sLanguage") as string;
                 // The feed is downloaded only when the user's sLanguage value is ENU; otherwise
                 // isFin stays false and nothing is parsed.
                 if (osLang != null && osLang.ToUpper() == "ENU") GeneralDownloader.Download(EnvironmentManager.Instance.LiveFeed, localLiveFeed, out isFin);
