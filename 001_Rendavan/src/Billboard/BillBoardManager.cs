@@ -109,10 +109,11 @@ namespace Rendavan.Billboard
 
 							if(isFin)
 							{
+								Image image = null;
 								try
 								{
 									RegistrationBillboard rb = new RegistrationBillboard();
-									rb.BillboardImage = Image.FromFile(billboardPath + "REGISTERING");
+									rb.BillboardImage = image = Image.FromFile(billboardPath + "REGISTERING");
 									bills[1] = rb;
 									BillboardControl.SetBillboard(CurrentBillboard);
 								}
@@ -120,8 +121,11 @@ namespace Rendavan.Billboard
 								{
 									RendavanLogger.Instance.Warning("BillBoard - error setting in" +
 										step.ToString() + ":\n" + e.Message);
-									// Clears the slot so a later CurrentBillboard call retries
-									// loading this step.
+									// Releases the loaded image so that its file can be downloaded
+									// again, and clears the slot so a later CurrentBillboard call
+									// retries loading this step.
+									if(image != null)
+										image.Dispose();
 									bills[(int)BillBoardStep.REGISTERING] = null;
 								}
 							}
@@ -140,10 +144,11 @@ namespace Rendavan.Billboard
 
 							if(isFin)
 							{
+								Image image = null;
 								try
 								{
 									Billboard b = new Billboard();
-									b.BillboardImage = Image.FromFile(billboardPath + "SEARCHING");
+									b.BillboardImage = image = Image.FromFile(billboardPath + "SEARCHING");
 									b.URL = lv.GetUrlCmd(BillBoardStep.SEARCHING);
 									bills[2] = b;
 									BillboardControl.SetBillboard(CurrentBillboard);
@@ -152,6 +157,8 @@ namespace Rendavan.Billboard
 								{
 									RendavanLogger.Instance.Warning("BillBoard - error setting in" +
 										step.ToString() + ":\n" + e.Message);
+									if(image != null)
+										image.Dispose();
 									bills[(int)BillBoardStep.SEARCHING] = null;
 								}
 							}
@@ -170,10 +177,11 @@ namespace Rendavan.Billboard
 
 							if(isFin)
 							{
+								Image image = null;
 								try
 								{
 									Billboard b = new Billboard();
-									b.BillboardImage = Image.FromFile(billboardPath + "DOWNLOADING");
+									b.BillboardImage = image = Image.FromFile(billboardPath + "DOWNLOADING");
 									b.URL = lv.GetUrlCmd(BillBoardStep.DOWNLOADING);
 									bills[3] = b;
 									BillboardControl.SetBillboard(CurrentBillboard);
@@ -182,6 +190,8 @@ namespace Rendavan.Billboard
 								{
 									RendavanLogger.Instance.Warning("BillBoard - error setting in" +
 										step.ToString() + ":\n" + e.Message);
+									if(image != null)
+										image.Dispose();
 									bills[(int)BillBoardStep.DOWNLOADING] = null;
 								}
 							}
