@@ -62,6 +62,9 @@ namespace Rendavan.Util
             [In] ref STARTUPINFO lpStartupInfo,
             out PROCESS_INFORMATION lpProcessInformation);
 
+        [DllImport("kernel32.dll", SetLastError = true)]
+        public static extern bool CloseHandle(IntPtr hObject);
+
         public enum OSName
         {
             UNKNOWN,
@@ -122,7 +125,9 @@ namespace Rendavan.Util
                             retName = OSName.WINDOWS95;
                             break;
                         case 10:
-                            if (os.Version.Revision.ToString() == "2222A")
+                            // Second Edition is 4.10.2222 A: its build number, in the low word,
+                            // is 2222, and the letter is only in the service pack text.
+                            if ((os.Version.Build & 0xFFFF) == 2222)
                                 retName = OSName.WINDOWS98SECONDEDITION;
                             else
                                 retName = OSName.WINDOWS98;
@@ -273,8 +278,9 @@ namespace Rendavan.Util
 
             SECURITY_ATTRIBUTES sa = new SECURITY_ATTRIBUTES();
             SECURITY_ATTRIBUTES ta = new SECURITY_ATTRIBUTES();
-            // CreateProcess reads nLength to learn the structure size, so it is set for both
-            // attribute blocks before the call.
+            // CreateProcess reads cb and nLength to learn the structure sizes, so they are set for
+            // the startup information and both attribute blocks before the call.
+            si.cb = Marshal.SizeOf(si);
             sa.nLength = Marshal.SizeOf(sa);
             ta.nLength = Marshal.SizeOf(ta);
 
@@ -294,6 +300,9 @@ namespace Rendavan.Util
                 // A failed call is only logged. No exception leaves this method.
                 RendavanLogger.Instance.Info("Process ID (PID): " + pi.dwProcessId);
                 RendavanLogger.Instance.Info("Process Handle : " + pi.hProcess);
+                // The browser is not waited for, so its thread and process handles are closed.
+                CloseHandle(pi.hThread);
+                CloseHandle(pi.hProcess);
             }
             else
             {
