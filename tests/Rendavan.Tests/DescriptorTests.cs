@@ -110,6 +110,10 @@ namespace Rendavan.Tests
 			Assert.False(LevelVersionParser.parseVersion("2.01.2 ^ 2.643", "2.1.1"));
 			Assert.True(LevelVersionParser.parseLevel("3.4*", "3.4.0.0"));
 			Assert.False(LevelVersionParser.parseLevel("3.4*", "3.5.0.0"));
+			// A level ending in ".*" also takes the value that stops before the dot.
+			Assert.True(LevelVersionParser.parseLevel("1.2.*", "1.2"));
+			Assert.False(LevelVersionParser.parseLevel("1.2.*", "1.3"));
+			Assert.True(LevelVersionParser.parseLevel(".*", "7"));
 		}
 	}
 }

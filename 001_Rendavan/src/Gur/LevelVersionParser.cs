@@ -78,7 +78,8 @@ namespace Rendavan.Gur
 				else if(pattern.EndsWith("."+star) && !result)
 				{
 					rendavanLog.Logger.Log( Level.DEBUG , "Level Parser second check!!!" );  
-					if(val.StartsWith(patronCorto.Substring(0 , patronCorto.Length -2)  )  )
+					// The value may end where the dot stands: "1.2.*" also takes "1.2".
+					if(val.StartsWith(patronCorto.Substring(0 , patronCorto.Length -1)  )  )
 						result = true;
 				}
 			}
@@ -157,9 +158,9 @@ namespace Rendavan.Gur
 						Console.WriteLine(pattern + " = " + indexStar + "\nSubString: " + pattern.Substring(0,indexStar) + "\nValue: " + val);
 						// A middle '*' splits the pattern into a required prefix and suffix. For
 						// "1234*67", "1234A67" and "1234567" match but "12345" does not. The
-						// prefix and suffix may overlap in val, since their lengths are not
-						// checked against it.
-						result = val.StartsWith    ( pattern.Substring(0                      ,   indexStar    ) ) &&
+						// prefix and suffix may not overlap in val.
+						result = val.Length >= pattern.Length - 1 &&
+								 val.StartsWith    ( pattern.Substring(0                      ,   indexStar    ) ) &&
 								 val.EndsWith(pattern.Substring(indexStar + 1,pattern.Length - (indexStar + 1) ) );
 						rendavanLog.Logger.Log( Level.DEBUG , "\nPattern: " + pattern + "\nValue:   " + val +"\nContain * result:  " + result);         
 					}                       
