@@ -140,6 +140,8 @@ namespace Rendavan.Tests
 			try
 			{
 				Assert.True(gur.EvaluateDetectInstall());
+				// Without rc the detection program is to exit with 0.
+				Assert.True(Rules(Load("extdet", "norc.xml")).EvaluateDetectInstall());
 			}
 			finally
 			{
@@ -147,6 +149,31 @@ namespace Rendavan.Tests
 			}
 			// A detection program that cannot run does not detect: Not(missing.sh) holds.
 			Assert.True(gur.EvaluateDependencies(true));
+		}
+
+		[Fact]
+		public void RuleTreeReportFollowsTheDescriptor()
+		{
+			string descriptor = Path.GetTempPath() + "ruletree.xml";
+			string gone = Path.GetTempPath() + "ruletreegone.xml";
+			File.Copy(Data("tree/tree.xml"), descriptor, true);
+			File.Delete(Path.GetTempPath() + "ruletreegone.gur");
+			TextReader input = Console.In;
+			Console.SetIn(new StringReader(""));
+			try
+			{
+				GurDebugger.Main(new string[] { descriptor, gone });
+			}
+			finally
+			{
+				Console.SetIn(input);
+			}
+
+			// The twelve parts of the package in the descriptor's order; no report for a missing file.
+			string[] parts = Array.FindAll(File.ReadAllLines(Path.GetTempPath() + "ruletree.gur"), l => l.StartsWith("   -"));
+			Assert.Equal("Title Summary Url Severity Reboot DiskSpaceNeeded DetectVersion Files Install DetectInstall Dependencies SeverityOverride",
+				String.Join(" ", Array.ConvertAll(parts, l => l.Substring(4, l.IndexOf('(') - 4))));
+			Assert.False(File.Exists(Path.GetTempPath() + "ruletreegone.gur"));
 		}
 
 		[Fact]

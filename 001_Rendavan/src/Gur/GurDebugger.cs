@@ -44,6 +44,7 @@ namespace Rendavan.Gur
 		public void Start(string filePath)
 		{
 			file = filePath;
+			root = null;
 
 			FileInfo newFile = new FileInfo(file);
 			if (newFile.Exists)
@@ -174,6 +175,10 @@ namespace Rendavan.Gur
 					rulesP[20]++;
 					xPath = xPath + "[" + rulesP[20] + "]";
 					break;
+				case "_CPUAddressWidth":
+					rulesP[21]++;
+					xPath = xPath + "[" + rulesP[21] + "]";
+					break;
 			}
 			#endregion
 
@@ -196,6 +201,9 @@ namespace Rendavan.Gur
 					att = sons[i].GetAttribute("name", sons[i].NamespaceURI);
 				else if(returnSons[i].Id.Equals("_RegistryKeyValue") && sons[i].HasAttributes)
 					att = sons[i].GetAttribute("type", sons[i].NamespaceURI);
+				// GetAttribute gives "" for an attribute that is absent.
+				if (att.Equals(""))
+					att = "0";
 
 				returnSons[i].Attribute = att;
 				it++;
@@ -273,8 +281,8 @@ namespace Rendavan.Gur
 			// Replaces the last three characters of the input path, so "pkg.xml" becomes
 			// "pkg.gur". An existing report is overwritten.
 			file = file.Substring(0, file.Length - 3) + "gur";
-			StreamWriter sw = new StreamWriter(file, false);
 			string content = root.SonsString(0, 2);
+			StreamWriter sw = new StreamWriter(file, false);
 			sw.Write(content);
 			sw.Close();
 		}
@@ -728,11 +736,12 @@ namespace Rendavan.Gur
 			GurDebugger test = new GurDebugger(parser);
 
 			// Each argument is a package file. Its tree is built and then written as a ".gur"
-			// report next to it.
+			// report next to it; a file that does not exist gets no report.
 			for (int i = 0; i < args.Length; i++)
 			{
 				test.Start(args[i]);
-				test.WriteFile();
+				if (test.root != null)
+					test.WriteFile();
 			}
 
 			// Keeps the console window open until Enter is pressed.

@@ -14,7 +14,7 @@ namespace Rendavan.Gur
 		private string nodeValue;
 		private string nodePath;
 		/// <summary>
-		/// Children are keyed by their insertion index as a string.
+		/// Children are keyed by their insertion index.
 		/// </summary>
 		private SortedList sons;
 		
@@ -70,9 +70,8 @@ namespace Rendavan.Gur
 		public void AddSon(Node n)
 		{
 			int index = sons.Count;
-			// Keys are strings, so SortedList orders them lexically. With ten or more children,
-			// "10" sorts before "2", so GetByIndex returns children out of insertion order.
-			sons.Add( index.ToString() , n);
+			// Keys are numbers, so SortedList keeps the children in insertion order.
+			sons.Add( index , n);
 		}
    
  
@@ -81,8 +80,7 @@ namespace Rendavan.Gur
 		{ return sons.Count; }
 		
 		/// <summary>
-		/// Copies the children into an array in key order, not insertion order, once there are ten
-		/// or more.
+		/// Copies the children into an array in insertion order.
 		/// </summary>
 		public Node[] GetSons()
 		{
