@@ -152,6 +152,26 @@ namespace Rendavan.Tests
 		}
 
 		[Fact]
+		public void FileRulesReadTheDateInTheirTimeZone()
+		{
+			GUR2 gur = Rules(Load("files", "files.xml"));
+			string stamp = Path.GetTempPath() + "rulefiles.stamp";
+			File.WriteAllText(stamp, "");
+			File.SetLastWriteTimeUtc(stamp, new DateTime(2020, 5, 10, 23, 30, 0, DateTimeKind.Utc));
+			try
+			{
+				// 23:30 UTC on the 10th is the 11th two hours east of UTC.
+				Assert.True(gur.EvaluateDetectInstall());
+				// A Date without TimeZone is UTC; a file without a version resource has no version.
+				Assert.True(gur.EvaluateDependencies(true));
+			}
+			finally
+			{
+				File.Delete(stamp);
+			}
+		}
+
+		[Fact]
 		public void RuleTreeReportFollowsTheDescriptor()
 		{
 			string descriptor = Path.GetTempPath() + "ruletree.xml";

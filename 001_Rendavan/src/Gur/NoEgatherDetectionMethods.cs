@@ -145,8 +145,9 @@ namespace Rendavan.Gur
 		
 		
 		/// <summary>
-		/// True when the file's UTC last-write date equals the given date, which must be in
-		/// "yyyy-mm-dd" form. Fewer than three parts gives false, and non-numeric parts throw.
+		/// True when the file's last-write date in the time zone timeZone hours from UTC equals the
+		/// given date, which must be in "yyyy-mm-dd" form. Fewer than three parts gives false, and
+		/// non-numeric parts throw.
 		/// </summary>
 		public static bool evalFileDate(string filePath, string date, int timeZone)
 		{
@@ -178,16 +179,15 @@ namespace Rendavan.Gur
 				DateTime compareDate = new DateTime(year, month, day);
 				
 				TimeSpan tZone = new TimeSpan(timeZone, 0, 0);
-				// DateTime is immutable and this result is discarded, so timeZone has no effect on
-				// the comparison.
-				compareDate.Subtract(tZone);
+				// The UTC last-write time as the clock of that time zone shows it.
+				DateTime fileDate = fileInfo.LastWriteTimeUtc.Add(tZone);
 				
-				result =	(fileInfo.LastWriteTimeUtc.Year  == compareDate.Year &&  
-							fileInfo.LastWriteTimeUtc.Month == compareDate.Month &&
-							fileInfo.LastWriteTimeUtc.Day == compareDate.Day );
+				result =	(fileDate.Year  == compareDate.Year &&  
+							fileDate.Month == compareDate.Month &&
+							fileDate.Day == compareDate.Day );
 						
 				// This log prints the local last-write date, while the comparison above uses the
-				// UTC date, so the two can differ by a day.
+				// date in the given time zone, so the two can differ by a day.
 				logger.Logger.Log(Level.DEBUG, "\nFile Date:     " + fileInfo.LastWriteTime.Year + "-" +
 																	 fileInfo.LastWriteTime.Month + "-" +
 																	 fileInfo.LastWriteTime.Day + "\nCompare Date:  " +
@@ -227,8 +227,8 @@ namespace Rendavan.Gur
 				string fileVersion = fileVersionInfo.FileVersion;
 				// The file's FileVersion is passed as the value to compare and version as the
 				// pattern. A file with no version resource gives a null FileVersion, which
-				// parseVersion cannot lowercase.
-				result = LevelVersionParser.parseVersion(version , fileVersion);
+				// matches no version.
+				result = fileVersion != null && LevelVersionParser.parseVersion(version , fileVersion);
 				logger.Logger.Log( Level.DEBUG , "File Version: " + fileVersion + ", Validate Version: " + version + "Result: " + result );
 				
 			}
@@ -358,9 +358,8 @@ namespace Rendavan.Gur
 			{
 				bool nameEval = coreqName.ToLower().Equals(GUR2.CandidateUpdates[i].Package.Name.ToLower());	
 						
-				// The version is compared for every candidate, including ones whose name does not
-				// match, so a malformed version on any candidate can throw.
-				bool versionEval = LevelVersionParser.parseVersion(coreqVersion,GUR2.CandidateUpdates[i].Package.Version);
+				// The version is compared only for a candidate whose name matches.
+				bool versionEval = nameEval && LevelVersionParser.parseVersion(coreqVersion,GUR2.CandidateUpdates[i].Package.Version);
 				
 				if(nameEval)
 				{
