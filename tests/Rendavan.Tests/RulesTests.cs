@@ -172,6 +172,31 @@ namespace Rendavan.Tests
 		}
 
 		[Fact]
+		public void PathTokensExpandToTheirFolders()
+		{
+			string windir = System.Environment.GetEnvironmentVariable("windir");
+			string folder = Path.GetTempPath() + "rulewindows";
+			System.Environment.SetEnvironmentVariable("windir", folder);
+			System.Environment.SetEnvironmentVariable("RULESHARE", "\\\\server\\share");
+			try
+			{
+				// A folder that does not exist yet keeps its name.
+				Assert.Equal(folder + "\\setup.exe", PathExpander.getExpandedPath("%WINDOWS%\\setup.exe"));
+				// A percent sign without a partner is text.
+				Assert.Equal("setup.exe -use 50%", PathExpander.getExpandedPath("setup.exe -use 50%"));
+				Assert.Equal(folder + "\\setup.exe -use 50%", PathExpander.getExpandedPath("%WINDOWS%setup.exe -use 50%"));
+				// A share keeps its leading double backslash, also inside a command.
+				Assert.Equal("\\\\server\\share\\setup.exe", PathExpander.getExpandedPath("%RULESHARE%\\setup.exe"));
+				Assert.Equal("setup.exe -f\\\\server\\share\\", PathExpander.getExpandedPath("setup.exe -f%RULESHARE%"));
+			}
+			finally
+			{
+				System.Environment.SetEnvironmentVariable("windir", windir);
+				System.Environment.SetEnvironmentVariable("RULESHARE", null);
+			}
+		}
+
+		[Fact]
 		public void RuleTreeReportFollowsTheDescriptor()
 		{
 			string descriptor = Path.GetTempPath() + "ruletree.xml";

@@ -104,12 +104,12 @@ namespace Rendavan.Gur
             newArray = new string[variablesCount + 1];
 
             /*** If there are no variables keep the whole path ***/
-            if (variablesCount == 0)
+            if (variablesCount < 2)
                 newArray[0] = path;
 
             /*** Separate the string into an array of strings ***/
             firstTime = true;
-            for (j = 0, z = 0; j < indexes.Length; j++)
+            for (j = 0, z = 0; j + 1 < indexes.Length; j++)
             {
                 // Text in front of the first '%' (such as "setup.exe -s" before "%PACKAGEPATH%")
                 // is stored once in slot 0. The token then goes into slot 1. When the path starts
@@ -125,7 +125,7 @@ namespace Rendavan.Gur
                 // Takes a whole token from an opening '%' to its closing '%', both included (e.g.
                 // "%TEMP%"), so that substitute() can match it against the constants. Percent
                 // signs are consumed in pairs: indexes[j] opens a token and indexes[j + 1] closes
-                // it.
+                // it. A last '%' without a partner stays in the text.
                 newArray[z] = path.Substring(indexes[j], (indexes[j + 1] - indexes[j]) + 1);
                 newArray[z] = substitute(newArray[z]);
                 // substitute() can return null, for example when MTM is null, or the text "null".
@@ -138,18 +138,18 @@ namespace Rendavan.Gur
                 j++;
 
                 /*** Check if we're not on the last position ***/
-                if ((z < newArray.Length) && ((j + 1) < indexes.Length))
+                if ((z < newArray.Length) && ((j + 2) < indexes.Length))
                 {
-                    // Copies the literal text between this closing '%' and the next opening '%'.
-                    // For "%A%x%B%" with indexes {0,2,4,6} it yields "x" from start 3 and length 4
-                    // - 2 - 1 = 1.
+                    // Copies the literal text between this closing '%' and the opening '%' of the
+                    // next token. For "%A%x%B%" with indexes {0,2,4,6} it yields "x" from start 3
+                    // and length 4 - 2 - 1 = 1.
                     newArray[z] = path.Substring(indexes[j] + 1, (indexes[j + 1] - indexes[j]) - 1);
                     z++;
                 }
                 else
                 {
-                    // Copies everything after the last closing '%'. When the path ends with '%',
-                    // this is an empty string.
+                    // Copies everything after the last closing '%'. When the path ends with a
+                    // closing '%', this is an empty string.
                     newArray[z] = path.Substring(indexes[j] + 1);
                     z++;
                 }
@@ -167,13 +167,17 @@ namespace Rendavan.Gur
                 if (firstTime == true)
                     limit--;
                 
+                // A part that starts with a network share prefix ("\\\\server") has that
+                // prefix held as "\0" while the doubled separators are collapsed.
                 for (int x = 0; x < limit; x++)
-                    path += newArray[x];
+                    path += (newArray[x] != null && newArray[x].StartsWith("\\\\")) ?
+                        "\0" + newArray[x].Substring(2) : newArray[x];
                 // Every expanded folder ends with "\\", and the caller usually writes one too, as
                 // in "%TEMP%\x". This collapses the doubled separator. The loop is needed because
                 // one Replace pass turns three backslashes into two.
                 while (path.IndexOf("\\\\") != -1)
                     path = path.Replace("\\\\", "\\");
+                path = path.Replace("\0", "\\\\");
             }
             Console.WriteLine("Return Path: \"" + path + "\"");
             return path;
@@ -308,9 +312,9 @@ namespace Rendavan.Gur
         public static string ConvertToShortPath(string path)
         {
 
-            // The result is capped at 255 characters. The return value of GetShortPathName is not
-            // checked. If the call fails, for instance because the folder does not exist, the
-            // builder stays empty and the expansion becomes "".
+            // The result is capped at 255 characters. If the call fails, for instance because the
+            // folder does not exist, or the short path needs a longer buffer, the path is kept as
+            // given.
             int buffer = 255;
             
             string retValue = string.Empty;
@@ -322,8 +326,8 @@ namespace Rendavan.Gur
             try
             {
                 // Try to get the short path.
-                GetShortPathName(path, shortPath, buffer);
-                retValue = shortPath.ToString();
+                int length = GetShortPathName(path, shortPath, buffer);
+                retValue = (length > 0 && length < buffer) ? shortPath.ToString() : path;
             }
                 
                 // If there was a problem.
