@@ -140,6 +140,8 @@ namespace Rendavan.Tests
 			try
 			{
 				Assert.True(gur.EvaluateDetectInstall());
+				// Without rc the detection program is to exit with 0.
+				Assert.True(Rules(Load("extdet", "norc.xml")).EvaluateDetectInstall());
 			}
 			finally
 			{
@@ -147,6 +149,76 @@ namespace Rendavan.Tests
 			}
 			// A detection program that cannot run does not detect: Not(missing.sh) holds.
 			Assert.True(gur.EvaluateDependencies(true));
+		}
+
+		[Fact]
+		public void FileRulesReadTheDateInTheirTimeZone()
+		{
+			GUR2 gur = Rules(Load("files", "files.xml"));
+			string stamp = Path.GetTempPath() + "rulefiles.stamp";
+			File.WriteAllText(stamp, "");
+			File.SetLastWriteTimeUtc(stamp, new DateTime(2020, 5, 10, 23, 30, 0, DateTimeKind.Utc));
+			try
+			{
+				// 23:30 UTC on the 10th is the 11th two hours east of UTC.
+				Assert.True(gur.EvaluateDetectInstall());
+				// A Date without TimeZone is UTC; a file without a version resource has no version.
+				Assert.True(gur.EvaluateDependencies(true));
+			}
+			finally
+			{
+				File.Delete(stamp);
+			}
+		}
+
+		[Fact]
+		public void PathTokensExpandToTheirFolders()
+		{
+			string windir = System.Environment.GetEnvironmentVariable("windir");
+			string folder = Path.GetTempPath() + "rulewindows";
+			System.Environment.SetEnvironmentVariable("windir", folder);
+			System.Environment.SetEnvironmentVariable("RULESHARE", "\\\\server\\share");
+			try
+			{
+				// A folder that does not exist yet keeps its name.
+				Assert.Equal(folder + "\\setup.exe", PathExpander.getExpandedPath("%WINDOWS%\\setup.exe"));
+				// A percent sign without a partner is text.
+				Assert.Equal("setup.exe -use 50%", PathExpander.getExpandedPath("setup.exe -use 50%"));
+				Assert.Equal(folder + "\\setup.exe -use 50%", PathExpander.getExpandedPath("%WINDOWS%setup.exe -use 50%"));
+				// A share keeps its leading double backslash, also inside a command.
+				Assert.Equal("\\\\server\\share\\setup.exe", PathExpander.getExpandedPath("%RULESHARE%\\setup.exe"));
+				Assert.Equal("setup.exe -f\\\\server\\share\\", PathExpander.getExpandedPath("setup.exe -f%RULESHARE%"));
+			}
+			finally
+			{
+				System.Environment.SetEnvironmentVariable("windir", windir);
+				System.Environment.SetEnvironmentVariable("RULESHARE", null);
+			}
+		}
+
+		[Fact]
+		public void RuleTreeReportFollowsTheDescriptor()
+		{
+			string descriptor = Path.GetTempPath() + "ruletree.xml";
+			string gone = Path.GetTempPath() + "ruletreegone.xml";
+			File.Copy(Data("tree/tree.xml"), descriptor, true);
+			File.Delete(Path.GetTempPath() + "ruletreegone.gur");
+			TextReader input = Console.In;
+			Console.SetIn(new StringReader(""));
+			try
+			{
+				GurDebugger.Main(new string[] { descriptor, gone });
+			}
+			finally
+			{
+				Console.SetIn(input);
+			}
+
+			// The twelve parts of the package in the descriptor's order; no report for a missing file.
+			string[] parts = Array.FindAll(File.ReadAllLines(Path.GetTempPath() + "ruletree.gur"), l => l.StartsWith("   -"));
+			Assert.Equal("Title Summary Url Severity Reboot DiskSpaceNeeded DetectVersion Files Install DetectInstall Dependencies SeverityOverride",
+				String.Join(" ", Array.ConvertAll(parts, l => l.Substring(4, l.IndexOf('(') - 4))));
+			Assert.False(File.Exists(Path.GetTempPath() + "ruletreegone.gur"));
 		}
 
 		[Fact]
