@@ -89,6 +89,21 @@ namespace Rendavan.Tests
 		}
 
 		[Fact]
+		public void CommandLineInstallThatFailsDoesNotRestartTheMachine()
+		{
+			string descriptor = Path.Combine(repository, "RVC", "rvc.xml");
+			File.WriteAllText(descriptor, File.ReadAllText(descriptor).Replace("<Severity type=\"1\"/>", "<Severity type=\"1\"/><Reboot type=\"3\"/>"));
+			File.WriteAllText(Path.Combine(repository, "database.xml"), "<Database><Package url=\"\\RVC\\rvc.xml\" size=\"" + new FileInfo(descriptor).Length + "\"/></Database>");
+
+			// QPKG02 of the support center fails its SHA-1 check, so the installation throws.
+			using (new SupportCenterTests())
+				Startup.Main(new string[] { "/CM", "-search", "C", "-action", "INSTALL", "-scheduler", "-repository", repository, "-noicon", "-includerebootpackages", "3" });
+
+			Assert.False(File.Exists(temp + "rvc.installed"));
+			Assert.False(File.Exists(temp + "RendavanReboot.log"));
+		}
+
+		[Fact]
 		public void InvalidCommandLineDoesNothing()
 		{
 			Startup.Main(new string[] { "/CM", "-search", "X", "-action", "INSTALL", "-scheduler", "-repository", repository, "-noicon" });
@@ -166,6 +181,29 @@ namespace Rendavan.Tests
 				.SelectMany(details => details).Select(d => d.Update.Id).OrderBy(id => id).ToArray();
 		}
 
+		/// <summary>
+		/// Once a tray balloon shows, keeps its text and ends the program's message loop on this
+		/// thread, where the balloon's Exit would end the process.
+		/// </summary>
+		private static List<string> BalloonWhenShown()
+		{
+			List<string> shown = new List<string>();
+			Control here = new Control();
+			here.CreateControl();
+			new Thread(delegate()
+			{
+				for (int i = 0; i < 600 && shown.Count == 0; i++)
+				{
+					Thread.Sleep(100);
+					Form balloon = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.GetType().Name == "BalloonWindow");
+					if (balloon != null)
+						shown.Add((string)balloon.Invoke(new Func<string>(() => balloon.Text)));
+				}
+				here.BeginInvoke(new MethodInvoker(Application.Exit));
+			}) { IsBackground = true }.Start();
+			return shown;
+		}
+
 		[Fact]
 		public void CommandLineListBalloonClickOpensThePickListWithTheListedUpdates()
 		{
@@ -184,6 +222,17 @@ namespace Rendavan.Tests
 			Assert.Equal(PickList.PickListMode.DEFER, ((PickList)shown.Single()).Mode);
 			Assert.Equal(new string[] { "RVC_10", "RVD_10", "RVE_10", "RVR_10" }, Ids(shown.Single()));
 			Assert.False(File.Exists(temp + "rvc.installed"));
+		}
+
+		[Fact]
+		public void CommandLineDownloadThatFailsShowsTheErrorBalloon()
+		{
+			List<string> shown = BalloonWhenShown();
+			// QPKG02 of the support center fails its SHA-1 check, so the download throws.
+			using (new SupportCenterTests())
+				Startup.Main(new string[] { "/CM", "-search", "C", "-action", "DOWNLOAD", "-scheduler", "-repository", repository });
+
+			Assert.Equal(new string[] { "An error occurred while searching for, downloading or installing updates." }, shown);
 		}
 
 		[Fact]

@@ -335,6 +335,7 @@ namespace Rendavan.CommandLine
 			catch(Exception e)
 			{
 				rendavanLogger.Severe("Error on download updates process",e);
+				throw e;
 			}
 		}
 		/// <summary>
@@ -362,6 +363,7 @@ namespace Rendavan.CommandLine
 			catch(Exception e)
 			{
 				rendavanLogger.Severe("Error on download updates process",e);
+				throw e;
 			}
 		}
 		/// <summary>
@@ -529,6 +531,21 @@ namespace Rendavan.CommandLine
 			InitializeComponents2();
 			notifyIcon.ShowBalloon(title,message, NotificationIcon.NotifyInfoFlags.Info, 10000);  
 			Application.Run();				
+		}
+
+		/// <summary>
+		/// This method will launch the ballon message when the run failed
+		/// </summary>
+		private  void LaunchBallonError()
+		{
+			string title = ResourceManager.ProductName;
+			string message = NlsResources.Instance.TranslatedStrings["CMD_LINE_ERROR"];
+			if(sdk != null)
+				sdk.ShutDownApplication();
+			// Like the no-results balloon, it has only an Exit item.
+			InitializeComponents2();
+			notifyIcon.ShowBalloon(title,message, NotificationIcon.NotifyInfoFlags.Error, 10000);
+			Application.Run();
 		}
 
 		/// <summary>
@@ -776,10 +793,12 @@ namespace Rendavan.CommandLine
 			}
 			catch( Exception e )
 			{
-				// Unless -noicon is set, any failure is shown as the "up to date" balloon.
-				if(!noicon)
-					LaunchBallonNoResultsFound();
+				// A failed run does not reboot. Unless -noicon is set, the failure is shown as the
+				// error balloon, whose message loop blocks here.
+				rebootrequired = false;
 				rendavanLogger.Severe("Error on command line parameters", e);
+				if(!noicon)
+					LaunchBallonError();
 			}
 			finally
 			{
