@@ -866,9 +866,8 @@ namespace Rendavan.CommandLine
 		[STAThread]
 		public static int Main(string[] args)
 		{	
-			// Incoming arguments are replaced with a fixed recommended LIST run. Slots 4 and 5
-			// stay null.
-			args = new string[6]; 
+			// Incoming arguments are replaced with a fixed recommended LIST run.
+			args = new string[4]; 
 			args[0] = CommandLineParameters.SEARCH; 
 			args[1] = "r"; 
 			args[2] = CommandLineParameters.ACTION; 	
