@@ -380,8 +380,8 @@ namespace Rendavan.CommandLine
 			// four arguments is invalid.
 			if(args == null || args.Length < 4)
 				return false;
-			// Rejects only when both keywords are wrong; a single misplaced keyword still passes.
-			if(!args[0].Trim().ToUpper().Equals(SEARCH.ToUpper()) && 
+			// Rejects the command when either keyword is wrong.
+			if(!args[0].Trim().ToUpper().Equals(SEARCH.ToUpper()) || 
 				!args[2].Trim().ToUpper().Equals(ACTION.ToUpper()))
 				return false;
 			// check the type
