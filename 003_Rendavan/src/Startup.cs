@@ -215,6 +215,8 @@ namespace Rendavan
 				Console.WriteLine("Moving file " + UTS_FILE + " to " + UTS_TEMP_FILE);
 				try
 				{
+					// A copy left by an earlier run is replaced by the new one.
+					File.Delete(UTS_TEMP_FILE);
 					File.Move(UTS_FILE, UTS_TEMP_FILE);
 				}
 				catch (Exception e)

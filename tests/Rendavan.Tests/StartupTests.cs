@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Rendavan.Beans;
 using Rendavan.Engine;
 using Rendavan.Environment;
@@ -131,6 +132,29 @@ namespace Rendavan.Tests
 
 			Assert.Equal("SCHEDULER -weekly", ServiceFixture.ReadValue(@"Software\Evritra\System Update", "LastLaunchedArgs"));
 			Assert.False(File.Exists(TestInstall.Directory + "UpdatesDataBase.dat"));
+		}
+
+		[Fact]
+		public void NewUpdaterReplacesTheCopyLeftByAnEarlierRun()
+		{
+			string folder = Path.Combine(TestInstall.Directory, "newclient");
+			Directory.CreateDirectory(Path.Combine(folder, "temp"));
+			File.Copy(TestInstall.Directory + "RegistryTools.exe", Path.Combine(folder, "uts.exe"), true);
+			File.WriteAllText(Path.Combine(folder, "temp", "uts.exe"), "left by an earlier run");
+			Registry.LocalMachine.OpenSubKey(@"Software\Evritra\System Update").Flush();
+			try
+			{
+				// In a process of its own, which ends once it has started the updater.
+				using (Process start = Process.Start(new ProcessStartInfo("mono", "\"" + TestInstall.Directory + "Rendavan.exe\" SCHEDULER") { UseShellExecute = false }))
+					start.WaitForExit();
+
+				Assert.False(File.Exists(Path.Combine(folder, "uts.exe")));
+				Assert.Equal(File.ReadAllBytes(TestInstall.Directory + "RegistryTools.exe"), File.ReadAllBytes(Path.Combine(folder, "temp", "uts.exe")));
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
 		}
 
 		/// <summary>
