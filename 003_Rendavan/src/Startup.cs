@@ -274,7 +274,7 @@ namespace Rendavan
 		{
 			get
 			{
-				RegistryKey	theKey;
+				RegistryKey	theKey = null;
 				string		theModuleDirectory;
 
 				try
@@ -286,6 +286,11 @@ namespace Rendavan
 				{
 					Console.WriteLine("Error while reading the registry." + e.StackTrace);
 					theModuleDirectory = "";
+				}
+				finally
+				{
+					if (theKey != null)
+						theKey.Close();
 				}
 
 				return theModuleDirectory;
