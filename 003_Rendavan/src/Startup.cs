@@ -215,6 +215,8 @@ namespace Rendavan
 				Console.WriteLine("Moving file " + UTS_FILE + " to " + UTS_TEMP_FILE);
 				try
 				{
+					// A copy left by an earlier run is replaced by the new one.
+					File.Delete(UTS_TEMP_FILE);
 					File.Move(UTS_FILE, UTS_TEMP_FILE);
 				}
 				catch (Exception e)
@@ -272,7 +274,7 @@ namespace Rendavan
 		{
 			get
 			{
-				RegistryKey	theKey;
+				RegistryKey	theKey = null;
 				string		theModuleDirectory;
 
 				try
@@ -284,6 +286,11 @@ namespace Rendavan
 				{
 					Console.WriteLine("Error while reading the registry." + e.StackTrace);
 					theModuleDirectory = "";
+				}
+				finally
+				{
+					if (theKey != null)
+						theKey.Close();
 				}
 
 				return theModuleDirectory;

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Rendavan.Beans;
 using Rendavan.Engine;
 using Rendavan.Environment;
@@ -89,6 +90,21 @@ namespace Rendavan.Tests
 		}
 
 		[Fact]
+		public void CommandLineInstallThatFailsDoesNotRestartTheMachine()
+		{
+			string descriptor = Path.Combine(repository, "RVC", "rvc.xml");
+			File.WriteAllText(descriptor, File.ReadAllText(descriptor).Replace("<Severity type=\"1\"/>", "<Severity type=\"1\"/><Reboot type=\"3\"/>"));
+			File.WriteAllText(Path.Combine(repository, "database.xml"), "<Database><Package url=\"\\RVC\\rvc.xml\" size=\"" + new FileInfo(descriptor).Length + "\"/></Database>");
+
+			// QPKG02 of the support center fails its SHA-1 check, so the installation throws.
+			using (new SupportCenterTests())
+				Startup.Main(new string[] { "/CM", "-search", "C", "-action", "INSTALL", "-scheduler", "-repository", repository, "-noicon", "-includerebootpackages", "3" });
+
+			Assert.False(File.Exists(temp + "rvc.installed"));
+			Assert.False(File.Exists(temp + "RendavanReboot.log"));
+		}
+
+		[Fact]
 		public void InvalidCommandLineDoesNothing()
 		{
 			Startup.Main(new string[] { "/CM", "-search", "X", "-action", "INSTALL", "-scheduler", "-repository", repository, "-noicon" });
@@ -116,6 +132,29 @@ namespace Rendavan.Tests
 
 			Assert.Equal("SCHEDULER -weekly", ServiceFixture.ReadValue(@"Software\Evritra\System Update", "LastLaunchedArgs"));
 			Assert.False(File.Exists(TestInstall.Directory + "UpdatesDataBase.dat"));
+		}
+
+		[Fact]
+		public void NewUpdaterReplacesTheCopyLeftByAnEarlierRun()
+		{
+			string folder = Path.Combine(TestInstall.Directory, "newclient");
+			Directory.CreateDirectory(Path.Combine(folder, "temp"));
+			File.Copy(TestInstall.Directory + "RegistryTools.exe", Path.Combine(folder, "uts.exe"), true);
+			File.WriteAllText(Path.Combine(folder, "temp", "uts.exe"), "left by an earlier run");
+			Registry.LocalMachine.OpenSubKey(@"Software\Evritra\System Update").Flush();
+			try
+			{
+				// In a process of its own, which ends once it has started the updater.
+				using (Process start = Process.Start(new ProcessStartInfo("mono", "\"" + TestInstall.Directory + "Rendavan.exe\" SCHEDULER") { UseShellExecute = false }))
+					start.WaitForExit();
+
+				Assert.False(File.Exists(Path.Combine(folder, "uts.exe")));
+				Assert.Equal(File.ReadAllBytes(TestInstall.Directory + "RegistryTools.exe"), File.ReadAllBytes(Path.Combine(folder, "temp", "uts.exe")));
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
 		}
 
 		/// <summary>
@@ -166,6 +205,29 @@ namespace Rendavan.Tests
 				.SelectMany(details => details).Select(d => d.Update.Id).OrderBy(id => id).ToArray();
 		}
 
+		/// <summary>
+		/// Once a tray balloon shows, keeps its text and ends the program's message loop on this
+		/// thread, where the balloon's Exit would end the process.
+		/// </summary>
+		private static List<string> BalloonWhenShown()
+		{
+			List<string> shown = new List<string>();
+			Control here = new Control();
+			here.CreateControl();
+			new Thread(delegate()
+			{
+				for (int i = 0; i < 600 && shown.Count == 0; i++)
+				{
+					Thread.Sleep(100);
+					Form balloon = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.GetType().Name == "BalloonWindow");
+					if (balloon != null)
+						shown.Add((string)balloon.Invoke(new Func<string>(() => balloon.Text)));
+				}
+				here.BeginInvoke(new MethodInvoker(Application.Exit));
+			}) { IsBackground = true }.Start();
+			return shown;
+		}
+
 		[Fact]
 		public void CommandLineListBalloonClickOpensThePickListWithTheListedUpdates()
 		{
@@ -184,6 +246,17 @@ namespace Rendavan.Tests
 			Assert.Equal(PickList.PickListMode.DEFER, ((PickList)shown.Single()).Mode);
 			Assert.Equal(new string[] { "RVC_10", "RVD_10", "RVE_10", "RVR_10" }, Ids(shown.Single()));
 			Assert.False(File.Exists(temp + "rvc.installed"));
+		}
+
+		[Fact]
+		public void CommandLineDownloadThatFailsShowsTheErrorBalloon()
+		{
+			List<string> shown = BalloonWhenShown();
+			// QPKG02 of the support center fails its SHA-1 check, so the download throws.
+			using (new SupportCenterTests())
+				Startup.Main(new string[] { "/CM", "-search", "C", "-action", "DOWNLOAD", "-scheduler", "-repository", repository });
+
+			Assert.Equal(new string[] { "An error occurred while searching for, downloading or installing updates." }, shown);
 		}
 
 		[Fact]

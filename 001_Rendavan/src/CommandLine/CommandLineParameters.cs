@@ -335,6 +335,7 @@ namespace Rendavan.CommandLine
 			catch(Exception e)
 			{
 				rendavanLogger.Severe("Error on download updates process",e);
+				throw e;
 			}
 		}
 		/// <summary>
@@ -362,6 +363,7 @@ namespace Rendavan.CommandLine
 			catch(Exception e)
 			{
 				rendavanLogger.Severe("Error on download updates process",e);
+				throw e;
 			}
 		}
 		/// <summary>
@@ -378,8 +380,8 @@ namespace Rendavan.CommandLine
 			// four arguments is invalid.
 			if(args == null || args.Length < 4)
 				return false;
-			// Rejects only when both keywords are wrong; a single misplaced keyword still passes.
-			if(!args[0].Trim().ToUpper().Equals(SEARCH.ToUpper()) && 
+			// Rejects the command when either keyword is wrong.
+			if(!args[0].Trim().ToUpper().Equals(SEARCH.ToUpper()) || 
 				!args[2].Trim().ToUpper().Equals(ACTION.ToUpper()))
 				return false;
 			// check the type
@@ -529,6 +531,21 @@ namespace Rendavan.CommandLine
 			InitializeComponents2();
 			notifyIcon.ShowBalloon(title,message, NotificationIcon.NotifyInfoFlags.Info, 10000);  
 			Application.Run();				
+		}
+
+		/// <summary>
+		/// This method will launch the ballon message when the run failed
+		/// </summary>
+		private  void LaunchBallonError()
+		{
+			string title = ResourceManager.ProductName;
+			string message = NlsResources.Instance.TranslatedStrings["CMD_LINE_ERROR"];
+			if(sdk != null)
+				sdk.ShutDownApplication();
+			// Like the no-results balloon, it has only an Exit item.
+			InitializeComponents2();
+			notifyIcon.ShowBalloon(title,message, NotificationIcon.NotifyInfoFlags.Error, 10000);
+			Application.Run();
 		}
 
 		/// <summary>
@@ -776,10 +793,12 @@ namespace Rendavan.CommandLine
 			}
 			catch( Exception e )
 			{
-				// Unless -noicon is set, any failure is shown as the "up to date" balloon.
-				if(!noicon)
-					LaunchBallonNoResultsFound();
+				// A failed run does not reboot. Unless -noicon is set, the failure is shown as the
+				// error balloon, whose message loop blocks here.
+				rebootrequired = false;
 				rendavanLogger.Severe("Error on command line parameters", e);
+				if(!noicon)
+					LaunchBallonError();
 			}
 			finally
 			{
@@ -847,9 +866,8 @@ namespace Rendavan.CommandLine
 		[STAThread]
 		public static int Main(string[] args)
 		{	
-			// Incoming arguments are replaced with a fixed recommended LIST run. Slots 4 and 5
-			// stay null.
-			args = new string[6]; 
+			// Incoming arguments are replaced with a fixed recommended LIST run.
+			args = new string[4]; 
 			args[0] = CommandLineParameters.SEARCH; 
 			args[1] = "r"; 
 			args[2] = CommandLineParameters.ACTION; 	
