@@ -62,6 +62,22 @@ namespace Rendavan.Tests
 			Assert.Equal("RebootRequired", inf.Package.Reboot.Type.ToString());
 			Assert.True(PackageProcessor.ValidateDescriptor(inf.LocalPath + inf.FileName, EnvironmentManager.InstallDirectory + "PCDSchema2_29.xsd"));
 
+			// With no install line in the NLS or default language there are no install commands.
+			Assert.Null(Load("nocommand", "nocmd.xml").GetInstallCommands);
+			Assert.Null(Load("nocommand", "noinf.xml").GetInstallCommands);
+
+			// A bare file name is read from the working directory and is the whole file name.
+			string directory = Directory.GetCurrentDirectory();
+			try
+			{
+				Directory.SetCurrentDirectory(Folder("cmdtool"));
+				Assert.Equal("cmdtool.xml", new Update("cmdtool.xml").FileName);
+			}
+			finally
+			{
+				Directory.SetCurrentDirectory(directory);
+			}
+
 			// A forced reboot is the same value under the installer's, the ordering's and the command line's names.
 			Update forced = Load("biosflash", "biosflash.xml");
 			Assert.Equal(RebootType.FORCED_REBOOT, forced.Package.Reboot.Type);

@@ -204,6 +204,16 @@ namespace Rendavan.Tests
 		}
 
 		[Fact]
+		public void UpdateWithoutItsCommandFailsToInstall()
+		{
+			SuSdk sdk = Start("nocommand");
+			Update rvm = Find(sdk.GetApplicableUpdates(null, null), "RVM_10");
+
+			Assert.False(new CmdInstaller(rvm).InstallUpdate());
+			Assert.Equal(UpdateStatus.INSTALL_FAILED, sdk.InstallUpdates(new Update[] { rvm }, null, null)[0].Status);
+		}
+
+		[Fact]
 		public void DownloadOnlyDefersAndDeferredInstallLater()
 		{
 			SuSdk sdk = Start("install");

@@ -137,7 +137,7 @@ namespace Rendavan.Beans
             // FileName "a.xml". A path with no backslash gives an empty LocalPath and the whole
             // path as FileName.
             LocalPath = path.Substring(0,path.LastIndexOf("\\")+1);
-            FileName = path.Substring(path.LastIndexOf("\\")+1,path.Length-path.Substring(0,path.LastIndexOf("\\")).Length-1);
+            FileName = path.Substring(path.LastIndexOf("\\")+1);
         }
 
         public Update (SerializationInfo info, StreamingContext context)
@@ -556,8 +556,8 @@ namespace Rendavan.Beans
 		{
 			get
 			{
-				// Null when the package has no Install element, so callers must check for null
-				// before use.
+				// Null when the package has no Install element, or no install line in the NLS or
+				// default language, so callers must check for null before use.
 				InstallCommands	installCommands = null;
 				if(Package.Install != null )
 				{
@@ -572,9 +572,10 @@ namespace Rendavan.Beans
                     installCommands.RC = Package.Install.RC;
 					if( Package.Install.Type == InstallType.DEVICE )
 					{
-						// InfLineElement may be null when the package has no INF command or no
-						// language match, and its fields are read here without a check.
+						// InfLineElement is null when the package has no INF command or no
+						// language match.
 						INFCmdElement line = InfLineElement;
+						if (line == null) return null;
 						installCommands.InfFile  = PathExpander.getExpandedPath(line.INFfile);
 						installCommands.Manufacturer = line.MFG;
 						installCommands.DeviceDescriptors = line.DeviceDesc;
@@ -582,6 +583,7 @@ namespace Rendavan.Beans
 					else
 					{
 						CmdlineElement cmd = CmdlineElement;
+						if (cmd == null) return null;
 						installCommands.InstallCommand = PathExpander.getExpandedPath(cmd.Commad);
 						installCommands.UserContext = cmd.UserContext;
 					}

@@ -62,8 +62,8 @@ namespace Rendavan.GenericPackageInstaller
 
 				//The global variable output is the returned code value from the command,
 				// tge expectedReturnCode is the RC value expected by the engine, that means if they are not equal, the installation is FAIL
-				retValue = (output == ic.RC) ? true : false;
-				logger.Logger.Log(Telrevex.Util.Log.Level.INFO, String.Format("Expected return code: " + ic.RC + ", Installation return code: " + output + ""));
+				retValue = (ic != null && output == ic.RC) ? true : false;
+				logger.Logger.Log(Telrevex.Util.Log.Level.INFO, String.Format("Expected return code: " + (ic == null ? "" : ic.RC.ToString()) + ", Installation return code: " + output + ""));
 
 				return retValue;
 			}

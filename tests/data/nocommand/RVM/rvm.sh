@@ -1,0 +1,3 @@
+#!/bin/sh
+echo "rvm" > "${TMPDIR:-/tmp}/rvm.installed"
+exit 0
