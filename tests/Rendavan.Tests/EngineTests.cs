@@ -214,6 +214,17 @@ namespace Rendavan.Tests
 		}
 
 		[Fact]
+		public void InstallStoppedByAnErrorIsRecordedAsFailed()
+		{
+			SuSdk sdk = Start("repository");
+			Update rvp = Find(sdk.GetApplicableUpdates(null, null), "RVP_10");
+			Directory.Delete(Path.Combine(repository, "RVP"), true);
+
+			Assert.Equal(UpdateStatus.INSTALL_FAILED, sdk.InstallUpdates(new Update[] { rvp }, null, null)[0].Status);
+			Assert.Equal(UpdateStatus.INSTALL_FAILED, StatusOf(sdk, "RVP_10"));
+		}
+
+		[Fact]
 		public void DownloadOnlyDefersAndDeferredInstallLater()
 		{
 			SuSdk sdk = Start("install");

@@ -388,10 +388,16 @@ namespace Rendavan.Engine.Process
 					}
 					catch(System.IO.FileNotFoundException)
 					{
+						CleanRegistry();
+						database.ChangeStatus(update, UpdateStatus.INSTALL_FAILED);
+						database.ChangeInstallDate(update);
 						logger.Logger.Log(Level.ERROR, "File not found");
 					}
 					catch(Exception e)
 					{
+						CleanRegistry();
+						database.ChangeStatus(update, UpdateStatus.INSTALL_FAILED);
+						database.ChangeInstallDate(update);
 						logger.Logger.Log(Level.ERROR, String.Format("Unknown error ocurred while installing {0}", currentUpdateName), e);
 					}
 					finally
