@@ -189,6 +189,12 @@ namespace Rendavan.Tests
 			Assert.Equal(new Update[] { lib, app }, result);
 			Assert.Equal(new Update[] { lib }, app.Detector.CoreqUpdates);
 			Assert.Equal(SeverityType.Critical, lib.Package.Severity.Type);
+
+			// Two updates that are each other's coreq are both kept.
+			Update ping = Load("coreqcycle", "ping.xml");
+			Update pong = Load("coreqcycle", "pong.xml");
+			Assert.Equal(new Update[] { pong, ping }, new CoreqProcessor().ProcessUpdates(new Update[] { ping, pong }));
+
 		}
 	}
 }

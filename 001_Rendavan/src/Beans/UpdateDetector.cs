@@ -18,6 +18,7 @@ namespace Rendavan.Beans
 		Update[]	coreqUpdates;
 		bool		detectInstalled;
 		bool		detectDependence;
+		bool		detectingDependence;
         RendavanLogger  rendavanLog;
 
 		public UpdateDetector(Update aUpdate)
@@ -179,8 +180,10 @@ namespace Rendavan.Beans
 		{
 			get
 			{
-				if (CoreqUpdates != null && CoreqUpdates.Length > 0)
+				// A coreq cycle that leads back here reads the value as it stands.
+				if (CoreqUpdates != null && CoreqUpdates.Length > 0 && !detectingDependence)
 				{	  
+					detectingDependence = true;
 					for(int i = 0; i < CoreqUpdates.Length; i++)
 					{
 						// The result is true only if every coreq is installed or itself has
@@ -193,6 +196,7 @@ namespace Rendavan.Beans
 							break;
 						}
 					}
+					detectingDependence = false;
 				}
 				return detectDependence;
 			}

@@ -19,20 +19,26 @@ namespace Rendavan.Coreq {
                 update.LoadUpdateCoreqs();
             }
 
-            // Updates that have coreqs are dropped from this list. The recursive call's result is
-            // discarded, so only updates without coreqs or without a detector remain as roots.
-            Update[] lasts = GetLastCoreqUpdate(updates);
+            // Updates that have coreqs are replaced by the last updates of their coreq chains:
+            // those without coreqs or without a detector, or the update that closes a cycle.
+            Update[] lasts = GetLastCoreqUpdate(updates, new ArrayList());
 
             // Rebuilds the list in coreq order, keeping only updates that are present in the
             // original input.
-            return OrderByCoreqUpdates(lasts, updates);
+            return OrderByCoreqUpdates(lasts, updates, new ArrayList());
         }
         
-        private Update[] GetLastCoreqUpdate(Update[] ups) {
+        /// <summary>
+        /// path holds the updates whose coreqs are being walked, so that a cycle of coreqs ends at
+        /// the update met again.
+        /// </summary>
+        private Update[] GetLastCoreqUpdate(Update[] ups, ArrayList path) {
 			ArrayList list = new ArrayList();
 			foreach (Update up in ups) {
-				if (up.Detector != null && up.Detector.CoreqUpdates != null)  {
-					GetLastCoreqUpdate(up.Detector.CoreqUpdates);
+				if (up.Detector != null && up.Detector.CoreqUpdates != null && path.IndexOf(up) < 0)  {
+					path.Add(up);
+					list.AddRange(GetLastCoreqUpdate(up.Detector.CoreqUpdates, path));
+					path.Remove(up);
 				}else{
 						list.Add(up);
 				}
@@ -40,7 +46,11 @@ namespace Rendavan.Coreq {
 			return (Update[])list.ToArray(typeof(Update));
         }
         
-        private Update[] OrderByCoreqUpdates(Update[] ups, Update[] updates) {
+        /// <summary>
+        /// path holds the updates whose children are being ordered, so that a cycle of coreqs ends
+        /// at the update met again.
+        /// </summary>
+        private Update[] OrderByCoreqUpdates(Update[] ups, Update[] updates, ArrayList path) {
             ArrayList list = new ArrayList();
 
             foreach(Update coreqUp in ups) {
@@ -54,9 +64,11 @@ namespace Rendavan.Coreq {
                     }
                 }
 
-                if (coreqUp.Detector != null && coreqUp.Detector.ChildUpdates != null) {
+                if (coreqUp.Detector != null && coreqUp.Detector.ChildUpdates != null && path.IndexOf(coreqUp) < 0) {
                     // The children's ordering is merged in behind the current contents.
-                    FilterUpdates(list, OrderByCoreqUpdates(coreqUp.Detector.ChildUpdates, updates));
+                    path.Add(coreqUp);
+                    FilterUpdates(list, OrderByCoreqUpdates(coreqUp.Detector.ChildUpdates, updates, path));
+                    path.Remove(coreqUp);
                 }
             }
 			return (Update[])list.ToArray(typeof(Update));
