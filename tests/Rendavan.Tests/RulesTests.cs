@@ -195,6 +195,10 @@ namespace Rendavan.Tests
 			Update pong = Load("coreqcycle", "pong.xml");
 			Assert.Equal(new Update[] { pong, ping }, new CoreqProcessor().ProcessUpdates(new Update[] { ping, pong }));
 
+			// A cancelled order of install gives null.
+			OrderOfInstallProcessor order = new OrderOfInstallProcessor();
+			order.Cancel();
+			Assert.Null(order.ProcessUpdates(new Update[] { app, lib }));
 		}
 	}
 }

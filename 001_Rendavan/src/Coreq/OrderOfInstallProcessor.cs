@@ -20,6 +20,8 @@ namespace Rendavan.Coreq {
             rendavanLog.Logger.Log(Telrevex.Util.Log.Level.FINE, "Order of install process ended"); 
             // Logs the input and the result side by side so that order changes can be compared.
             rendavanLog.Logger.Log(Telrevex.Util.Log.Level.FINE, "Updates received: "+updates.Length+"  "+GetUpdateListAsString(updates));
+            // A cancelled run gives null, which is passed on as it is.
+            if (updatesAdded == null) return null;
             rendavanLog.Logger.Log(Telrevex.Util.Log.Level.FINE, "Resulted order of install list: "+updatesAdded.Length+" "+GetUpdateListAsString(updatesAdded));
             return updatesAdded;
         }
