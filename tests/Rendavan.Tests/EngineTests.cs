@@ -204,6 +204,16 @@ namespace Rendavan.Tests
 		}
 
 		[Fact]
+		public void UpdatesThatAreEachOthersCoreqAreFoundAndInstalled()
+		{
+			SuSdk sdk = Start("coreqcycle");
+			Update[] result = sdk.InstallUpdates(sdk.GetApplicableUpdates(null, null), null, null);
+
+			Assert.Equal(new string[] { "RVY_10", "RVZ_10" }, Ids(result).OrderBy(id => id).ToArray());
+			Assert.All(result, u => Assert.Equal(UpdateStatus.INSTALL_SUCCESSFUL, u.Status));
+		}
+
+		[Fact]
 		public void UpdateWithoutItsCommandFailsToInstall()
 		{
 			SuSdk sdk = Start("nocommand");

@@ -217,7 +217,7 @@ namespace Rendavan.Engine.Process
 			{
 				// Deferred updates whose co-requisites, direct or nested, failed to install are
 				// left untouched.
-				if(u != null && u.Detector != null && CoreqInstallFailed(u.Detector.CoreqUpdates))
+				if(u != null && u.Detector != null && CoreqInstallFailed(u.Detector.CoreqUpdates, new ArrayList()))
 				{
 				}
 				else
@@ -265,9 +265,10 @@ namespace Rendavan.Engine.Process
 
 		/// <summary>
 		/// Recursive, depth-first: returns true at the first co-requisite found with
-		/// INSTALL_FAILED. A co-requisite whose Detector is null makes this throw.
+		/// INSTALL_FAILED. visited holds the co-requisites whose own co-requisites were walked, so
+		/// that a cycle of co-requisites ends. A co-requisite whose Detector is null makes this throw.
 		/// </summary>
-		private bool CoreqInstallFailed(Update[] up)
+		private bool CoreqInstallFailed(Update[] up, ArrayList visited)
 		{
 			bool subCoreqFailed = false;
 			if(up!= null)
@@ -276,9 +277,10 @@ namespace Rendavan.Engine.Process
 				{
 					if(u.Status == UpdateStatus.INSTALL_FAILED)
 						return true;
-					if(u.Detector.CoreqUpdates!= null)
+					if(u.Detector.CoreqUpdates!= null && visited.IndexOf(u) < 0)
 					{
-						subCoreqFailed = (CoreqInstallFailed(u.Detector.CoreqUpdates));
+						visited.Add(u);
+						subCoreqFailed = (CoreqInstallFailed(u.Detector.CoreqUpdates, visited));
 						if(subCoreqFailed)
 							return true;
 					}
@@ -356,7 +358,7 @@ namespace Rendavan.Engine.Process
 						else
 							System.Environment.CurrentDirectory = update.LocalPath;
 
-						if(update.Detector.CoreqUpdates != null && CoreqInstallFailed(update.Detector.CoreqUpdates))
+						if(update.Detector.CoreqUpdates != null && CoreqInstallFailed(update.Detector.CoreqUpdates, new ArrayList()))
 						{
 							// On failure, the continuation entry written for a forced reboot is
 							// removed.

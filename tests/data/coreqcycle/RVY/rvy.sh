@@ -1,0 +1,3 @@
+#!/bin/sh
+echo "rvy" > "${TMPDIR:-/tmp}/rvy.installed"
+exit 0

@@ -1,0 +1,3 @@
+#!/bin/sh
+echo "rvz" > "${TMPDIR:-/tmp}/rvz.installed"
+exit 0
