@@ -204,6 +204,37 @@ namespace Rendavan.Tests
 		}
 
 		[Fact]
+		public void UpdatesThatAreEachOthersCoreqAreFoundAndInstalled()
+		{
+			SuSdk sdk = Start("coreqcycle");
+			Update[] result = sdk.InstallUpdates(sdk.GetApplicableUpdates(null, null), null, null);
+
+			Assert.Equal(new string[] { "RVY_10", "RVZ_10" }, Ids(result).OrderBy(id => id).ToArray());
+			Assert.All(result, u => Assert.Equal(UpdateStatus.INSTALL_SUCCESSFUL, u.Status));
+		}
+
+		[Fact]
+		public void UpdateWithoutItsCommandFailsToInstall()
+		{
+			SuSdk sdk = Start("nocommand");
+			Update rvm = Find(sdk.GetApplicableUpdates(null, null), "RVM_10");
+
+			Assert.False(new CmdInstaller(rvm).InstallUpdate());
+			Assert.Equal(UpdateStatus.INSTALL_FAILED, sdk.InstallUpdates(new Update[] { rvm }, null, null)[0].Status);
+		}
+
+		[Fact]
+		public void InstallStoppedByAnErrorIsRecordedAsFailed()
+		{
+			SuSdk sdk = Start("repository");
+			Update rvp = Find(sdk.GetApplicableUpdates(null, null), "RVP_10");
+			Directory.Delete(Path.Combine(repository, "RVP"), true);
+
+			Assert.Equal(UpdateStatus.INSTALL_FAILED, sdk.InstallUpdates(new Update[] { rvp }, null, null)[0].Status);
+			Assert.Equal(UpdateStatus.INSTALL_FAILED, StatusOf(sdk, "RVP_10"));
+		}
+
+		[Fact]
 		public void DownloadOnlyDefersAndDeferredInstallLater()
 		{
 			SuSdk sdk = Start("install");
