@@ -110,6 +110,15 @@ namespace Rendavan.Tests
 
 			sdk.RestoreDeclinedUpdates(sdk.GetUpdatesByStatus(UpdateStatus.DECLINED));
 			Directory.Delete(Path.Combine(repository, "RVP"), true);
+			Directory.CreateDirectory(install + "UpdatesDataBase.dat.tmp");
+			try
+			{
+				Assert.Throws<UnauthorizedAccessException>(() => sdk.GetApplicableUpdates(null, null));
+			}
+			finally
+			{
+				Directory.Delete(install + "UpdatesDataBase.dat.tmp");
+			}
 			updates = sdk.GetApplicableUpdates(null, null);
 			Assert.Equal(UpdateStatus.PICK_LIST, Find(updates, "RVB_10").Status);
 			Assert.Null(Find(updates, "RVP_10"));

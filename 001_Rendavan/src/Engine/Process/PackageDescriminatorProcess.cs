@@ -46,6 +46,8 @@ namespace Rendavan.Engine.Process
 			catch(Exception e)
 			{
 				rendavanLogger.Severe("There is an error en the process",e);
+				exception = true;
+				ex = e;
 			}
 		}
 
@@ -294,7 +296,7 @@ namespace Rendavan.Engine.Process
 
 		/// <summary>
 		/// Blocks the caller, polling every 300 ms, until the worker thread ends. An exception
-		/// inside the worker is only logged there, so Start still returns normally.
+		/// inside the worker is logged and kept for PostProcess, so Start still returns normally.
 		/// </summary>
 		public override void Start()
 		{
@@ -307,8 +309,8 @@ namespace Rendavan.Engine.Process
 		}
 
 		/// <summary>
-		/// A cancellation stored by Cancel is raised here, before any results are added to the
-		/// response.
+		/// A cancellation stored by Cancel, or an error of the worker, is raised here, before any
+		/// results are added to the response.
 		/// </summary>
 		public override void PostProcess()
 		{			
