@@ -90,6 +90,9 @@ namespace Rendavan.Tests
 			Assert.Equal(RepositoryTypes.SUPPORTCENTER, Find(updates, "QPKG01").RepositoryType);
 			Assert.NotNull(Find(updates, "QPKG02"));
 			Assert.Null(Find(updates, "QPKG03"));
+
+			Set(EnviromentSettingName.HTTPSPackageServerName, null);
+			Assert.ThrowsAny<Exception>(() => SuSdk.Instance.GetApplicableUpdates(null, null));
 		}
 
 		[Fact]

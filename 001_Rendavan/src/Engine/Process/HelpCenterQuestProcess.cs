@@ -234,6 +234,12 @@ namespace Rendavan.Engine.Process
 			catch (Exception ex)
 			{
 				rendavanLogger.Severe("An error ocurred while contacting the help center", ex);
+				// An error already recorded by GetQuestResponse keeps the exception it recorded.
+				if (!exFlag)
+				{
+					this.gex = ex;
+					exFlag = true;
+				}
 			}
 		}
 
