@@ -189,6 +189,11 @@ namespace Rendavan.Tests
 
 			Assert.True(success);
 			Assert.True(File.Exists(local));
+
+			string folder = Path.Combine(Path.GetTempPath(), "billboard", "folder");
+			Directory.CreateDirectory(folder);
+			GeneralDownloader.Download(url + "packages/qpkg01/qpkg01.sh", folder, out success);
+			Assert.False(success);
 		}
 
 		[Fact]

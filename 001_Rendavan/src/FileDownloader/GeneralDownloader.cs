@@ -57,8 +57,11 @@ namespace Rendavan.FileDownloader
 
 		public void Stop()
 		{
-			if (curFileDownloader != null)
-				curFileDownloader.Cancel();
+			lock (this)
+			{
+				if (curFileDownloader != null)
+					curFileDownloader.Cancel();
+			}
 		}
 
 		/// <summary>
@@ -184,8 +187,7 @@ namespace Rendavan.FileDownloader
 		}
 
 		/// <summary>
-		/// Success is read from the bean's Status rather than from the return value, so only a
-		/// status of FAILED counts as failure.
+		/// A download that returns false, or leaves the bean's Status at FAILED, counts as failure.
 		/// </summary>
 		public static Telrevex.FileDownloader.FileToDownloadBean Download(string ServerPath,string LocalPath, string CRC, long size, out bool success)
 		{
@@ -196,10 +198,8 @@ namespace Rendavan.FileDownloader
 			spb.Size=size;
 			spb.CRC=CRC;
 			GeneralDownloader gd = new GeneralDownloader();
-			gd.Download(spb);
-			// A download that returned false without setting FAILED on the bean is still reported
-			// as a success.
-			success=(spb.Status==Telrevex.FileDownloader.DownloadStatus.FAILED)?false:true;
+			bool downloaded = gd.Download(spb);
+			success=(!downloaded || spb.Status==Telrevex.FileDownloader.DownloadStatus.FAILED)?false:true;
 			return spb;
 		}
 
