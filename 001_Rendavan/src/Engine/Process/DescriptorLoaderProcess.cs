@@ -234,6 +234,7 @@ namespace Rendavan.Engine.Process
 
 								// Test to make sure file paths in install commands exist
 								InstallCommands install = update.GetInstallCommands;
+								testString = string.Empty;
 								if(install !=null)
 								{
 									if (update.Package.Install.Type == Telrevex.XmlPackageProcessor.InstallType.INF)
