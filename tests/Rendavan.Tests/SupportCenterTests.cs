@@ -90,6 +90,9 @@ namespace Rendavan.Tests
 			Assert.Equal(RepositoryTypes.SUPPORTCENTER, Find(updates, "QPKG01").RepositoryType);
 			Assert.NotNull(Find(updates, "QPKG02"));
 			Assert.Null(Find(updates, "QPKG03"));
+
+			Set(EnviromentSettingName.HTTPSPackageServerName, null);
+			Assert.ThrowsAny<Exception>(() => SuSdk.Instance.GetApplicableUpdates(null, null));
 		}
 
 		[Fact]
@@ -186,6 +189,11 @@ namespace Rendavan.Tests
 
 			Assert.True(success);
 			Assert.True(File.Exists(local));
+
+			string folder = Path.Combine(Path.GetTempPath(), "billboard", "folder");
+			Directory.CreateDirectory(folder);
+			GeneralDownloader.Download(url + "packages/qpkg01/qpkg01.sh", folder, out success);
+			Assert.False(success);
 		}
 
 		[Fact]
