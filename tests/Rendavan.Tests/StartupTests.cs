@@ -60,6 +60,19 @@ namespace Rendavan.Tests
 		}
 
 		[Fact]
+		public void CommandLineFirstStartImportsTheDefaultsAndInstallsAfterItsRestart()
+		{
+			Registry.LocalMachine.DeleteSubKeyTree(@"Software\Evritra\System Update\Preferences");
+
+			Startup.Main(new string[] { "/CM", "-search", "A", "-action", "INSTALL", "-scheduler", "-repository", repository, "-noicon", "-noreboot" });
+
+			// The restarted process ends by removing its instance file.
+			for (int i = 0; i < 120 && (!File.Exists(temp + "rvc.installed") || File.Exists(temp + "Rendavan.instance")); i++)
+				Thread.Sleep(500);
+			Assert.True(File.Exists(temp + "rvc.installed"));
+		}
+
+		[Fact]
 		public void CommandLineInstallLeavesOutRebootPackagesNotIncluded()
 		{
 			Startup.Main(new string[] { "/CM", "-search", "C", "-action", "INSTALL", "-scheduler", "-repository", repository, "-noicon" });

@@ -787,6 +787,11 @@ namespace Rendavan.CommandLine
 					sdk.ShutDownApplication(); 	
 				SuSdk.RestartApplication();
 			}
+			catch(Rendavan.Environment.EnvManRebootException)
+			{
+				// The defaults were imported on a first start: the run starts again with them.
+				SuSdk.RestartApplication();
+			}
 			catch(Rendavan.Sdk.Exceptions.AnotherInstanceRunningException)
 			{
 				//ignore do not do anything
