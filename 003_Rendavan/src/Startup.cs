@@ -36,7 +36,7 @@ namespace Rendavan
 
 		private CommandLineParameters cmdLine = null;
 		private LiveUpdate tvt = null;
-		private SpecifyPackage su = null;
+		private SpecifyPackage specifyPackage = null;
 
 		private const string REGISTRY_RENDAVAN_ROOT_ENTRY = @"Software\Evritra\System Update";
 		private const string REGISTRY_INSTALL_DIRECTORY_ENTRY = "InstallationDir";
@@ -76,7 +76,7 @@ namespace Rendavan
 			}
 			catch (Exception e)
 			{
-				System.Console.WriteLine(e.Message.ToString());
+				System.Console.WriteLine(e.Message);
 				return;
 			}
 			finally
@@ -98,7 +98,6 @@ namespace Rendavan
 				System.Diagnostics.ProcessStartInfo startinfo = new System.Diagnostics.ProcessStartInfo(path, arg);
 				startinfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
 				process.StartInfo = startinfo;
-				int timeout = 0;
 				try
 				{
 					process.Start();	
@@ -106,7 +105,6 @@ namespace Rendavan
 					while (!process.HasExited)					
                         process.WaitForExit();
                        
-					timeout = process.ExitCode;
 					process.Close();
 				}
 				catch (Exception e)
@@ -148,7 +146,7 @@ namespace Rendavan
 
 			WindowsServiceInstaller.ExecuteCommand(
 				EnvironmentManager.InstallDirectory, 
-				@"RegistryTools.exe", "/add /path HKEY_LOCAL_MACHINE\\Software\\Evritra\\System Update /key LastLaunchedArgs /value " + QuoteArgument(val.Trim()) + " /type sz");
+				@"RegistryTools.exe", "/add /path HKEY_LOCAL_MACHINE\\Software\\Evritra\\System Update /key " + LAST_LAUNCH_ARGS + " /value " + QuoteArgument(val.Trim()) + " /type sz");
 		}
 
 		/// <summary>
@@ -319,8 +317,8 @@ namespace Rendavan
 			this.PrintArray("Launching PACKAGE with parameters", arguments);
 			SuSdk.StartMode = Startup.PACKAGE;
 			SetInvokeStyleInRegistry(Startup.PACKAGE);
-			this.su = new SpecifyPackage ();
-			this.su.StartSpecifyPackage (arguments);
+			this.specifyPackage = new SpecifyPackage ();
+			this.specifyPackage.StartSpecifyPackage (arguments);
 		}
 
 		/// <summary>
@@ -462,7 +460,7 @@ namespace Rendavan
 			}
 			catch (Exception e)
 			{
-				System.Console.WriteLine("Error setting invoke style. " + e.Message.ToString());
+				System.Console.WriteLine("Error setting invoke style. " + e.Message);
 			}
 		}
 	}		
