@@ -29,7 +29,7 @@ namespace Rendavan.Coreq {
         /// </summary>
         private void UpdateDatabaseStatus(System.Collections.ArrayList updatesInPickList) {
             foreach(Update update in (updatesInPickList.ToArray(typeof(Update))) as Update[]) {
-                if ((int)update.Status == (int)Rendavan.Beans.UpdateStatus.NOT_STAGED) {
+                if (update.Status == Rendavan.Beans.UpdateStatus.NOT_STAGED) {
                     try {
                         update.Status = Rendavan.Beans.UpdateStatus.PICK_LIST;
                         DataBase.Instance.ChangeStatus(update, UpdateStatus.PICK_LIST);
@@ -45,7 +45,7 @@ namespace Rendavan.Coreq {
         /// the same log-and-continue handling of database errors.
         /// </summary>
         private void UpdateDatabaseStatus(Update update) {
-            if ((int)update.Status == (int)Rendavan.Beans.UpdateStatus.NOT_STAGED) {
+            if (update.Status == Rendavan.Beans.UpdateStatus.NOT_STAGED) {
                 try {
                     update.Status = Rendavan.Beans.UpdateStatus.PICK_LIST;
                     DataBase.Instance.ChangeStatus(update, UpdateStatus.PICK_LIST);

@@ -72,7 +72,7 @@ namespace Rendavan.Engine.Process
 				{
 					// A whole-number percentage of the updates started so far; for example 3 of 8
 					// gives 3*100/8 = 37.
-					ev.Progress = (updateLoad * 100/((System.Collections.ICollection)updatesList).Count);
+					ev.Progress = (updateLoad * 100/updatesList.Count);
 				}
 				else
 				{

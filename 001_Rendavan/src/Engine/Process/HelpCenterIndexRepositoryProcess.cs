@@ -291,7 +291,7 @@ namespace Rendavan.Engine.Process
 
 					Rendavan.Beans.Update cUpdate = new Rendavan.Beans.Update();
 
-					Descriptor descriptor = (Descriptor) descriptors[i];
+					Descriptor descriptor = descriptors[i];
 	
 					try
 					{
