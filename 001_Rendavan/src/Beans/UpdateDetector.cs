@@ -152,8 +152,7 @@ namespace Rendavan.Beans
 				if (gur.EvaluateSeverityOverride())
 				{
 					overridden = true;
-					SeverityOverrideElement e = update.Package.SeverityOverride;
-					severity = e.Type;
+					severity = update.Package.SeverityOverride.Type;
 				}
 			}
 			catch (Exception e)

@@ -118,7 +118,6 @@ namespace Rendavan.Engine.Process
 
 			// Strings
 			string testString=string.Empty;
-			string key = string.Empty;
 
 			foreach(Update u in updatesList)
 			{

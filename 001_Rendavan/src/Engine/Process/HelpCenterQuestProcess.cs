@@ -262,8 +262,7 @@ namespace Rendavan.Engine.Process
 				exFlag=true;
 				this.gex=new HelpCenterInvalidServerException("The Selection Server is not a \"Https\" server.");
 			}
-			Rendavan.ConnectionSettings.ConnectionSettings connSet = new Rendavan.ConnectionSettings.ConnectionSettings();
-			connection = connSet.GetConnectionForURL(url);
+			connection = new Rendavan.ConnectionSettings.ConnectionSettings().GetConnectionForURL(url);
 			certificates = environment.Domains;
 			mtm = environment.MTM;
 		}

@@ -54,8 +54,7 @@ namespace Rendavan.Engine.Process
 			downloader.FileToDownloadBeanList = GetUpdatesList();
 			downloader.Logger = logger.Logger;
 
-			IUncAuthenticator authenticator = new RendavanUNCAuthenticator();
-			downloader.Authenticator = authenticator;
+			downloader.Authenticator = new RendavanUNCAuthenticator();
 
 			try
 			{
@@ -161,8 +160,7 @@ namespace Rendavan.Engine.Process
 				us[i] = u;
 			}
 
-			ArrayList services = new System.Collections.ArrayList(us);
-			return services;
+			return new ArrayList(us);
 		}
 
 		/// <summary>
@@ -181,7 +179,7 @@ namespace Rendavan.Engine.Process
 
 			Thread thread = new Thread(new ThreadStart(process.Start));
 			thread.Start();
-			ProgressClass pc = new ProgressClass(process);
+			new ProgressClass(process);
 
 
 
@@ -202,7 +200,6 @@ namespace Rendavan.Engine.Process
 		{
 			try
 			{
-				int i = 0;
 				while(true)
 				{
 					Thread.Sleep(970);

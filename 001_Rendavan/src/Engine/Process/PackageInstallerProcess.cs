@@ -99,8 +99,7 @@ namespace Rendavan.Engine.Process
 				// Holds the request in its original order; PostProcess reports from this array.
 				// The installation order comes from OrderOfInstallProcessor.
 				tempUpds = InstallUpdates.ToArray(typeof(Update)) as Update[];
-				Update[] res= new OrderOfInstallProcessor().ProcessUpdates(InstallUpdates.ToArray(typeof(Update)) as Update[]);
-				InstallUpdates = new ArrayList(res);
+				InstallUpdates = new ArrayList(new OrderOfInstallProcessor().ProcessUpdates(InstallUpdates.ToArray(typeof(Update)) as Update[]));
 			}
 			else
 			{
@@ -165,7 +164,6 @@ namespace Rendavan.Engine.Process
 		private void SaveStatus(int current)
 		{
 			logger.Info("Saving status of the updates for the reboot");
-			DataBase db = DataBase.Instance;
 			// The updates after the current one are left for after the reboot.
 			for(int i=current + 1; i < InstallUpdates.Count;i++)
 			{
