@@ -676,7 +676,7 @@ namespace Rendavan.Beans
 				// match wins over the last default-language match.
 				if (Package.Url == null) return string.Empty;
 				string nlsMatch = string.Empty;
-				string osMatch = string.Empty;
+				string defaultMatch = string.Empty;
 								
 				for( int i = 0; i < Package.Url.Descs.Length; i ++ )
 				{
@@ -687,11 +687,11 @@ namespace Rendavan.Beans
 					}
 
 					if( StringUtilities.Compare(Package.Url.Descs[i].Id.ToString(), Package.Url.Default.ToString(),true) )
-						osMatch = Package.Url.Descs[i].Desc;
+						defaultMatch = Package.Url.Descs[i].Desc;
 				}
 
 				if( nlsMatch.Length > 0 ) return nlsMatch;
-				return osMatch;
+				return defaultMatch;
 			}
 		}
 
@@ -702,7 +702,7 @@ namespace Rendavan.Beans
 			{
 				if (Package.Summary == null) return string.Empty;
 				string nlsMatch = string.Empty;
-				string osMatch = string.Empty;
+				string defaultMatch = string.Empty;
 
 				for( int i = 0; i < Package.Summary.Descs.Length; i ++ )
 				{
@@ -713,11 +713,11 @@ namespace Rendavan.Beans
 					}
 
 					if( StringUtilities.Compare(Package.Summary.Descs[i].Id.ToString(), Package.Summary.Default.ToString(),true) )
-						osMatch = Package.Summary.Descs[i].Desc;
+						defaultMatch = Package.Summary.Descs[i].Desc;
 				}
 
 				if( nlsMatch.Length > 0 ) return nlsMatch;
-				return osMatch;
+				return defaultMatch;
 			}
 		}
 		

@@ -74,19 +74,19 @@ namespace Rendavan.Coreq {
         
         /// <summary>
         /// Depth-first walk that fills updatelists in install order, so that coreqs come before the
-        /// update that needs them and child updates come after it. updatelists2 is the visited set.
+        /// update that needs them and child updates come after it. visitedUpdates is the visited set.
         /// It is filled before recursing, which keeps cyclic coreq references from looping forever
         /// and stops duplicates from being added.
         /// </summary>
-        private void AddUpdateList(Update update, System.Collections.ArrayList updatelists, System.Collections.ArrayList updatelists2) {
+        private void AddUpdateList(Update update, System.Collections.ArrayList updatelists, System.Collections.ArrayList visitedUpdates) {
 
             // Only add if it has not bee acknowledged befored
-			if (updatelists2.IndexOf(update) == -1)
+			if (visitedUpdates.IndexOf(update) == -1)
 			{
 				// Only updates that are not installed and whose dependency detection passes are
 				// taken. Their coreqs and children are walked only through this branch.
 				if(!update.Detector.DetectInstalled && update.Detector.DetectDependence) {
-					updatelists2.Add(update);	
+					visitedUpdates.Add(update);	
 					//add to DB to remember between sessions...
 					//then process coreq updaters and add on dependent order
 					UpdateDatabaseStatus(update);
@@ -94,7 +94,7 @@ namespace Rendavan.Coreq {
 						for (int i = 0; i < update.Detector.CoreqUpdates.Length; i++) {
 							// Coreqs are added before the update itself, which gives them an
 							// earlier install position.
-							this.AddUpdateList(update.Detector.CoreqUpdates[i], updatelists, updatelists2);
+							this.AddUpdateList(update.Detector.CoreqUpdates[i], updatelists, visitedUpdates);
 						}
 					}
 					//then at the end add to the list
@@ -105,7 +105,7 @@ namespace Rendavan.Coreq {
 					if (childUpdates!=null) {
 						for(int j = 0; j < childUpdates.Length; j++) {
 							// Children are appended after their parent.
-							this.AddUpdateList(childUpdates[j],updatelists, updatelists2);
+							this.AddUpdateList(childUpdates[j],updatelists, visitedUpdates);
 						}
 					}
 				}
@@ -160,10 +160,10 @@ namespace Rendavan.Coreq {
                 currentStep = 2;
 
                 ArrayList updatelistsTemp = new ArrayList();
-                ArrayList updatelistsTemp2 = new ArrayList();
+                ArrayList visitedUpdates = new ArrayList();
             
                 for (int i = 0; i < updates.Length; i++) {
-                    AddUpdateList(updates[i], updatelistsTemp, updatelistsTemp2);
+                    AddUpdateList(updates[i], updatelistsTemp, visitedUpdates);
                 }
 
                 currentStep = 3;

@@ -79,18 +79,18 @@ namespace Rendavan.Engine.Process
 		public override string GroupProcessName { get { return GROUPPROCESSNAME; } }
 
 		// 121374 - RENDAVAN TIMEOUT WHILE BUILDING APPLICABLE UPDATE LIST
-		private IList RemoveLowVersionUpdates(IList update)
+		private IList RemoveLowVersionUpdates(IList updates)
 		{
 	
 			try
 			{
 				Hashtable result = new Hashtable();
 
-				int length = update.Count;
+				int length = updates.Count;
 
 				for(int i = 0;i < length; i++)
 				{
-					Update tempUpdate = (Update)update[i];
+					Update tempUpdate = (Update)updates[i];
 
 					if(tempUpdate != null) 
 					{
