@@ -66,8 +66,7 @@ namespace Rendavan.Gur
 				// Construct rules counter array
 				int[] rulesCounter = new int[22];
 				Console.WriteLine("\nNode Id: " + root.Id  +"\n");
-				int[] rulesP = rulesCounter;
-				Node[] sons = CreatTree("/*", 0, ref rulesP);
+				Node[] sons = CreatTree("/*", 0, ref rulesCounter);
 
 				for (int i = 0; i < sons.Length; i++)
 					root.AddSon(sons[i]);
@@ -237,15 +236,13 @@ namespace Rendavan.Gur
 			XPathNavigator nav = doc.CreateNavigator();
 			XPathExpression expr = nav.Compile(xPath);
 			XPathNodeIterator xpi = nav.Select(expr);
-			string bn = null;
 
 			while (xpi.MoveNext())
 			{
-				XPathNavigator pipo = xpi.Current.Clone();
-				return (pipo.Value.ToString());
+				return xpi.Current.Clone().Value.ToString();
 			}
 
-			return bn;
+			return null;
 		}
 
 		/// <summary>
@@ -264,9 +261,7 @@ namespace Rendavan.Gur
 			while (xpi.CurrentPosition < xpi.Count)
 			{
 				xpi.MoveNext();
-				int i = xpi.CurrentPosition;
-				XPathNavigator clon = xpi.Current.Clone();
-				v[i-1] = clon;
+				v[xpi.CurrentPosition - 1] = xpi.Current.Clone();
 			}
 			return v;
 		}
