@@ -68,14 +68,14 @@ namespace Rendavan.Gur
 			string lCmd = "";  
 			foreach(string s in commands) {           
 				lCmd += s;               
-				string s2 = string.Format("{0}.exe",lCmd);
-				string s3 = string.Format("{0}.com",lCmd);
+				string withExeExt = string.Format("{0}.exe",lCmd);
+				string withComExt = string.Format("{0}.com",lCmd);
 				
 				Console.WriteLine("ComandLine: " + lCmd);
-				Console.WriteLine("Exe: " + s2);
-				Console.WriteLine("Com: " + s3);
+				Console.WriteLine("Exe: " + withExeExt);
+				Console.WriteLine("Com: " + withComExt);
 				
-				if(File.Exists(lCmd)||File.Exists(s2)||File.Exists(s3)) {               
+				if(File.Exists(lCmd)||File.Exists(withExeExt)||File.Exists(withComExt)) {               
 					break;               
 				}         
 				lCmd += " ";                               
