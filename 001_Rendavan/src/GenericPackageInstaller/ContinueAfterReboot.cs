@@ -113,7 +113,7 @@ namespace Rendavan.GenericPackageInstaller
        
         private static void Main()
         {
-            ContinueAfterReboot aaa = new ContinueAfterReboot();
+            new ContinueAfterReboot();
         }
     }
 }
