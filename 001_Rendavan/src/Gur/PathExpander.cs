@@ -71,8 +71,7 @@ namespace Rendavan.Gur
             /*** Method variables initialization ***/
             path = path.Trim();
             Console.WriteLine("\nReceived Path: {0}", path);
-            String source = path;
-            vPaths = source.Split(delim);
+            vPaths = path.Split(delim);
             variablesCount = 0;
             pathAsArray = path.ToCharArray();
 
