@@ -690,7 +690,7 @@ namespace Rendavan.Gui.FlowScreens
 				// The package type is read before Clear because clearing the items drops the
 				// selection and the getter would then read the wrong value. With three items,
 				// index 2 (ALL) becomes index 1 in the two-item list.
-				SchedulerInfo.UpdateTypeEnum temp = (SchedulerInfo.UpdateTypeEnum) SelectedPackageType;
+				SchedulerInfo.UpdateTypeEnum temp = SelectedPackageType;
 				packagetype.Items.Clear();
 				packagetype.Items.AddRange(new object[] {ResourceManager.GetString("CRITICAL_UPDATES_TEXT"), ResourceManager.GetString("ALL_UPDATES_TEXT")});
 				SelectedPackageType = temp;
@@ -712,7 +712,7 @@ namespace Rendavan.Gui.FlowScreens
 			{
 				// Same as in Radio1Selected, but the three-item list is restored. Here ALL moves
 				// from index 1 back to index 2.
-				SchedulerInfo.UpdateTypeEnum temp = (SchedulerInfo.UpdateTypeEnum) SelectedPackageType;
+				SchedulerInfo.UpdateTypeEnum temp = SelectedPackageType;
 				packagetype.Items.Clear();
 				packagetype.Items.AddRange(new object[] {ResourceManager.GetString("CRITICAL_UPDATES_TEXT"), ResourceManager.GetString("RECOMMENDED_UPDATES_TEXT"), ResourceManager.GetString("ALL_UPDATES_TEXT")});
 				SelectedPackageType = temp;
@@ -731,7 +731,7 @@ namespace Rendavan.Gui.FlowScreens
 		{
 			if (selectedradio == 2)
 			{
-				SchedulerInfo.UpdateTypeEnum temp = (SchedulerInfo.UpdateTypeEnum) SelectedPackageType;
+				SchedulerInfo.UpdateTypeEnum temp = SelectedPackageType;
 				packagetype.Items.Clear();
 				packagetype.Items.AddRange(new object[] {ResourceManager.GetString("CRITICAL_UPDATES_TEXT"), ResourceManager.GetString("ALL_UPDATES_TEXT")});
 				SelectedPackageType = temp;
