@@ -542,20 +542,20 @@ namespace Rendavan.Gui.FlowScreens
 		/// </summary>
 		private void EnableDisableComponents(object sender, EventArgs args)
 		{
-			bool visible = enablescheduler.Checked;
-			packagetypelabel.Enabled = visible;
-			packagetype.Enabled = visible;
-			frequencylabel.Enabled = visible;
-			frequency.Enabled = visible;
-			runonlabel.Enabled = visible;
-			runon.Enabled = visible;
-            runatlabel.Enabled = visible;
-			runat.Enabled = visible;
-			notificationgroup.Enabled = visible;
-			radio1.Enabled = visible;
-			radio2.Enabled = visible;
-			radio3.Enabled = visible;
-			if (!visible)
+			bool enabled = enablescheduler.Checked;
+			packagetypelabel.Enabled = enabled;
+			packagetype.Enabled = enabled;
+			frequencylabel.Enabled = enabled;
+			frequency.Enabled = enabled;
+			runonlabel.Enabled = enabled;
+			runon.Enabled = enabled;
+            runatlabel.Enabled = enabled;
+			runat.Enabled = enabled;
+			notificationgroup.Enabled = enabled;
+			radio1.Enabled = enabled;
+			radio2.Enabled = enabled;
+			radio3.Enabled = enabled;
+			if (!enabled)
 			{
 				radio2.Checked = true;
 				selectedradio = 2;
