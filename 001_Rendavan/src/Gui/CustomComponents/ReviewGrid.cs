@@ -378,27 +378,27 @@ namespace Rendavan.Gui.CustomComponents
 		}
 
 		/// <summary>
-		/// Removes the elements found in list1 that already exist in list2.
+		/// Removes the elements found in list that already exist in other.
 		/// </summary>
-		/// <param name="list1"></param>
-		/// <param name="list2"></param>
+		/// <param name="list"></param>
+		/// <param name="other"></param>
 		/// <returns>
-		/// ArrayList with elements containing the elements of list1 with repeats 
-		/// from list2 taken out.
+		/// ArrayList with elements containing the elements of list with repeats 
+		/// from other taken out.
 		/// </returns>
-		private ArrayList RemoveRepeat(ArrayList list1, ArrayList list2)
+		private ArrayList RemoveRepeat(ArrayList list, ArrayList other)
 		{
-			for(int i=0; i<list1.Count; i++)
-			for(int j=0; j<list2.Count; j++)
-			if(list1[i] == list2[j])
+			for(int i=0; i<list.Count; i++)
+			for(int j=0; j<other.Count; j++)
+			if(list[i] == other[j])
 			{
 				// Stepping i back after RemoveAt makes the element that slid into slot i get
 				// checked too, and the break stops comparing a removed element.
-				list1.RemoveAt(i);
+				list.RemoveAt(i);
 				i--;
 				break;
 			}
-			return list1;
+			return list;
 		}
 	}
 }
