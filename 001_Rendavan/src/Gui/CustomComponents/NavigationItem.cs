@@ -173,7 +173,6 @@ namespace Rendavan.Gui.CustomComponents
             {
                 // Bold swaps in the shared Tools fonts, so any font set through Font before this
                 // is replaced.
-                System.Drawing.Font font = textlabel.Font;
                 bold = value;
                 if (bold)
                     textlabel.Font = Tools.BoldFont;
