@@ -41,7 +41,7 @@ namespace Rendavan.Gui.CustomComponents
             this.SuspendLayout();
 
             // 
-            // Step1
+            // itemtext
             // 
             this.itemtext.Dock = DockStyle.Left;
             this.itemtext.Location = new System.Drawing.Point(0, 0);
@@ -52,7 +52,7 @@ namespace Rendavan.Gui.CustomComponents
             this.itemtext.TextAlign = ContentAlignment.MiddleLeft;
 
             // 
-            // Step2
+            // descriptiontext
             // 
             this.descriptiontext.Dock = DockStyle.Right;
             this.descriptiontext.Location = new System.Drawing.Point(250, 0);
@@ -63,7 +63,7 @@ namespace Rendavan.Gui.CustomComponents
             this.descriptiontext.TextAlign = ContentAlignment.MiddleLeft;
 
             // 
-            // Step
+            // UserInfoItem
             // 
             this.BackColor = System.Drawing.SystemColors.Window;
             this.Controls.Add(this.descriptiontext);

@@ -41,7 +41,7 @@ namespace Rendavan.Gui.CustomComponents
             this.SuspendLayout();
 
             // 
-            // Step1
+            // descriptionText
             // 
             this.descriptionText.Dock = DockStyle.Left;
             this.descriptionText.Location = new System.Drawing.Point(0, 0);
@@ -52,7 +52,7 @@ namespace Rendavan.Gui.CustomComponents
             this.descriptionText.TextAlign = ContentAlignment.MiddleLeft;
 
             // 
-            // Step2
+            // mtmTextBox
             // 
             this.mtmTextBox.Dock = DockStyle.Right;
             this.mtmTextBox.Location = new System.Drawing.Point(250, 0);
@@ -63,7 +63,7 @@ namespace Rendavan.Gui.CustomComponents
             this.mtmTextBox.TextAlign = HorizontalAlignment.Left;
 
             // 
-            // Step
+            // UserInfoTextBox
             // 
             this.BackColor = System.Drawing.SystemColors.Window;
             this.Controls.Add(this.descriptionText);
