@@ -542,20 +542,20 @@ namespace Rendavan.Gui.FlowScreens
 		/// </summary>
 		private void EnableDisableComponents(object sender, EventArgs args)
 		{
-			bool visible = enablescheduler.Checked;
-			packagetypelabel.Enabled = visible;
-			packagetype.Enabled = visible;
-			frequencylabel.Enabled = visible;
-			frequency.Enabled = visible;
-			runonlabel.Enabled = visible;
-			runon.Enabled = visible;
-            runatlabel.Enabled = visible;
-			runat.Enabled = visible;
-			notificationgroup.Enabled = visible;
-			radio1.Enabled = visible;
-			radio2.Enabled = visible;
-			radio3.Enabled = visible;
-			if (!visible)
+			bool enabled = enablescheduler.Checked;
+			packagetypelabel.Enabled = enabled;
+			packagetype.Enabled = enabled;
+			frequencylabel.Enabled = enabled;
+			frequency.Enabled = enabled;
+			runonlabel.Enabled = enabled;
+			runon.Enabled = enabled;
+            runatlabel.Enabled = enabled;
+			runat.Enabled = enabled;
+			notificationgroup.Enabled = enabled;
+			radio1.Enabled = enabled;
+			radio2.Enabled = enabled;
+			radio3.Enabled = enabled;
+			if (!enabled)
 			{
 				radio2.Checked = true;
 				selectedradio = 2;
@@ -690,7 +690,7 @@ namespace Rendavan.Gui.FlowScreens
 				// The package type is read before Clear because clearing the items drops the
 				// selection and the getter would then read the wrong value. With three items,
 				// index 2 (ALL) becomes index 1 in the two-item list.
-				SchedulerInfo.UpdateTypeEnum temp = (SchedulerInfo.UpdateTypeEnum) SelectedPackageType;
+				SchedulerInfo.UpdateTypeEnum temp = SelectedPackageType;
 				packagetype.Items.Clear();
 				packagetype.Items.AddRange(new object[] {ResourceManager.GetString("CRITICAL_UPDATES_TEXT"), ResourceManager.GetString("ALL_UPDATES_TEXT")});
 				SelectedPackageType = temp;
@@ -712,7 +712,7 @@ namespace Rendavan.Gui.FlowScreens
 			{
 				// Same as in Radio1Selected, but the three-item list is restored. Here ALL moves
 				// from index 1 back to index 2.
-				SchedulerInfo.UpdateTypeEnum temp = (SchedulerInfo.UpdateTypeEnum) SelectedPackageType;
+				SchedulerInfo.UpdateTypeEnum temp = SelectedPackageType;
 				packagetype.Items.Clear();
 				packagetype.Items.AddRange(new object[] {ResourceManager.GetString("CRITICAL_UPDATES_TEXT"), ResourceManager.GetString("RECOMMENDED_UPDATES_TEXT"), ResourceManager.GetString("ALL_UPDATES_TEXT")});
 				SelectedPackageType = temp;
@@ -731,7 +731,7 @@ namespace Rendavan.Gui.FlowScreens
 		{
 			if (selectedradio == 2)
 			{
-				SchedulerInfo.UpdateTypeEnum temp = (SchedulerInfo.UpdateTypeEnum) SelectedPackageType;
+				SchedulerInfo.UpdateTypeEnum temp = SelectedPackageType;
 				packagetype.Items.Clear();
 				packagetype.Items.AddRange(new object[] {ResourceManager.GetString("CRITICAL_UPDATES_TEXT"), ResourceManager.GetString("ALL_UPDATES_TEXT")});
 				SelectedPackageType = temp;
