@@ -144,27 +144,25 @@ namespace Rendavan.Environment
             if (File.Exists(file))
             {
                 string windows = System.Environment.GetEnvironmentVariable("windir");
-                System.Diagnostics.Process process1 = new System.Diagnostics.Process();
-                System.Diagnostics.ProcessStartInfo processStartInfo1 = new System.Diagnostics.ProcessStartInfo();
+                System.Diagnostics.Process process = new System.Diagnostics.Process();
+                System.Diagnostics.ProcessStartInfo processStartInfo = new System.Diagnostics.ProcessStartInfo();
 
-                processStartInfo1.FileName = EnvironmentManager.InstallDirectory + "RendavanCommandLauncher.exe";
+                processStartInfo.FileName = EnvironmentManager.InstallDirectory + "RendavanCommandLauncher.exe";
                 string prefix = "/execute regedit /arguments ";
-                string regFilePath = file;
                 string directoryArg = " /directory " + windows;
                 string typeArg = " /type COMMAND";
                 // regedit runs silently (/s) through the launcher, with windir as its working
                 // directory. The tripled quotes survive two levels of argument parsing, so a path
                 // containing spaces stays a single argument.
-                string arguments = prefix + "/s \"\"\"" + regFilePath + "\"\"\"" + directoryArg + typeArg;
-                processStartInfo1.Arguments = arguments;
-                processStartInfo1.CreateNoWindow = true;
-                process1.StartInfo = processStartInfo1;
-                process1.Start();
+                processStartInfo.Arguments = prefix + "/s \"\"\"" + file + "\"\"\"" + directoryArg + typeArg;
+                processStartInfo.CreateNoWindow = true;
+                process.StartInfo = processStartInfo;
+                process.Start();
                 // The method blocks until the import has finished. Only after that can the file be
                 // deleted without racing regedit.
-                while (!process1.HasExited)
-                    process1.WaitForExit();
-                process1.Close();
+                while (!process.HasExited)
+                    process.WaitForExit();
+                process.Close();
 
                 if (delete && File.Exists(file))
                     File.Delete(file);
@@ -341,7 +339,6 @@ namespace Rendavan.Environment
                             rd.Close();
 
                         string sz = "";
-                        string sz1 = "";
                         // Each string is encoded as REG_MULTI_SZ hex in UTF-16LE, two hex digits a
                         // byte, and ends with "00,00,"; the list ends with one more "00,00". For
                         // example, {"ab"} gives "61,00,62,00,00,00,00,00".
@@ -356,11 +353,10 @@ namespace Rendavan.Environment
                             }
                             sz += "00,00,";
                         }
-                        sz1 = sz + "00,00";
                         using (StreamWriter wr = new StreamWriter(RegFile, true, System.Text.Encoding.Unicode))
                         {
                             wr.WriteLine("[" + root + "\\" + key + "]");
-                            wr.WriteLine("\"" + field + "\"" + "=" + "hex(7):" + sz1);
+                            wr.WriteLine("\"" + field + "\"" + "=" + "hex(7):" + sz + "00,00");
                         }
                         fs.Close();
                     }
