@@ -453,7 +453,7 @@ namespace Rendavan.Environment
                 if (RK.OpenSubKey(key) != null)
                 {
                     // An int can never equal null, so this check is always false.
-                    if (val.Equals((object)null))
+                    if (val.Equals(null))
                         val = 0;
                     RK.OpenSubKey(key, true).SetValue(field, val);
                 }
@@ -461,7 +461,7 @@ namespace Rendavan.Environment
                 {
                     Console.WriteLine("Creating sub Key...");
                     RK.CreateSubKey(key);
-                    if (val.Equals((object)null))
+                    if (val.Equals(null))
                         val = 0;
                     RK.OpenSubKey(key, true).SetValue(field, val);
                 }
@@ -521,7 +521,7 @@ namespace Rendavan.Environment
                 {
                     // An array cannot equal null through Equals. A null val throws at this call
                     // instead.
-                    if (val.Equals((object)null))
+                    if (val.Equals(null))
                         val[0] = 0x00;
                     RK.OpenSubKey(key, true).SetValue(field, val);
                 }
@@ -529,7 +529,7 @@ namespace Rendavan.Environment
                 {
                     Console.WriteLine("Creating sub Key...");
                     RK.CreateSubKey(key);
-                    if (val.Equals((object)null))
+                    if (val.Equals(null))
                         val[0] = 0x00;
                     RK.OpenSubKey(key, true).SetValue(field, val);
                 }
