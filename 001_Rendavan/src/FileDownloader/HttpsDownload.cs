@@ -56,7 +56,7 @@ namespace Rendavan.FileDownloader
 						fileInfo.DlStatus = FileDownloadStatus.Failed;
 						break;
 					}
-					System.Threading.Thread.Sleep(retryWaitTime * MINUTE);
+					System.Threading.Thread.Sleep(retryWaitTime * SECOND);
 				}
 				if (IsAlreadyDownload(fileInfo) && downDelegate != null)
 					downDelegate(fileInfo.DownloadSize);

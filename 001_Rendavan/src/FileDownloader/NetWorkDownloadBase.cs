@@ -16,9 +16,9 @@ namespace Rendavan.FileDownloader
 	public abstract class NetWorkDownloadBase
     {
         /// <summary>
-        /// The value is 1000 ms, which is one second despite the name.
+        /// One second in milliseconds.
         /// </summary>
-        protected const int MINUTE = 1000;
+        protected const int SECOND = 1000;
         protected const string HEAD_METHOD = "HEAD";
         protected const string GET_METHOD = "GET";            
         protected const string POST_METHOD = "POST";
