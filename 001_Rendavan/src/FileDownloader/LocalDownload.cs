@@ -151,8 +151,8 @@ namespace Rendavan.FileDownloader
 		{
 			FileStream fsstream = null;
 			FileStream fileStream = null;
-			BinaryWriter brite1 = null;
-			BinaryReader brite = null;
+			BinaryWriter writer = null;
+			BinaryReader reader = null;
 
 			// The flag is reset under the lock, so a cancel left over from an earlier download
 			// does not stop this one.
@@ -185,7 +185,7 @@ namespace Rendavan.FileDownloader
 				// Both streams are positioned at DownloadSize, so a partial temp file is continued
 				// rather than overwritten.
 				fileStream.Seek(fileInfo.DownloadSize,SeekOrigin.Begin);
-				brite = new BinaryReader(fileStream);
+				reader = new BinaryReader(fileStream);
 
                 //fix the bug 30247 - [Manage Source] Cancel a downloading
                 if (this.IsCancel(fileInfo))
@@ -195,13 +195,13 @@ namespace Rendavan.FileDownloader
 				// place if the temp file was longer.
 				fsstream = new System.IO.FileStream(fileInfo.TempFilePath, FileMode.OpenOrCreate, FileAccess.Write);
 				fsstream.Seek(fileInfo.DownloadSize, SeekOrigin.Begin);
-				brite1 = new BinaryWriter(fsstream);
+				writer = new BinaryWriter(fsstream);
 
                 //fix the bug 30247 - [Manage Source] Cancel a downloading
                 if (this.IsCancel(fileInfo))
                     return;
 
-				byte[] responseData = brite.ReadBytes(this.BlockSize);
+				byte[] responseData = reader.ReadBytes(this.BlockSize);
 
                 //fix the bug 30247 - [Manage Source] Cancel a downloading
                 if (this.IsCancel(fileInfo))
@@ -215,7 +215,7 @@ namespace Rendavan.FileDownloader
                     if (this.IsCancel(fileInfo))
                         return;
 
-					brite1.Write(responseData);
+					writer.Write(responseData);
 					fileInfo.DownloadSize += responseData.Length;
 					if(downDelegate != null && !cancel)
 						downDelegate(fileInfo.DownloadSize);
@@ -224,7 +224,7 @@ namespace Rendavan.FileDownloader
                     if (this.IsCancel(fileInfo))
                         return;
 
-					responseData = brite.ReadBytes(this.BlockSize);
+					responseData = reader.ReadBytes(this.BlockSize);
 
                     //fix the bug 30247 - [Manage Source] Cancel a downloading
                     if (this.IsCancel(fileInfo))
@@ -245,14 +245,14 @@ namespace Rendavan.FileDownloader
 			}
 			finally
 			{
-				if(brite1 != null)
-					brite1.Close();
+				if(writer != null)
+					writer.Close();
 				if(fileStream != null)
 					fileStream.Close();
 				if(fsstream != null)
 					fsstream.Close();
-				if(brite != null)
-					brite.Close();
+				if(reader != null)
+					reader.Close();
 				// fileInfo.End pairs with the Begin in Init. It also runs when Init throws before
 				// Begin is called.
 				if(fileInfo != null)
