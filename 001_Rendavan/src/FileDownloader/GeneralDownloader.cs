@@ -72,10 +72,10 @@ namespace Rendavan.FileDownloader
 		{
 			try 
 			{
-				Uri _u =new Uri(url);
+				Uri uri =new Uri(url);
 
-				if (!Telrevex.Util.StringUtilities.Compare(_u.Scheme,Uri.UriSchemeHttps,true) && 
-					!Telrevex.Util.StringUtilities.Compare(_u.Scheme,Uri.UriSchemeHttp,true)) 
+				if (!Telrevex.Util.StringUtilities.Compare(uri.Scheme,Uri.UriSchemeHttps,true) && 
+					!Telrevex.Util.StringUtilities.Compare(uri.Scheme,Uri.UriSchemeHttp,true)) 
 					return false;
 			}
 			catch
@@ -107,17 +107,17 @@ namespace Rendavan.FileDownloader
 				throw new NullReferenceException("No local path specified for: " + bean.ServerPath);
 			}
 
-			FileDownloadInfo _dinfo = new FileDownloadInfo(bean);
+			FileDownloadInfo fileInfo = new FileDownloadInfo(bean);
 			try 
 			{
-				IFileDownloadBase _d = GetDownloader(_dinfo);
+				IFileDownloadBase downloader = GetDownloader(fileInfo);
 				// The current downloader is published under the same lock Stop relies on, so a
 				// cancel hits this download and not a finished one.
 				lock (this)
 				{
-					curFileDownloader = _d;
+					curFileDownloader = downloader;
 				}
-				curFileDownloader.StartDownload(_dinfo, downDelegate);
+				curFileDownloader.StartDownload(fileInfo, downDelegate);
 			}
 			catch (Exception e)
 			{
@@ -206,14 +206,14 @@ namespace Rendavan.FileDownloader
 		[STAThread]
 		static void Main()
 		{
-			Telrevex.FileDownloader.FileToDownloadBean _fd = new Telrevex.FileDownloader.FileToDownloadBean();
+			Telrevex.FileDownloader.FileToDownloadBean bean = new Telrevex.FileDownloader.FileToDownloadBean();
 
-			_fd.ServerPath = "https://downloads.example/pub/mobiles/7avu43ww.exe";
-			_fd.LocalPath = @"c:\local\7avu43ww.exe";
-			_fd.Size = 4565544;
-			_fd.CRC = "3a89b538609d50caf81a0bc3bffefb34792f090a";
-			GeneralDownloader _tgd = new GeneralDownloader();
-			bool _b = _tgd.Download(_fd,null);
+			bean.ServerPath = "https://downloads.example/pub/mobiles/7avu43ww.exe";
+			bean.LocalPath = @"c:\local\7avu43ww.exe";
+			bean.Size = 4565544;
+			bean.CRC = "3a89b538609d50caf81a0bc3bffefb34792f090a";
+			GeneralDownloader downloader = new GeneralDownloader();
+			downloader.Download(bean,null);
 		}
 	}
 }
