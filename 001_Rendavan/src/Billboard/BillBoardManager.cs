@@ -114,7 +114,7 @@ namespace Rendavan.Billboard
 								{
 									RegistrationBillboard rb = new RegistrationBillboard();
 									rb.BillboardImage = image = Image.FromFile(billboardPath + "REGISTERING");
-									bills[1] = rb;
+									bills[(int)BillBoardStep.REGISTERING] = rb;
 									BillboardControl.SetBillboard(CurrentBillboard);
 								}
 								catch(Exception e)
@@ -150,7 +150,7 @@ namespace Rendavan.Billboard
 									Billboard b = new Billboard();
 									b.BillboardImage = image = Image.FromFile(billboardPath + "SEARCHING");
 									b.URL = lv.GetUrlCmd(BillBoardStep.SEARCHING);
-									bills[2] = b;
+									bills[(int)BillBoardStep.SEARCHING] = b;
 									BillboardControl.SetBillboard(CurrentBillboard);
 								}
 								catch(Exception e)
@@ -183,7 +183,7 @@ namespace Rendavan.Billboard
 									Billboard b = new Billboard();
 									b.BillboardImage = image = Image.FromFile(billboardPath + "DOWNLOADING");
 									b.URL = lv.GetUrlCmd(BillBoardStep.DOWNLOADING);
-									bills[3] = b;
+									bills[(int)BillBoardStep.DOWNLOADING] = b;
 									BillboardControl.SetBillboard(CurrentBillboard);
 								}
 								catch(Exception e)
