@@ -71,7 +71,7 @@ namespace Rendavan.UNC_Authenticator
 				connector = new Telrevex.UNC_Authenticator.UNCAuthenticator(appName, shareName);
 				Rendavan.UNC_Authenticator.WindowsCommandExecutor executor = new WindowsCommandExecutor();
 				connector.Owner = ResourceManager.MainFrame as Form;
-				connector.CommandExecutor = (IWindowsServiceCommandExecutor)executor;
+				connector.CommandExecutor = executor;
 				connector.ShowDialog = showDialog;
 				connector.MaxFail = maxAttempts;
 				connector.DialogIcon  = icon;
