@@ -160,8 +160,8 @@ namespace Rendavan.CommandLine
 							(!repositoryPromote && u.LicenseAvailable == false) ) &&
 							(u.Package.Severity.Type.ToString().ToUpper() == SEVERITY1.ToUpper() ) && 
 							(
-							reboottype.ToString().ToUpper() == "Default".ToUpper() || 
-							( includerebootpackages && arrRebootType.Contains(reboottype.ToString()) ) 
+							reboottype.ToUpper() == "Default".ToUpper() || 
+							( includerebootpackages && arrRebootType.Contains(reboottype) ) 
 							))
 						{ 
 							// "rebootrequired" is compared in lower case here, while arrRebootType
@@ -196,7 +196,7 @@ namespace Rendavan.CommandLine
 							((u.Package.Severity.Type.ToString().ToUpper() == SEVERITY3.ToUpper()) ||
 							(u.Package.Severity.Type.ToString().ToUpper() == SEVERITY9.ToUpper()) ) && 
 							(reboottype.ToUpper() == "Default".ToUpper() || 
-							(includerebootpackages && arrRebootType.Contains(reboottype.ToString()))) )
+							(includerebootpackages && arrRebootType.Contains(reboottype))) )
 						{ 
 							if("rebootrequired" == reboottype.Trim().ToLower())
 							{
@@ -238,7 +238,7 @@ namespace Rendavan.CommandLine
 						}
 						else if(notifyMethod == INSTALL && 
 							(repositoryPromote || (!repositoryPromote && u.LicenseAvailable == false) ) && 
-							(( reboottype.ToString().ToUpper() == "Default".ToUpper() || ( includerebootpackages && arrRebootType.Contains(reboottype.ToString()) )) &&
+							(( reboottype.ToUpper() == "Default".ToUpper() || ( includerebootpackages && arrRebootType.Contains(reboottype) )) &&
 							(u.Package.Severity.Type.ToString().ToUpper() != SEVERITY9.ToUpper() )) )
 						{ 
 							if(u.RepositoryType.ToString().Trim().ToUpper() == "SUPPORTCENTER".ToUpper()  
