@@ -34,7 +34,7 @@ namespace Rendavan.FileDownloader
         protected Hashtable requestHeaders = null;
 
         /// <summary>
-        /// Unused here; the name is kept as it stands.
+        /// Unused here.
         /// </summary>
         protected Hashtable k = null;
 
