@@ -205,51 +205,51 @@ namespace Rendavan.Gui.Util
 		/// Returns one of the inputs unchanged when the other is null, so the result may share the
 		/// input array; both null gives an empty array.
 		/// </summary>
-		public static Update[] JoinLists(Update[] list1, Update[] list2){
+		public static Update[] JoinLists(Update[] first, Update[] second){
 			Update[] joined;
 			int size=0;
 			
-			if (list1 == null)
-				if (list2 == null)  joined = new Update[size];
-				else joined = list2;
+			if (first == null)
+				if (second == null)  joined = new Update[size];
+				else joined = second;
 			else
 			{
-				size += list1.Length;
-				if (list2 == null)  joined = list1;
+				size += first.Length;
+				if (second == null)  joined = first;
 				else
 				{
-					size += list2.Length;
+					size += second.Length;
 					joined = new Update[size];
 
-					for(int k = 0; k < list1.Length; k++)
-						joined[k] = list1[k];
-					for(int k = 0; k < list2.Length; k++)
-						joined[list1.Length + k] = list2[k];
+					for(int k = 0; k < first.Length; k++)
+						joined[k] = first[k];
+					for(int k = 0; k < second.Length; k++)
+						joined[first.Length + k] = second[k];
 				}
 			}
 			return joined;
 		}
 
-		public static UpdateDetails[] JoinLists(UpdateDetails[] list1, UpdateDetails[] list2){
+		public static UpdateDetails[] JoinLists(UpdateDetails[] first, UpdateDetails[] second){
 			UpdateDetails[] joined;
 			int size=0;
 			
-			if (list1 == null)
-				if (list2 == null)  joined = new UpdateDetails[size];
-				else joined = list2;
+			if (first == null)
+				if (second == null)  joined = new UpdateDetails[size];
+				else joined = second;
 			else
 			{
-				size += list1.Length;
-				if (list2 == null)  joined = list1;
+				size += first.Length;
+				if (second == null)  joined = first;
 				else
 				{
-					size += list2.Length;
+					size += second.Length;
 					joined = new UpdateDetails[size];
 
-					for(int k = 0; k < list1.Length; k++)
-						joined[k] = list1[k];
-					for(int k = 0; k < list2.Length; k++)
-						joined[list1.Length + k] = list2[k];
+					for(int k = 0; k < first.Length; k++)
+						joined[k] = first[k];
+					for(int k = 0; k < second.Length; k++)
+						joined[first.Length + k] = second[k];
 				}
 			}
 			return joined;
