@@ -155,7 +155,7 @@ namespace Rendavan.Gui.Util
 
 		//Parses an Update[] to obtain results information
 		public static ResultsInfo ParseResults(Update[] updates,int hidden){
-			int i=0, p=0, f=0;
+			int installed=0, failed=0, deferred=0;
             bool reboot = false;
 
 			if (updates!=null)
@@ -163,17 +163,17 @@ namespace Rendavan.Gui.Util
 				foreach(Update update in updates){
 					if(update.Status.Equals(UpdateStatus.INSTALL_SUCCESSFUL))
                     {
-						if(!update.Package.Hide) i++;
+						if(!update.Package.Hide) installed++;
                         // Only successful installs can require an immediate reboot.
                         if (update.Package.Reboot != null && update.Package.Reboot.Type == Telrevex.XmlPackageProcessor.RebootType.Immediately) reboot = true;
                     }
 					else if(update.Status.Equals(UpdateStatus.INSTALL_FAILED))
 					{
-						if(!update.Package.Hide) p++;
+						if(!update.Package.Hide) failed++;
 					}
 					else if(update.Status.Equals(UpdateStatus.DEFERRED))
 					{
-						if(!update.Package.Hide) f++;
+						if(!update.Package.Hide) deferred++;
 					}
 					else
                         RendavanLogger.Instance.Severe("Update status NOT expected at this point: " + update.Status.ToString());
@@ -182,7 +182,7 @@ namespace Rendavan.Gui.Util
 			else
 				RendavanLogger.Instance.Severe("Error parsing a null Updates[] reference.");
 
-			return new ResultsInfo(i,p,f,hidden,reboot);
+			return new ResultsInfo(installed,failed,deferred,hidden,reboot);
 		}
 
 		public enum YesNo {YES, NO}
