@@ -1172,7 +1172,7 @@ namespace Rendavan.Gui
       SchedulerInfo sInfo=((ScheduleUpdates)mainframe.CurrentControl).SchedulerInfo;
       // Only NotifyOptions values 0 and 2 need the license notice, once per session. All other
       // values save without asking.
-      if(((int)sInfo.NotifyOptions==0) || ((int)sInfo.NotifyOptions==2))
+      if((sInfo.NotifyOptions==0) || (sInfo.NotifyOptions==2))
         if(model.SessionDisplayLicenseOnSettings)
         {
           this.showonpicklist=false;

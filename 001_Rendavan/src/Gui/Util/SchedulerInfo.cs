@@ -58,7 +58,7 @@ namespace Rendavan.Gui.Util
 				enabledkey = enabled?"YES":"NO";
 				return enabledkey;
 			}
-			set{enabledkey = (string)value;}
+			set{enabledkey = value;}
 			}
 		public string TypeOfUpdatesKey{ 
 			get{
@@ -67,14 +67,14 @@ namespace Rendavan.Gui.Util
 				typeofupdateskey = System.Enum.Parse(typeof(UpdateTypeEnum),typeofupdates+"",true).ToString();
 				return typeofupdateskey;
 			}
-			set{typeofupdateskey = (string)value;}
+			set{typeofupdateskey = value;}
 		}
 		public string FrequencyKey{ 
 			get{
 				frequencykey = System.Enum.Parse(typeof(FrequencyEnum),frequency+"",true).ToString();
 				return frequencykey;
 			}
-			set{frequencykey = (string)value;}
+			set{frequencykey = value;}
 		}
 		/// <summary>
 		/// Weekly stores a day name; monthly stores a 1-based day number, so runon 0 becomes "1".
@@ -87,28 +87,28 @@ namespace Rendavan.Gui.Util
 					runonkey = (runon+1)+"";
 				return runonkey;
 			}
-			set{runonkey = (string)value;} 
+			set{runonkey = value;} 
 		}
 		public string RunAtKey{
 			get{
 				runatkey=runat+"";
 				return runatkey;
 			}
-			set{runatkey = (string)value;}
+			set{runatkey = value;}
 		}
 		public string NotifyOptionsKey{ 
 			get{
 				notificationkey = System.Enum.Parse(typeof(NotifyOptionsEnum),notification+"",true).ToString();
 				return notificationkey;
 			}
-			set{notificationkey = (string)value;} 
+			set{notificationkey = value;} 
 		}
-		public bool Enabled{ get{return enabled;} set{enabled=(bool)value;} }
-		public int TypeOfUpdates{ get{return typeofupdates;} set{typeofupdates=(int)value;} }
-		public int Frequency{ get{return frequency;} set{frequency=(int)value;} }
-		public int RunOn{ get{return runon;}	 set{runon=(int)value;} }
-		public int RunAt{ get{return runat;}	 set{runat=(int)value;} }
-		public int NotifyOptions{ get{return notification;} set{notification=(int)value;} }
+		public bool Enabled{ get{return enabled;} set{enabled=value;} }
+		public int TypeOfUpdates{ get{return typeofupdates;} set{typeofupdates=value;} }
+		public int Frequency{ get{return frequency;} set{frequency=value;} }
+		public int RunOn{ get{return runon;}	 set{runon=value;} }
+		public int RunAt{ get{return runat;}	 set{runat=value;} }
+		public int NotifyOptions{ get{return notification;} set{notification=value;} }
 
 		/// <summary>
 		/// Converts the string keys back into the int fields. Enabled, run-on, run-at and notify

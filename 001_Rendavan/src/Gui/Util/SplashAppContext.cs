@@ -45,7 +45,7 @@ namespace Rendavan.Gui.Util
 			if(sender is Splash){
 				// Swapping MainForm before calling base keeps the message loop running; base would
 				// otherwise end the application when the splash closes.
-				MainForm = (Form)mainframe; // set mainframe as MainForm. --> This prevents termination of the application
+				MainForm = mainframe; // set mainframe as MainForm. --> This prevents termination of the application
 				MainForm.Show(); // show mainform
 				mainframe.SetFocusOnShowingScreen(); // set focus to default screen. --> For better usability
 				framedone = true;
