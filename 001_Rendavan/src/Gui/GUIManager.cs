@@ -45,18 +45,18 @@ namespace Rendavan.Gui
 		public static void  StartGUI()
 		{
 			RendavanLogger logger = RendavanLogger.Instance;
-			SuSdk model = null;
+			SuSdk sdk = null;
 			// Any catch block below clears this flag, so the screen opens only if every setup step
 			// succeeded.
 			bool launchMainScreen = true; 
 			try 
 			{
 				InitializeGUI();
-				// SaveFirst runs before SuSdk.Instance is fetched. If it throws, model stays null,
-				// but launchMainScreen is also false, so the null model is never passed to
+				// SaveFirst runs before SuSdk.Instance is fetched. If it throws, sdk stays null,
+				// but launchMainScreen is also false, so the null sdk is never passed to
 				// GUIController.
 				SchedulerManager.Instance.SaveFirst();
-				model = SuSdk.Instance;
+				sdk = SuSdk.Instance;
 			}
 			catch (LanguageNotFoundException lnfExp)
 			{
@@ -103,8 +103,8 @@ namespace Rendavan.Gui
 			if (launchMainScreen) 
 			{
 				Splasher.Show();
-				GUIModel model2 = new GUIModel(ScreenNames.WELCOME);
-				GUIController control = new GUIController(model, model2);
+				GUIModel model = new GUIModel(ScreenNames.WELCOME);
+				GUIController control = new GUIController(sdk, model);
 				// The welcome flow is the only one that passes true to StartGUI; every other entry
 				// point passes false.
 				control.StartGUI(true);
@@ -122,13 +122,13 @@ namespace Rendavan.Gui
 		public static void  StartPickListGUI(Update[] updates)
 		{
 			RendavanLogger logger = RendavanLogger.Instance;
-			SuSdk model = null;
+			SuSdk sdk = null;
 			bool launchMainScreen = true;
 			try 
 			{
 				InitializeGUI();
-				model = SuSdk.Instance;
-				model.ReloadUpdates(updates);
+				sdk = SuSdk.Instance;
+				sdk.ReloadUpdates(updates);
 			}
 			catch (LanguageNotFoundException lnfExp)
 			{
@@ -174,11 +174,11 @@ namespace Rendavan.Gui
 
 			if (launchMainScreen) 
 			{
-				GUIModel model2 = new GUIModel(ScreenNames.PICK_LIST);
+				GUIModel model = new GUIModel(ScreenNames.PICK_LIST);
 				// The same array passed to ReloadUpdates is handed to the screen model as its
 				// list.
-				model2.PickListUpdates = updates;
-				GUIController control = new GUIController(model, model2);
+				model.PickListUpdates = updates;
+				GUIController control = new GUIController(sdk, model);
 				control.StartGUI(false);
 			} 
 			else 
@@ -194,12 +194,12 @@ namespace Rendavan.Gui
 		public static void  StartDeferredGUI()
 		{
 			RendavanLogger logger = RendavanLogger.Instance;
-			SuSdk model = null;
+			SuSdk sdk = null;
 			bool launchMainScreen = true; 
 			try 
 			{
 				InitializeGUI();
-				model = SuSdk.Instance;
+				sdk = SuSdk.Instance;
 			}
 			catch (LanguageNotFoundException lnfExp)
 			{
@@ -245,10 +245,10 @@ namespace Rendavan.Gui
 
 			if (launchMainScreen) 
 			{
-				GUIModel model2 = new GUIModel(ScreenNames.DEFERRED);
-				// This is evaluated only after setup succeeded, so model is non-null here.
-				model2.DeferredUpdates = model.GetUpdatesByStatus(UpdateStatus.DEFERRED);
-				GUIController control = new GUIController(model, model2);
+				GUIModel model = new GUIModel(ScreenNames.DEFERRED);
+				// This is evaluated only after setup succeeded, so sdk is non-null here.
+				model.DeferredUpdates = sdk.GetUpdatesByStatus(UpdateStatus.DEFERRED);
+				GUIController control = new GUIController(sdk, model);
 				control.StartGUI(false);
 			} 
 			else 
@@ -264,12 +264,12 @@ namespace Rendavan.Gui
 		public static void  StartResultsGUI(Update[] updates)
 		{
 			RendavanLogger logger = RendavanLogger.Instance;
-			SuSdk model = null;
+			SuSdk sdk = null;
 			bool launchMainScreen = true; 
 			try 
 			{
 				InitializeGUI();
-				model = SuSdk.Instance;
+				sdk = SuSdk.Instance;
 				// If updates is null or empty, the reload loop is skipped and the null or empty
 				// array goes straight to ParseResults.
 				if(updates != null && updates.Length > 0) {
@@ -330,15 +330,15 @@ namespace Rendavan.Gui
 
 			if (launchMainScreen) 
 			{
-				GUIModel model2 = new GUIModel(ScreenNames.RESULTS);
+				GUIModel model = new GUIModel(ScreenNames.RESULTS);
 				// The second argument to ParseResults is fixed at 0 here.
-				model2.InstallationSummary = Rendavan.Gui.Util.Tools.ParseResults(updates, 0);
+				model.InstallationSummary = Rendavan.Gui.Util.Tools.ParseResults(updates, 0);
                 if (noReboot)
                 {
-                    model2.InstallationSummary.RebootNeeded = false;                  
+                    model.InstallationSummary.RebootNeeded = false;                  
                     GUIManager.noReboot = false;
                 }
-				GUIController control = new GUIController(model, model2);
+				GUIController control = new GUIController(sdk, model);
 				control.StartGUI(false);
 			} 
 			else 
@@ -354,13 +354,13 @@ namespace Rendavan.Gui
 		public static void  StartInstallProgressGUI()
 		{
 			RendavanLogger logger = RendavanLogger.Instance;
-			SuSdk model = null;
+			SuSdk sdk = null;
 			bool launchMainScreen = true; 
 			try 
 			{
 				InitializeGUI();
 				SchedulerManager.Instance.SaveFirst();
-				model = SuSdk.Instance;
+				sdk = SuSdk.Instance;
 			}
 			catch (LanguageNotFoundException lnfExp)
 			{
@@ -406,8 +406,8 @@ namespace Rendavan.Gui
 
 			if (launchMainScreen) 
 			{
-				GUIModel model2 = new GUIModel(ScreenNames.INSTALL_PROGRESS);
-				GUIController control = new GUIController(model, model2);
+				GUIModel model = new GUIModel(ScreenNames.INSTALL_PROGRESS);
+				GUIController control = new GUIController(sdk, model);
 				control.StartGUI(true);
 			} 
 			else 
