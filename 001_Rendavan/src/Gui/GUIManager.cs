@@ -37,8 +37,7 @@ namespace Rendavan.Gui
 			// Skin must be set before Nls, and both must be set before any
 			// ResourceManager.GetString call, such as the one in the
 			// AnotherInstanceRunningException handler.
-			Rendavan.Gui.Util.ResourceManager.DualSkins skin = (Rendavan.Gui.Util.ResourceManager.DualSkins)Enum.Parse(typeof(Rendavan.Gui.Util.ResourceManager.DualSkins), Rendavan.Environment.EnvironmentManager.Instance.Skin, true);
-			Rendavan.Gui.Util.ResourceManager.Skin = skin;		
+			Rendavan.Gui.Util.ResourceManager.Skin = (Rendavan.Gui.Util.ResourceManager.DualSkins)Enum.Parse(typeof(Rendavan.Gui.Util.ResourceManager.DualSkins), Rendavan.Environment.EnvironmentManager.Instance.Skin, true);
 			Rendavan.Gui.Util.ResourceManager.Nls = NlsResources.Instance;
 		}
 
