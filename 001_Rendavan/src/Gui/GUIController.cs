@@ -911,7 +911,7 @@ namespace Rendavan.Gui
       this.logger.Info("Setting Welcome screen...");
       SetScreen(ScreenNames.WELCOME,searchevents);
       // The hidden count is reset here and on Results, because it counts hides since the last pick
-      // list only. EmptyPickList reports it at 927.
+      // list only. EmptyPickList reports it in its summary.
       model.HiddenUpdatesCount = 0;
     }
     //Show the Up To Date screen, there are no available updates.
@@ -1075,8 +1075,8 @@ namespace Rendavan.Gui
           if(RebootSystemMessage("REBOOT_BEFORE_INSTALL_MESSAGE"))
           {
             okToInstall=true;
-            // rebooting suppresses the close prompt until the install finishes at 1057 or is
-            // cancelled at 1017.
+            // rebooting suppresses the close prompt until ShowRebootMessage runs after the
+            // install, or until CancelInstall stops the install.
             rebooting=true;
           }
         }

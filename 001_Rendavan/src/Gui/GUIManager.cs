@@ -104,7 +104,7 @@ namespace Rendavan.Gui
 				Splasher.Show();
 				GUIModel model = new GUIModel(ScreenNames.WELCOME);
 				GUIController control = new GUIController(sdk, model);
-				// The welcome flow is the only one that passes true to StartGUI; every other entry
+				// The welcome and install progress flows pass true to StartGUI; every other entry
 				// point passes false.
 				control.StartGUI(true);
 			} 
