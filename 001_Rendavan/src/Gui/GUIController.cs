@@ -340,11 +340,11 @@ namespace Rendavan.Gui
             // runs either way.
             if(this.pausing)
             {
-              bool confirm_cancel = false;
+              bool resume = false;
               //we should un-pause before stoping everything
               this.pausing=false;
-              confirm_cancel= CancelPausedInstallation();
-              if(!confirm_cancel)
+              resume= CancelPausedInstallation();
+              if(!resume)
                 this.progressthread.Pause(false);
             }
             // If the thread cannot be cancelled now, closing is set and close is false. Later
