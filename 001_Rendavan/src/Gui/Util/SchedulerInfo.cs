@@ -81,7 +81,7 @@ namespace Rendavan.Gui.Util
 		/// </summary>
 		public string RunOnKey{ 
 			get{
-				if (frequency==0)
+				if (frequency==(int)FrequencyEnum.WEEKLY)
 					runonkey = System.Enum.Parse(typeof(DaysOfWeek),runon+"",true).ToString();
 				else
 					runonkey = (runon+1)+"";
@@ -156,7 +156,7 @@ namespace Rendavan.Gui.Util
 
 			// Frequency must be resolved before run-on, because it decides whether run-on is a day
 			// name or a day number.
-			if (frequency==0) 
+			if (frequency==(int)FrequencyEnum.WEEKLY) 
 			{
 				try
 				{
@@ -167,7 +167,7 @@ namespace Rendavan.Gui.Util
 				catch (Exception)
 				{
 					logger.Fine("Error parsing "+runonkey+" as <DaysOfWeek>, will use default (Monday).");
-					runon=1;
+					runon=(int)DaysOfWeek.MONDAY;
 				}
 			}
 			else
@@ -215,8 +215,7 @@ namespace Rendavan.Gui.Util
 			catch (Exception)
 			{	
 				logger.Fine("Error parsing "+notificationkey+" as <int>, will use default (Notify).");
-				// The default 1 is NOTIFY in NotifyOptionsEnum.
-				notification=1;
+				notification=(int)NotifyOptionsEnum.NOTIFY;
 			}
 		}
 		
