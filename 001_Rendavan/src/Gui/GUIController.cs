@@ -80,38 +80,27 @@ namespace Rendavan.Gui
       systemVendor = Tools.SystemVendor;
 
 //      Navigation Panel Events
-      System.EventHandler[] navigationEvents = {new System.EventHandler(BackToMain),new System.EventHandler(SearchUpdates),new System.EventHandler(ShowDeferred),new System.EventHandler(ShowScheduler),new System.EventHandler(ShowHistory),new System.EventHandler(ShowHidden)};
-      this.navigationevents = navigationEvents;
+      this.navigationevents = new System.EventHandler[] {new System.EventHandler(BackToMain),new System.EventHandler(SearchUpdates),new System.EventHandler(ShowDeferred),new System.EventHandler(ShowScheduler),new System.EventHandler(ShowHistory),new System.EventHandler(ShowHidden)};
 //      Search Panel Events
-      System.EventHandler[] searchEvents = {new System.EventHandler(SearchUpdates)};
-      this.searchevents = searchEvents;
+      this.searchevents = new System.EventHandler[] {new System.EventHandler(SearchUpdates)};
 //      Search Progress Panel Events
-      System.EventHandler[] searchProgressEvents = {new System.EventHandler(CancelSearch)};
-      this.searchprogressevents = searchProgressEvents;
+      this.searchprogressevents = new System.EventHandler[] {new System.EventHandler(CancelSearch)};
 //      Pick List Panel Events
-      System.EventHandler[] pickListEvents = {new System.EventHandler(ReviewUpdates),new System.EventHandler(CancelPickList),new System.EventHandler(EmptyPickList)};
-      this.picklistevents = pickListEvents;
+      this.picklistevents = new System.EventHandler[] {new System.EventHandler(ReviewUpdates),new System.EventHandler(CancelPickList),new System.EventHandler(EmptyPickList)};
 //      Update Panel Events
-      System.EventHandler[] updateEvents = {new System.EventHandler(ShowDetails),new System.EventHandler(ShowLicense),new System.EventHandler(HideUpdate),new System.EventHandler(RestoreUpdate),new System.EventHandler(ShowUrl)};
-      this.updateevents = updateEvents;
+      this.updateevents = new System.EventHandler[] {new System.EventHandler(ShowDetails),new System.EventHandler(ShowLicense),new System.EventHandler(HideUpdate),new System.EventHandler(RestoreUpdate),new System.EventHandler(ShowUrl)};
 //      Review Updates Panel Events
-      System.EventHandler[] reviewEvents = {new System.EventHandler(SetPickList),new System.EventHandler(InstallUpdates),new System.EventHandler(CancelPickList)};
-      this.reviewevents = reviewEvents;
+      this.reviewevents = new System.EventHandler[] {new System.EventHandler(SetPickList),new System.EventHandler(InstallUpdates),new System.EventHandler(CancelPickList)};
 //      Installation Progress Panel Events
-      System.EventHandler[] installEvents = {new System.EventHandler(CancelInstall),new System.EventHandler(PauseInstall)};
-      this.installevents = installEvents;
+      this.installevents = new System.EventHandler[] {new System.EventHandler(CancelInstall),new System.EventHandler(PauseInstall)};
 //      Up To Date Panel Events
-      System.EventHandler[] up2DateEvents = {new System.EventHandler(BackToMain)};
-      this.up2dateevents = up2DateEvents;
+      this.up2dateevents = new System.EventHandler[] {new System.EventHandler(BackToMain)};
 //      Results Panel Events
-      System.EventHandler[] resultsEvents = {new System.EventHandler(BackToMain)};
-      this.resultsevents = resultsEvents;
+      this.resultsevents = new System.EventHandler[] {new System.EventHandler(BackToMain)};
 //      Schedule Updates Panel Events
-      System.EventHandler[] settingsEvents = {new System.EventHandler(SaveSettings),new System.EventHandler(CancelSettings)};
-      this.settingsevents = settingsEvents;
+      this.settingsevents = new System.EventHandler[] {new System.EventHandler(SaveSettings),new System.EventHandler(CancelSettings)};
 //      Hidden Updates Panel Events
-      System.EventHandler[] hiddenEvents = {new System.EventHandler(ShowHidden)};
-      this.hiddenevents = hiddenEvents;
+      this.hiddenevents = new System.EventHandler[] {new System.EventHandler(ShowHidden)};
     }
     #endregion
 
