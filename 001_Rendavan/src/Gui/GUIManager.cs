@@ -72,30 +72,26 @@ namespace Rendavan.Gui
 			catch (AnotherInstanceRunningException) 
 			{
 				logger.Info("Instance Already Running Exception");
-				string messageText = Rendavan.Gui.Util.ResourceManager.GetString("MSG_PREVIOUS_INSTANCE_RUNNING");
-				Messages.ShowStaticMessage(messageText, Rendavan.Gui.Util.ResourceManager.ProductName, "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage(Rendavan.Gui.Util.ResourceManager.GetString("MSG_PREVIOUS_INSTANCE_RUNNING"), Rendavan.Gui.Util.ResourceManager.ProductName, "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			} 
 			catch (EnvManRebootException) 
 			{	
 				logger.Info("Environment Manager will restart the application.");
-				string messageText = "A problem occurred while loading the System Update configuration settings. Please wait while System Update restarts.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("A problem occurred while loading the System Update configuration settings. Please wait while System Update restarts.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
                 SuSdk.RestartApplication();
 			} 
 			catch (EnvManShutDownException) 
 			{
 				logger.Info("Environment Manager will shutdown the application.");
-				string messageText = "A problem occurred while loading the System Update configuration settings. Please contact the Support Center.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("A problem occurred while loading the System Update configuration settings. Please contact the Support Center.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			} 
 			catch (Exception e) 
 			{
 				logger.Severe("Exception not expected was received." + e);
-				string messageText = "System Update could not start properly.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("System Update could not start properly.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			}
 
@@ -144,30 +140,26 @@ namespace Rendavan.Gui
 			catch (AnotherInstanceRunningException) 
 			{
 				logger.Info("Instance Already Running Exception");
-				string messageText = Rendavan.Gui.Util.ResourceManager.GetString("MSG_PREVIOUS_INSTANCE_RUNNING");
-				Messages.ShowStaticMessage(messageText, Rendavan.Gui.Util.ResourceManager.ProductName, "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage(Rendavan.Gui.Util.ResourceManager.GetString("MSG_PREVIOUS_INSTANCE_RUNNING"), Rendavan.Gui.Util.ResourceManager.ProductName, "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			} 
 			catch (EnvManRebootException) 
 			{	
 				logger.Info("Environment Manager will restart the application.");
-				string messageText = "A problem occurred while loading the System Update configuration settings. Please wait while System Update restarts.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("A problem occurred while loading the System Update configuration settings. Please wait while System Update restarts.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
                 SuSdk.RestartApplication();
 			} 
 			catch (EnvManShutDownException) 
 			{
 				logger.Info("Environment Manager will shutdown the application.");
-				string messageText = "A problem occurred while loading the System Update configuration settings. Please contact the Support Center.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("A problem occurred while loading the System Update configuration settings. Please contact the Support Center.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			} 
 			catch (Exception e) 
 			{
 				logger.Severe("Exception not expected was received." + e);
-				string messageText = "System Update could not start properly.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("System Update could not start properly.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			}
 
@@ -215,30 +207,26 @@ namespace Rendavan.Gui
 			catch (AnotherInstanceRunningException) 
 			{
 				logger.Info("Instance Already Running Exception");
-				string messageText = Rendavan.Gui.Util.ResourceManager.GetString("MSG_PREVIOUS_INSTANCE_RUNNING");
-				Messages.ShowStaticMessage(messageText, Rendavan.Gui.Util.ResourceManager.ProductName, "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage(Rendavan.Gui.Util.ResourceManager.GetString("MSG_PREVIOUS_INSTANCE_RUNNING"), Rendavan.Gui.Util.ResourceManager.ProductName, "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			} 
 			catch (EnvManRebootException) 
 			{	
 				logger.Info("Environment Manager will restart the application.");
-				string messageText = "A problem occurred while loading the System Update configuration settings. Please wait while System Update restarts.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("A problem occurred while loading the System Update configuration settings. Please wait while System Update restarts.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
                 SuSdk.RestartApplication();
 			} 
 			catch (EnvManShutDownException) 
 			{
 				logger.Info("Environment Manager will shutdown the application.");
-				string messageText = "A problem occurred while loading the System Update configuration settings. Please contact the Support Center.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("A problem occurred while loading the System Update configuration settings. Please contact the Support Center.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			} 
 			catch (Exception e) 
 			{
 				logger.Severe("Exception not expected was received." + e);
-				string messageText = "System Update could not start properly.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("System Update could not start properly.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			}
 
@@ -300,30 +288,26 @@ namespace Rendavan.Gui
 			catch (AnotherInstanceRunningException) 
 			{
 				logger.Info("Instance Already Running Exception");
-				string messageText = Rendavan.Gui.Util.ResourceManager.GetString("MSG_PREVIOUS_INSTANCE_RUNNING");
-				Messages.ShowStaticMessage(messageText, Rendavan.Gui.Util.ResourceManager.ProductName, "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage(Rendavan.Gui.Util.ResourceManager.GetString("MSG_PREVIOUS_INSTANCE_RUNNING"), Rendavan.Gui.Util.ResourceManager.ProductName, "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			} 
 			catch (EnvManRebootException) 
 			{	
 				logger.Info("Environment Manager will restart the application.");
-				string messageText = "A problem occurred while loading the System Update configuration settings. Please wait while System Update restarts.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("A problem occurred while loading the System Update configuration settings. Please wait while System Update restarts.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
                 SuSdk.RestartApplication();
 			} 
 			catch (EnvManShutDownException) 
 			{
 				logger.Info("Environment Manager will shutdown the application.");
-				string messageText = "A problem occurred while loading the System Update configuration settings. Please contact the Support Center.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("A problem occurred while loading the System Update configuration settings. Please contact the Support Center.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			} 
 			catch (Exception e) 
 			{
 				logger.Severe("Exception not expected was received." + e);
-				string messageText = "System Update could not start properly.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("System Update could not start properly.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			}
 
@@ -376,30 +360,26 @@ namespace Rendavan.Gui
 			catch (AnotherInstanceRunningException) 
 			{
 				logger.Info("Instance Already Running Exception");
-				string messageText = Rendavan.Gui.Util.ResourceManager.GetString("MSG_PREVIOUS_INSTANCE_RUNNING");
-				Messages.ShowStaticMessage(messageText, Rendavan.Gui.Util.ResourceManager.ProductName, "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage(Rendavan.Gui.Util.ResourceManager.GetString("MSG_PREVIOUS_INSTANCE_RUNNING"), Rendavan.Gui.Util.ResourceManager.ProductName, "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			} 
 			catch (EnvManRebootException) 
 			{	
 				logger.Info("Environment Manager will restart the application.");
-				string messageText = "A problem occurred while loading the System Update configuration settings. Please wait while System Update restarts.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("A problem occurred while loading the System Update configuration settings. Please wait while System Update restarts.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
                 SuSdk.RestartApplication();
 			} 
 			catch (EnvManShutDownException) 
 			{
 				logger.Info("Environment Manager will shutdown the application.");
-				string messageText = "A problem occurred while loading the System Update configuration settings. Please contact the Support Center.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("A problem occurred while loading the System Update configuration settings. Please contact the Support Center.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			} 
 			catch (Exception e) 
 			{
 				logger.Severe("Exception not expected was received." + e);
-				string messageText = "System Update could not start properly.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("System Update could not start properly.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			}
 
