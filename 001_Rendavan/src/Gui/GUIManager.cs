@@ -37,26 +37,25 @@ namespace Rendavan.Gui
 			// Skin must be set before Nls, and both must be set before any
 			// ResourceManager.GetString call, such as the one in the
 			// AnotherInstanceRunningException handler.
-			Rendavan.Gui.Util.ResourceManager.DualSkins skin = (Rendavan.Gui.Util.ResourceManager.DualSkins)Enum.Parse(typeof(Rendavan.Gui.Util.ResourceManager.DualSkins), Rendavan.Environment.EnvironmentManager.Instance.Skin, true);
-			Rendavan.Gui.Util.ResourceManager.Skin = skin;		
+			Rendavan.Gui.Util.ResourceManager.Skin = (Rendavan.Gui.Util.ResourceManager.DualSkins)Enum.Parse(typeof(Rendavan.Gui.Util.ResourceManager.DualSkins), Rendavan.Environment.EnvironmentManager.Instance.Skin, true);
 			Rendavan.Gui.Util.ResourceManager.Nls = NlsResources.Instance;
 		}
 
 		public static void  StartGUI()
 		{
 			RendavanLogger logger = RendavanLogger.Instance;
-			SuSdk model = null;
+			SuSdk sdk = null;
 			// Any catch block below clears this flag, so the screen opens only if every setup step
 			// succeeded.
 			bool launchMainScreen = true; 
 			try 
 			{
 				InitializeGUI();
-				// SaveFirst runs before SuSdk.Instance is fetched. If it throws, model stays null,
-				// but launchMainScreen is also false, so the null model is never passed to
+				// SaveFirst runs before SuSdk.Instance is fetched. If it throws, sdk stays null,
+				// but launchMainScreen is also false, so the null sdk is never passed to
 				// GUIController.
 				SchedulerManager.Instance.SaveFirst();
-				model = SuSdk.Instance;
+				sdk = SuSdk.Instance;
 			}
 			catch (LanguageNotFoundException lnfExp)
 			{
@@ -73,39 +72,35 @@ namespace Rendavan.Gui
 			catch (AnotherInstanceRunningException) 
 			{
 				logger.Info("Instance Already Running Exception");
-				string messageText = Rendavan.Gui.Util.ResourceManager.GetString("MSG_PREVIOUS_INSTANCE_RUNNING");
-				Messages.ShowStaticMessage(messageText, Rendavan.Gui.Util.ResourceManager.ProductName, "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage(Rendavan.Gui.Util.ResourceManager.GetString("MSG_PREVIOUS_INSTANCE_RUNNING"), Rendavan.Gui.Util.ResourceManager.ProductName, "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			} 
 			catch (EnvManRebootException) 
 			{	
 				logger.Info("Environment Manager will restart the application.");
-				string messageText = "A problem occurred while loading the System Update configuration settings. Please wait while System Update restarts.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("A problem occurred while loading the System Update configuration settings. Please wait while System Update restarts.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
                 SuSdk.RestartApplication();
 			} 
 			catch (EnvManShutDownException) 
 			{
 				logger.Info("Environment Manager will shutdown the application.");
-				string messageText = "A problem occurred while loading the System Update configuration settings. Please contact the Support Center.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("A problem occurred while loading the System Update configuration settings. Please contact the Support Center.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			} 
 			catch (Exception e) 
 			{
 				logger.Severe("Exception not expected was received." + e);
-				string messageText = "System Update could not start properly.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("System Update could not start properly.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			}
 
 			if (launchMainScreen) 
 			{
 				Splasher.Show();
-				GUIModel model2 = new GUIModel(ScreenNames.WELCOME);
-				GUIController control = new GUIController(model, model2);
-				// The welcome flow is the only one that passes true to StartGUI; every other entry
+				GUIModel model = new GUIModel(ScreenNames.WELCOME);
+				GUIController control = new GUIController(sdk, model);
+				// The welcome and install progress flows pass true to StartGUI; every other entry
 				// point passes false.
 				control.StartGUI(true);
 			} 
@@ -122,13 +117,13 @@ namespace Rendavan.Gui
 		public static void  StartPickListGUI(Update[] updates)
 		{
 			RendavanLogger logger = RendavanLogger.Instance;
-			SuSdk model = null;
+			SuSdk sdk = null;
 			bool launchMainScreen = true;
 			try 
 			{
 				InitializeGUI();
-				model = SuSdk.Instance;
-				model.ReloadUpdates(updates);
+				sdk = SuSdk.Instance;
+				sdk.ReloadUpdates(updates);
 			}
 			catch (LanguageNotFoundException lnfExp)
 			{
@@ -145,40 +140,36 @@ namespace Rendavan.Gui
 			catch (AnotherInstanceRunningException) 
 			{
 				logger.Info("Instance Already Running Exception");
-				string messageText = Rendavan.Gui.Util.ResourceManager.GetString("MSG_PREVIOUS_INSTANCE_RUNNING");
-				Messages.ShowStaticMessage(messageText, Rendavan.Gui.Util.ResourceManager.ProductName, "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage(Rendavan.Gui.Util.ResourceManager.GetString("MSG_PREVIOUS_INSTANCE_RUNNING"), Rendavan.Gui.Util.ResourceManager.ProductName, "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			} 
 			catch (EnvManRebootException) 
 			{	
 				logger.Info("Environment Manager will restart the application.");
-				string messageText = "A problem occurred while loading the System Update configuration settings. Please wait while System Update restarts.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("A problem occurred while loading the System Update configuration settings. Please wait while System Update restarts.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
                 SuSdk.RestartApplication();
 			} 
 			catch (EnvManShutDownException) 
 			{
 				logger.Info("Environment Manager will shutdown the application.");
-				string messageText = "A problem occurred while loading the System Update configuration settings. Please contact the Support Center.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("A problem occurred while loading the System Update configuration settings. Please contact the Support Center.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			} 
 			catch (Exception e) 
 			{
 				logger.Severe("Exception not expected was received." + e);
-				string messageText = "System Update could not start properly.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("System Update could not start properly.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			}
 
 			if (launchMainScreen) 
 			{
-				GUIModel model2 = new GUIModel(ScreenNames.PICK_LIST);
+				GUIModel model = new GUIModel(ScreenNames.PICK_LIST);
 				// The same array passed to ReloadUpdates is handed to the screen model as its
 				// list.
-				model2.PickListUpdates = updates;
-				GUIController control = new GUIController(model, model2);
+				model.PickListUpdates = updates;
+				GUIController control = new GUIController(sdk, model);
 				control.StartGUI(false);
 			} 
 			else 
@@ -194,12 +185,12 @@ namespace Rendavan.Gui
 		public static void  StartDeferredGUI()
 		{
 			RendavanLogger logger = RendavanLogger.Instance;
-			SuSdk model = null;
+			SuSdk sdk = null;
 			bool launchMainScreen = true; 
 			try 
 			{
 				InitializeGUI();
-				model = SuSdk.Instance;
+				sdk = SuSdk.Instance;
 			}
 			catch (LanguageNotFoundException lnfExp)
 			{
@@ -216,39 +207,35 @@ namespace Rendavan.Gui
 			catch (AnotherInstanceRunningException) 
 			{
 				logger.Info("Instance Already Running Exception");
-				string messageText = Rendavan.Gui.Util.ResourceManager.GetString("MSG_PREVIOUS_INSTANCE_RUNNING");
-				Messages.ShowStaticMessage(messageText, Rendavan.Gui.Util.ResourceManager.ProductName, "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage(Rendavan.Gui.Util.ResourceManager.GetString("MSG_PREVIOUS_INSTANCE_RUNNING"), Rendavan.Gui.Util.ResourceManager.ProductName, "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			} 
 			catch (EnvManRebootException) 
 			{	
 				logger.Info("Environment Manager will restart the application.");
-				string messageText = "A problem occurred while loading the System Update configuration settings. Please wait while System Update restarts.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("A problem occurred while loading the System Update configuration settings. Please wait while System Update restarts.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
                 SuSdk.RestartApplication();
 			} 
 			catch (EnvManShutDownException) 
 			{
 				logger.Info("Environment Manager will shutdown the application.");
-				string messageText = "A problem occurred while loading the System Update configuration settings. Please contact the Support Center.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("A problem occurred while loading the System Update configuration settings. Please contact the Support Center.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			} 
 			catch (Exception e) 
 			{
 				logger.Severe("Exception not expected was received." + e);
-				string messageText = "System Update could not start properly.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("System Update could not start properly.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			}
 
 			if (launchMainScreen) 
 			{
-				GUIModel model2 = new GUIModel(ScreenNames.DEFERRED);
-				// This is evaluated only after setup succeeded, so model is non-null here.
-				model2.DeferredUpdates = model.GetUpdatesByStatus(UpdateStatus.DEFERRED);
-				GUIController control = new GUIController(model, model2);
+				GUIModel model = new GUIModel(ScreenNames.DEFERRED);
+				// This is evaluated only after setup succeeded, so sdk is non-null here.
+				model.DeferredUpdates = sdk.GetUpdatesByStatus(UpdateStatus.DEFERRED);
+				GUIController control = new GUIController(sdk, model);
 				control.StartGUI(false);
 			} 
 			else 
@@ -264,12 +251,12 @@ namespace Rendavan.Gui
 		public static void  StartResultsGUI(Update[] updates)
 		{
 			RendavanLogger logger = RendavanLogger.Instance;
-			SuSdk model = null;
+			SuSdk sdk = null;
 			bool launchMainScreen = true; 
 			try 
 			{
 				InitializeGUI();
-				model = SuSdk.Instance;
+				sdk = SuSdk.Instance;
 				// If updates is null or empty, the reload loop is skipped and the null or empty
 				// array goes straight to ParseResults.
 				if(updates != null && updates.Length > 0) {
@@ -301,44 +288,40 @@ namespace Rendavan.Gui
 			catch (AnotherInstanceRunningException) 
 			{
 				logger.Info("Instance Already Running Exception");
-				string messageText = Rendavan.Gui.Util.ResourceManager.GetString("MSG_PREVIOUS_INSTANCE_RUNNING");
-				Messages.ShowStaticMessage(messageText, Rendavan.Gui.Util.ResourceManager.ProductName, "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage(Rendavan.Gui.Util.ResourceManager.GetString("MSG_PREVIOUS_INSTANCE_RUNNING"), Rendavan.Gui.Util.ResourceManager.ProductName, "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			} 
 			catch (EnvManRebootException) 
 			{	
 				logger.Info("Environment Manager will restart the application.");
-				string messageText = "A problem occurred while loading the System Update configuration settings. Please wait while System Update restarts.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("A problem occurred while loading the System Update configuration settings. Please wait while System Update restarts.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
                 SuSdk.RestartApplication();
 			} 
 			catch (EnvManShutDownException) 
 			{
 				logger.Info("Environment Manager will shutdown the application.");
-				string messageText = "A problem occurred while loading the System Update configuration settings. Please contact the Support Center.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("A problem occurred while loading the System Update configuration settings. Please contact the Support Center.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			} 
 			catch (Exception e) 
 			{
 				logger.Severe("Exception not expected was received." + e);
-				string messageText = "System Update could not start properly.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("System Update could not start properly.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			}
 
 			if (launchMainScreen) 
 			{
-				GUIModel model2 = new GUIModel(ScreenNames.RESULTS);
+				GUIModel model = new GUIModel(ScreenNames.RESULTS);
 				// The second argument to ParseResults is fixed at 0 here.
-				model2.InstallationSummary = Rendavan.Gui.Util.Tools.ParseResults(updates, 0);
+				model.InstallationSummary = Rendavan.Gui.Util.Tools.ParseResults(updates, 0);
                 if (noReboot)
                 {
-                    model2.InstallationSummary.RebootNeeded = false;                  
+                    model.InstallationSummary.RebootNeeded = false;                  
                     GUIManager.noReboot = false;
                 }
-				GUIController control = new GUIController(model, model2);
+				GUIController control = new GUIController(sdk, model);
 				control.StartGUI(false);
 			} 
 			else 
@@ -354,13 +337,13 @@ namespace Rendavan.Gui
 		public static void  StartInstallProgressGUI()
 		{
 			RendavanLogger logger = RendavanLogger.Instance;
-			SuSdk model = null;
+			SuSdk sdk = null;
 			bool launchMainScreen = true; 
 			try 
 			{
 				InitializeGUI();
 				SchedulerManager.Instance.SaveFirst();
-				model = SuSdk.Instance;
+				sdk = SuSdk.Instance;
 			}
 			catch (LanguageNotFoundException lnfExp)
 			{
@@ -377,37 +360,33 @@ namespace Rendavan.Gui
 			catch (AnotherInstanceRunningException) 
 			{
 				logger.Info("Instance Already Running Exception");
-				string messageText = Rendavan.Gui.Util.ResourceManager.GetString("MSG_PREVIOUS_INSTANCE_RUNNING");
-				Messages.ShowStaticMessage(messageText, Rendavan.Gui.Util.ResourceManager.ProductName, "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage(Rendavan.Gui.Util.ResourceManager.GetString("MSG_PREVIOUS_INSTANCE_RUNNING"), Rendavan.Gui.Util.ResourceManager.ProductName, "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			} 
 			catch (EnvManRebootException) 
 			{	
 				logger.Info("Environment Manager will restart the application.");
-				string messageText = "A problem occurred while loading the System Update configuration settings. Please wait while System Update restarts.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("A problem occurred while loading the System Update configuration settings. Please wait while System Update restarts.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
                 SuSdk.RestartApplication();
 			} 
 			catch (EnvManShutDownException) 
 			{
 				logger.Info("Environment Manager will shutdown the application.");
-				string messageText = "A problem occurred while loading the System Update configuration settings. Please contact the Support Center.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("A problem occurred while loading the System Update configuration settings. Please contact the Support Center.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			} 
 			catch (Exception e) 
 			{
 				logger.Severe("Exception not expected was received." + e);
-				string messageText = "System Update could not start properly.";
-				Messages.ShowStaticMessage(messageText, "System Update", "", Messages.MessageType.ERROR, false);
+				Messages.ShowStaticMessage("System Update could not start properly.", "System Update", "", Messages.MessageType.ERROR, false);
 				launchMainScreen = false;
 			}
 
 			if (launchMainScreen) 
 			{
-				GUIModel model2 = new GUIModel(ScreenNames.INSTALL_PROGRESS);
-				GUIController control = new GUIController(model, model2);
+				GUIModel model = new GUIModel(ScreenNames.INSTALL_PROGRESS);
+				GUIController control = new GUIController(sdk, model);
 				control.StartGUI(true);
 			} 
 			else 
