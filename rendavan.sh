@@ -1,9 +1,9 @@
 #!/bin/sh
-# Starts Rendavan.exe from the install folder (003_Rendavan's output folder) with the arguments
+# Starts Rendavan.exe from the install folder (Rendavan's output folder) with the arguments
 # given: sets InstallationDir to that folder through RegistryTools and starts SUService when it
 # is not running. Build first (dotnet build Rendavan.sln); run as root with the TMPDIR the
 # service shares with the program.
-INSTALL="$(cd "$(dirname "$0")/003_Rendavan/bin/Debug" && pwd)/"
+INSTALL="$(cd "$(dirname "$0")/Rendavan/bin/Debug" && pwd)/"
 export MONO_IOMAP=all
 cd "$INSTALL" || exit 1
 mono RegistryTools.exe /add /path "HKEY_LOCAL_MACHINE\\Software\\Evritra\\System Update" /key InstallationDir /value "$INSTALL" /type sz

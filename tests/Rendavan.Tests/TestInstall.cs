@@ -8,7 +8,7 @@ using Xunit;
 namespace Rendavan.Tests
 {
 	/// <summary>
-	/// Points HKLM InstallationDir at 003_Rendavan's output folder (the install folder) and imports
+	/// Points HKLM InstallationDir at Rendavan's output folder (the install folder) and imports
 	/// its default\default.reg, so that tests run against the shipped settings.
 	/// </summary>
 	public static class TestInstall
@@ -24,7 +24,7 @@ namespace Rendavan.Tests
 				string dir = bin;
 				while (!File.Exists(Path.Combine(dir, "Rendavan.sln")))
 					dir = Path.GetDirectoryName(dir);
-				return Path.Combine(dir, "003_Rendavan", "bin", Path.GetFileName(bin)) + Path.DirectorySeparatorChar;
+				return Path.Combine(dir, "Rendavan", "bin", Path.GetFileName(bin)) + Path.DirectorySeparatorChar;
 			}
 		}
 
