@@ -102,7 +102,7 @@ namespace Rendavan.Egather
 			}
 			catch (Exception ex)
 			{
-				rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message.ToString());
+				rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message);
 			}
 			return null;
 		}
@@ -152,7 +152,7 @@ namespace Rendavan.Egather
 			}
 			catch (Exception ex)
 			{
-				rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message.ToString());
+				rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message);
 			}
 			return retValue;
 		}
@@ -211,7 +211,7 @@ namespace Rendavan.Egather
 				}
 				catch (Exception ex)
 				{
-					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message.ToString());
+					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message);
 					return null;
 				}
 			}
@@ -303,7 +303,7 @@ namespace Rendavan.Egather
 				}
 				catch (Exception ex)
 				{
-					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message.ToString());
+					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message);
 				}
 				return biosVersion;
 			}
@@ -321,7 +321,7 @@ namespace Rendavan.Egather
 				}
 				catch (Exception ex)
 				{
-					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message.ToString());
+					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message);
 				}
 				return biosDate;
 			}
@@ -339,7 +339,7 @@ namespace Rendavan.Egather
 				}
 				catch (Exception ex)
 				{
-					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message.ToString());
+					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message);
 				}
 				return ecVersion;
 			}
@@ -356,7 +356,7 @@ namespace Rendavan.Egather
 				}
 				catch (Exception ex)
 				{
-					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message.ToString());
+					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message);
 				}
 				return productCodes;
 			}
@@ -373,7 +373,7 @@ namespace Rendavan.Egather
 				}
 				catch (Exception ex)
 				{
-					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message.ToString());
+					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message);
 				}
 				return timeStamps;
 			}
@@ -391,7 +391,7 @@ namespace Rendavan.Egather
 				}
 				catch (Exception ex)
 				{
-					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message.ToString());
+					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message);
 				}
 				return serviceNames;
 			}
@@ -408,7 +408,7 @@ namespace Rendavan.Egather
 				}
 				catch (Exception ex)
 				{
-					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message.ToString());
+					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message);
 				}
 				return serviceVersions;
 			}
@@ -425,7 +425,7 @@ namespace Rendavan.Egather
 				}
 				catch (Exception ex)
 				{
-					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message.ToString());
+					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message);
 				}
 				return paths;
 			}
@@ -518,7 +518,7 @@ namespace Rendavan.Egather
 				}
 				catch (Exception ex)
 				{
-					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message.ToString());
+					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message);
 				}
 				return firmwares;
 			}
@@ -537,7 +537,7 @@ namespace Rendavan.Egather
 				}
 				catch (Exception ex)
 				{
-					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message.ToString());
+					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message);
 				}
 				return hddModels;
 			}
@@ -582,7 +582,7 @@ namespace Rendavan.Egather
 				}
 				catch (Exception ex)
 				{
-					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message.ToString());
+					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.ERROR,ex.Message);
 				}
 				// The list is created up front, so a query failure still returns whatever IDs were
 				// collected before it.
